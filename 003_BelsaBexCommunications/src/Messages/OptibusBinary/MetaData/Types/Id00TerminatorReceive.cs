@@ -1,0 +1,11 @@
+namespace BelsaBex.Communications.Messages.OptibusBinary.MetaData.Types;
+
+internal class Id00TerminatorReceive : MetaDataReceive
+{
+  /// <summary>
+  /// A terminator has no data bytes, so its expected data length is zero.
+  /// </summary>
+  public static new int ExpectedDataLength => 0;
+
+  public Id00TerminatorReceive(byte[] metaDataBytes) : base(metaDataBytes) {}
+}

@@ -1,0 +1,24 @@
+namespace BelsaBex.Communications.Parameters;
+
+public enum DataType : byte
+{
+    /// <summary>
+    /// Unknown is 0xFF so it cannot collide with the codes 0x00 to 0x0E sent by devices.
+    /// </summary>
+    Unknown = 0xFF,
+    Bool = 0x00,
+    Int8 = 0x01,
+    UInt8 = 0x02,
+    Int16 = 0x03,
+    UInt16 = 0x04,
+    Int32 = 0x05,
+    UInt32 = 0x06,
+    Int64 = 0x07,
+    UInt64 = 0x08,
+    Int128 = 0x09,
+    UInt128 = 0x0A,
+    Float = 0x0B,
+    Double = 0x0C,
+    String = 0x0D,
+    ByteArray = 0x0E
+}

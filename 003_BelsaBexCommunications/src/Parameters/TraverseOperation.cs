@@ -1,0 +1,15 @@
+namespace BelsaBex.Communications.Parameters
+{
+    /// <summary>
+    /// Caller-side traversal step.
+    /// </summary>
+    public enum TraverseOperation
+    {
+        CheckCurrentParameter,
+        GetNextParameter,
+        GetPreviousParameter,
+        GetStartOfGroup,
+        GetNextGroup,
+        GetPreviousGroup
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace BelsaBex.UserFiles
+{
+
+    /// <summary>
+    /// Member values are explicit so stored numbers keep their meaning if members are reordered.
+    /// </summary>
+    [Serializable]
+    public enum PowerUnitXml
+    {
+        Kw = 0,
+        Hp = 1
+    }
+
+    public enum VersionDisplay
+    {
+        Legacy = 0,
+        ThreePart = 1,
+        FourPart = 2
+    }
+
+
+}

@@ -1,0 +1,6 @@
+namespace IxviVelStudio2.Services;
+
+public interface IBuildInformation
+{
+    DateTime BuildDateTime { get ; }
+}

@@ -1,0 +1,7 @@
+namespace IxviVelStudio2.ViewModels;
+
+public enum CloneTarget
+{
+    Drive,
+    SerialPort,
+}

@@ -1,0 +1,9 @@
+namespace IxviVelStudio2.ViewModels;
+
+public enum FilterType
+{
+    Group,
+    Search,
+    DifferenceFromDefault,
+    Favourites
+}
