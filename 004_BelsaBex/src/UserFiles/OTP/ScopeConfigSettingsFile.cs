@@ -1,5 +1,3 @@
-using BelsaBex.UserFiles.Albatross;
-using BelsaBex.UserFiles.Condor;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -1,4 +1,3 @@
-using BelsaBex.UserFiles.Condor;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -97,7 +97,7 @@ namespace BelsaBex.UserFiles.OTP
 		[XmlElement(nameof(Position))]
 		public Position Position { get; set; } = new Position();
 
-		[XmlElement(nameof(Var))]
+		[XmlElement("Var")]
 		public List<Variable> Vars { get; set; } = new List<Variable>();
 
 		/// <summary>

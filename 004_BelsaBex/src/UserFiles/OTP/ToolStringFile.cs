@@ -41,7 +41,7 @@ namespace BelsaBex.UserFiles.OTP
 		[XmlAttribute("Id")]
 		public int Id { get; set; }
 
-		[XmlElement(nameof(Value), Type = typeof(ToolStringValue))]
+		[XmlElement(nameof(ToolStringValue.Value), Type = typeof(ToolStringValue))]
 		public List<ToolStringValue> ToolStrings { get; set; } = new List<ToolStringValue>();
 	}
 
