@@ -1,0 +1,146 @@
+// Scope channel item value grammar (ANTLR 3). generate.sh beside it makes ScopeChannelItemAntlrParser.cs and ScopeChannelItemAntlrLexer.cs from this
+// file; ScopeChannelItemAntlr.tokens numbers the tokens as the other parsers here do.
+grammar ScopeChannelItemAntlr;
+
+options
+{
+    language = CSharp3;
+    tokenVocab = ScopeChannelItemAntlr;
+}
+
+@lexer::namespace { BelsaBex.Antlr.Parsers }
+@parser::namespace { BelsaBex.Antlr.Parsers }
+
+// A parse error is thrown to the caller (AntlrProcessor) instead of being recovered from.
+@rulecatch
+{
+    catch (RecognitionException)
+    {
+        throw;
+    }
+}
+
+@parser::members
+{
+    private IScopeEvaluator evaluator;
+
+    public void SetEvaluator(IScopeEvaluator e) { evaluator = e; }
+}
+
+// A value, or IF (condition) a ELSE b choosing between values.
+public processed_value returns [int value]
+    : s=selection EOF { $value = $s.value; }
+    ;
+
+selection returns [int value]
+    : 'IF' LPAREN c=condition RPAREN a=selection 'ELSE' b=selection { $value = $c.value ? $a.value : $b.value; }
+    | n=numeric { $value = $n.value; }
+    ;
+
+condition returns [bool value]
+    : a=condition_and { $value = $a.value; } ( LOGICAL_OR b=condition_and { $value = $value || $b.value; } )*
+    ;
+
+condition_and returns [bool value]
+    : a=condition_atom { $value = $a.value; } ( LOGICAL_AND b=condition_atom { $value = $value && $b.value; } )*
+    ;
+
+condition_atom returns [bool value]
+    : (LPAREN condition RPAREN)=> LPAREN c=condition RPAREN { $value = $c.value; }
+    | TRUE { $value = true; }
+    | FALSE { $value = false; }
+    | 'IS_KW' { $value = evaluator.IsKw(); }
+    | a=numeric
+      ( EQ b=numeric { $value = $a.value == $b.value; }
+      | NEQ b=numeric { $value = $a.value != $b.value; }
+      | GT b=numeric { $value = $a.value > $b.value; }
+      | LT b=numeric { $value = $a.value < $b.value; }
+      | GTE b=numeric { $value = $a.value >= $b.value; }
+      | LTE b=numeric { $value = $a.value <= $b.value; }
+      )
+    ;
+
+numeric returns [int value]
+    : a=numeric_or { $value = $a.value; }
+    ;
+
+numeric_or returns [int value]
+    : a=numeric_xor { $value = $a.value; } ( BITWISE_OR b=numeric_xor { $value |= $b.value; } )*
+    ;
+
+numeric_xor returns [int value]
+    : a=numeric_and { $value = $a.value; } ( XOR b=numeric_and { $value ^= $b.value; } )*
+    ;
+
+numeric_and returns [int value]
+    : a=numeric_shift { $value = $a.value; } ( BITWISE_AND b=numeric_shift { $value &= $b.value; } )*
+    ;
+
+numeric_shift returns [int value]
+    : a=numeric_add_sub { $value = $a.value; }
+      ( SHIFT_LEFT b=numeric_add_sub { $value <<= $b.value; }
+      | SHIFT_RIGHT b=numeric_add_sub { $value >>= $b.value; }
+      )?
+    ;
+
+numeric_add_sub returns [int value]
+    : a=numeric_mult_div { $value = $a.value; }
+      ( ADD b=numeric_mult_div { $value += $b.value; }
+      | SUBTRACT b=numeric_mult_div { $value -= $b.value; }
+      )*
+    ;
+
+numeric_mult_div returns [int value]
+    : a=numericAtom { $value = $a.value; }
+      ( MULTIPLY b=numericAtom { $value *= $b.value; }
+      | DIVIDE b=numericAtom { $value /= $b.value; }
+      | MODULUS b=numericAtom { $value \%= $b.value; }
+      )*
+    ;
+
+numericAtom returns [int value]
+    : INT { $value = int.Parse($INT.text); }
+    | HEX { $value = TalleVex.ParseHexValue($HEX.text); }
+    | 'DRIVE_CODE' { $value = evaluator.DriveCode; }
+    | 'DRIVE_POWER' { $value = evaluator.DrivePower; }
+    | LPAREN n=numeric RPAREN { $value = $n.value; }
+    | STRING
+    ;
+
+LOGICAL_OR : '||' ;
+LOGICAL_AND : '&&' ;
+BITWISE_OR : '|' ;
+BITWISE_AND : '&' ;
+XOR : '^' ;
+EQ : '==' ;
+NEQ : '!=' ;
+GT : '>' ;
+LT : '<' ;
+GTE : '>=' ;
+LTE : '<=' ;
+ASSIGN : '=' ;
+ADD : '+' ;
+SUBTRACT : '-' ;
+MULTIPLY : '*' ;
+DIVIDE : '/' ;
+MODULUS : '%' ;
+SHIFT_LEFT : '<<' ;
+SHIFT_RIGHT : '>>' ;
+LPAREN : '(' ;
+RPAREN : ')' ;
+SEMI : ';' ;
+T__33 : 'IF' ;
+T__34 : 'ELSE' ;
+T__35 : 'DRIVE_CODE' ;
+T__36 : 'DRIVE_POWER' ;
+T__37 : 'IS_KW' ;
+INT : '-'? '0'..'9'+ ;
+HEX : '0x' ('0'..'9' | 'A'..'F')+ ;
+TRUE : 'true' | 'True' | 'TRUE' ;
+FALSE : 'false' | 'False' | 'FALSE' ;
+COMMENT
+    : '//' ~('\n' | '\r')* '\r'? '\n' { $channel = 99; }
+    | '/*' ( options { greedy = false; } : . )* '*/' { $channel = 99; }
+    ;
+STRING : ('.' | '0'..'9' | 'A'..'Z' | 'a'..'z')+ ;
+WS : ('\t' | '\n' | '\r' | ' ')+ { Skip(); } ;
