@@ -1,0 +1,12 @@
+// Stand-in for a drive: run it, point the program's serial port at the printed pseudo-terminals or its Ethernet link at the printed address.
+using DriveSimulator;
+
+var ip = args.Length > 0 ? args[0] : "127.0.0.2";
+using var standIn = new StandIn(ip);
+Console.WriteLine($"Gen2 drive (Optibus ASCII, address {standIn.Gen2.Address}): {standIn.Gen2Line.PortName}");
+Console.WriteLine($"Gen3 drive (Modbus RTU / Optibus binary, address {standIn.Gen3.Address}): {standIn.Gen3Line.PortName}");
+Console.WriteLine($"Ethernet option: {ip}:{EthernetModule.Port} (UDP and TCP)");
+Console.WriteLine("Ctrl+C stops.");
+var done = new ManualResetEventSlim();
+Console.CancelKeyPress += (_, e) => { e.Cancel = true; done.Set(); };
+done.Wait();
