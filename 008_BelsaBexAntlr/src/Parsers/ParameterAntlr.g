@@ -1,5 +1,5 @@
-// Parameter value, condition and assignment grammar (ANTLR 3). generate.sh beside it makes ParameterAntlrParser.cs and ParameterAntlrLexer.cs from this
-// file; ParameterAntlr.tokens numbers the tokens as the other parsers here do.
+// Parameter value, condition and assignment grammar (ANTLR 3); generate.sh makes ParameterAntlrParser/Lexer.cs from it.
+// ParameterAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ParameterAntlr;
 
 options

@@ -1,5 +1,5 @@
-// Parameter range and unit selection grammar (ANTLR 3). generate.sh beside it makes ParameterRangeAntlrParser.cs and ParameterRangeAntlrLexer.cs from this
-// file; ParameterRangeAntlr.tokens numbers the tokens as the other parsers here do.
+// Parameter range and unit selection grammar (ANTLR 3); generate.sh makes ParameterRangeAntlrParser/Lexer.cs from it.
+// ParameterRangeAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ParameterRangeAntlr;
 
 options

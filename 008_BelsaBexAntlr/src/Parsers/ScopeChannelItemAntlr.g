@@ -1,5 +1,5 @@
-// Scope channel item value grammar (ANTLR 3). generate.sh beside it makes ScopeChannelItemAntlrParser.cs and ScopeChannelItemAntlrLexer.cs from this
-// file; ScopeChannelItemAntlr.tokens numbers the tokens as the other parsers here do.
+// Scope channel item value grammar (ANTLR 3); generate.sh makes ScopeChannelItemAntlrParser/Lexer.cs from it.
+// ScopeChannelItemAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ScopeChannelItemAntlr;
 
 options
