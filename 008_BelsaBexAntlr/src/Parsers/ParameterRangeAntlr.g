@@ -1,4 +1,4 @@
-// Parameter range and unit selection grammar (ANTLR 3); generate.sh makes ParameterRangeAntlrParser/Lexer.cs from it.
+// Parameter range and unit selection grammar (ANTLR 3); generate.sh makes its C# parser and lexer.
 // ParameterRangeAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ParameterRangeAntlr;
 

@@ -1,4 +1,4 @@
-// Scope channel item value grammar (ANTLR 3); generate.sh makes ScopeChannelItemAntlrParser/Lexer.cs from it.
+// Scope channel item value grammar (ANTLR 3); generate.sh makes its C# parser and lexer.
 // ScopeChannelItemAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ScopeChannelItemAntlr;
 
