@@ -1,4 +1,4 @@
-// Parameter value, condition and assignment grammar (ANTLR 3); generate.sh makes its C# parser and lexer.
+// Parameter value, condition and assignment grammar (ANTLR 3); generate.sh makes its C#.
 // ParameterAntlr.tokens numbers the tokens as the other parsers here do.
 grammar ParameterAntlr;
 
