@@ -15,7 +15,6 @@ using Serilog.Sinks.File;
 using System.IO;
 using Wpf.Ui;
 using System.Text.Json;
-using BelsaBex.Communications.Serial;
 using System.Net.Http;
 using BelsaBex.FileUtilities;
 using System.ComponentModel;
@@ -39,21 +38,14 @@ using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals;
 using IxviVelStudio2.Dock;
 using System.IO.Pipes;
-using BelsaBex.Ots.Model;
 using IxviVelStudio2.Project.DataObjects;
 using IxviVelStudio2.ViewModels.Pages.Scope;
 using IxviVelStudio2.ViewModels.Pages.ParameterTableCompare;
-using BelsaBex.Ots.Services.HelperClasses;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using BelsaBex.Ots.Hmi;
-using BelsaBex.Ots.BlockDiagram.Diagrams;
 using Microsoft.Extensions.Logging;
 using System.Runtime.CompilerServices;
-using BelsaBex.Ots.Parameters.Extensions;
-using BelsaBex.Communications.FTDI;
-using BelsaBex.Ots.Services.IWM.Editors;
 using IxviVelStudio2.ViewModels.Pages.Infoview;
 using Serilog.Extensions.Logging;
 using Serilog.Events;
@@ -343,12 +335,12 @@ public sealed class AppHost {
         services.AddSingleton<Services.IWin32, Win32.Win32>();
 
         services.AddSingleton<IParameterFavouritesService>(
-            new ParameterFavouritesService(BelsaBex.Ots.Services.OptiToolDirectories.FavouritesPath));
+            new ParameterFavouritesService(OptiToolDirectories.FavouritesPath));
 
         // The history file path is fixed at registration; the service is created eagerly, before
         // the host is built.
         services.AddSingleton<IConnectionHistoryService>(
-            new ConnectionHistoryServiceService(System.IO.Path.Combine(BelsaBex.Ots.Services.OptiToolDirectories.UserSettingsPath, "History.xml")));
+            new ConnectionHistoryServiceService(System.IO.Path.Combine(OptiToolDirectories.UserSettingsPath, "History.xml")));
 
         services.AddSingleton<IScopePresetService, ScopePresetService>();
     }

@@ -2,8 +2,6 @@ using IxviVelStudio2.Project;
 using System.Windows;
 using System.Windows.Controls;
 using BelsaBex.Ots.ControlAndMonitor;
-using BelsaBex.Ots.Data;
-using BelsaBex.Ots.Utils;
 using IxviVelStudio2.ViewModels;
 
 namespace IxviVelStudio2.Selectors

@@ -14,7 +14,6 @@ using IxviVelStudio2.Resources.Strings;
 using IxviVelStudio2.Services.Contracts;
 using IxviVelStudio2.Win32;
 using WinRT;
-using IOSVersionHelper = BelsaBex.Logging.Utils.IOSVersionHelper;
 using UwpTransfer = Windows.ApplicationModel.DataTransfer;
 
 namespace IxviVelStudio2.Services
@@ -37,7 +36,7 @@ namespace IxviVelStudio2.Services
         {
             try
             {
-                IsSupported = versionHelper.OperatingSystem >= IOSVersionHelper.OperatingSystemVersion.Windows10
+                IsSupported = versionHelper.OperatingSystem >= Win32.WindowsVersion.Windows10
                     ? UwpTransfer.DataTransferManager.IsSupported()
                     : false;
             }

@@ -6,7 +6,6 @@ using System.Text;
 
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Logging;
-using BelsaBex.Logging.Utils;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Extensions.Logging;

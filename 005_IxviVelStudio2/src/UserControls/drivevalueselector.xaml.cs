@@ -6,7 +6,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using BelsaBex.Extensions;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Scope;

@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Windows.Controls;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Communications.Enums;
-using BelsaBex.Foundation;
 using IxviVelStudio2.Project;
 using BelsaBex.Ots.Services;
 using BelsaBex.Communications;

@@ -7,7 +7,6 @@ using BelsaBex.Ots.Extensions;
 using BelsaBex.Ots.Messages;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;
-using BelsaBex.Ots.Services.MessageBox;
 using IxviVelStudio2.Dock;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Resources.Strings;

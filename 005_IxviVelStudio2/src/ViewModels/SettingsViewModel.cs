@@ -2,7 +2,6 @@ namespace IxviVelStudio2.ViewModels
 {
     using CommunityToolkit.Mvvm.ComponentModel;
     using CommunityToolkit.Mvvm.Input;
-    using BelsaBex.Ots.Demarcation;
     using BelsaBex.Ots.Devices;
     using IxviVelStudio2.Project;
     using IxviVelStudio2.Services;

@@ -14,7 +14,6 @@ using IxviVelStudio2.Features.Scripting;
 using IxviVelStudio2.Project;
 using Serilog;
 using IxviVelStudio2.ParameterSet;
-using BelsaBex.Ots.Events;
 
 namespace IxviVelStudio2.Views;
 /// <summary>

@@ -1,6 +1,5 @@
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
-using BelsaBex.Ots.Structures;
 using Microsoft.Extensions.DependencyInjection;
 using SciChart.Charting.Model.ChartSeries;
 using System.Windows;

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices;
-using BelsaBex.Ots.Messages.Writable;
-using BelsaBex.Ots.Structures;
 using Microsoft.Extensions.DependencyInjection;
 using MoonSharp.Interpreter.Diagnostics;
 using IxviVelStudio2.Dock;

@@ -1,12 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices.Services;
-using BelsaBex.Ots.Devices.Services.Xml;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Scope;
 using BelsaBex.UserFiles.OTP;
 using BelsaBex.UserFiles;
-using BelsaBex.Xml;
 using IxviVelStudio2;
 using IxviVelStudio2.Dock;
 using IxviVelStudio2.Project;
@@ -19,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BelsaBex.Ots.Services;
 using BelsaBex.Communications;
-using BelsaBex.Ots.Users;
 using System.ComponentModel;
 
 namespace IxviVelStudio2.Views

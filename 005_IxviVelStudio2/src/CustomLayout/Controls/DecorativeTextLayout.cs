@@ -2,7 +2,6 @@ namespace IxviVelStudio2.CustomLayout.Controls
 {
     using BelsaBex.Ots;
     using BelsaBex.Ots.BlockDiagram.Structure;
-    using BelsaBex.Ots.Collections;
     using BelsaBex.Ots.CustomLayout;
     using BelsaBex.Ots.Services;
     using BelsaBex.UserFiles.OTP;
