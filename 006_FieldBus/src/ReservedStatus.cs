@@ -8,5 +8,9 @@ namespace FieldBus
         Ok,
         BroadCast,
         Reserved,
+        /// <summary>
+        /// The first octet is 0, an address on "this network" that no host may take.
+        /// </summary>
+        IsNetwork,
     }
 }

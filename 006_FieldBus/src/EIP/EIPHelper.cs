@@ -346,7 +346,7 @@ namespace FieldBus.EIP
                 {
                     // Only these device types get the extra Modbus request, which makes it the
                     // fifth message.
-                    bool addAdditionalEIPObject = (module.DeviceType == EipDeviceTypeEnum.Modbus_Module) || (module.DeviceType == EipDeviceTypeEnum.Communications_Adapter);
+                    bool addAdditionalEIPObject = (module.DeviceType == EipDeviceTypeEnum.CIPModbusDevice) || (module.DeviceType == EipDeviceTypeEnum.CommunicationsAdapter);
 
                     int count = (addAdditionalEIPObject) ? 5 : 4;
                     EthernetMessage[] data = new EthernetMessage[count];
@@ -388,9 +388,9 @@ namespace FieldBus.EIP
                 this.OnModuleDiscovered(module);
             }
 
-            // OK means at least one identity reply arrived; it says nothing about whether the TCP
+            // Success means at least one identity reply arrived; it says nothing about whether the TCP
             // detail queries worked.
-            FieldBusStatus status = responses.Count > 0 ? FieldBusStatus.OK : FieldBusStatus.Unknown;
+            FieldBusStatus status = responses.Count > 0 ? FieldBusStatus.Success : FieldBusStatus.Unknown;
             return status;
         }
         /// <summary>

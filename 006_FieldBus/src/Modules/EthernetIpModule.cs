@@ -260,7 +260,7 @@ namespace FieldBus.Modules
                     SetConfigurationControl.GetDataBytesFromConfiguration(
                         newModuleDetails.IsDhcpEnabled == true
                             ? ConfigurationMethodEnum.Dhcp
-                            : ConfigurationMethodEnum.NonDhcp,
+                            : ConfigurationMethodEnum.StaticIp,
                         newEthernetIpModule.IsDnsEnabled)));
             }
 

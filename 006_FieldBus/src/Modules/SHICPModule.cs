@@ -142,7 +142,7 @@ public class SHICPModule : HICPModule
             case AuthChallengeResponse:
                 return FieldBusStatus.PasswordRequired;
             default:
-                return FieldBusStatus.NoValidResponseFromModule;
+                return FieldBusStatus.NoResponseFromModule;
         }
     }
 
@@ -193,7 +193,7 @@ public class SHICPModule : HICPModule
             case AuthChallengeResponse:
                 return FieldBusStatus.PasswordRequired;
             default:
-                return FieldBusStatus.NoValidResponseFromModule;
+                return FieldBusStatus.NoResponseFromModule;
         }
     }
 }
