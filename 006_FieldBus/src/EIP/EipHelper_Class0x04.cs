@@ -40,12 +40,12 @@ namespace FieldBus.EIP
             CIP_ClassAttributes CA = new CIP_ClassAttributes();
 
             List<EthernetMessage> messages = new List<EthernetMessage>();
-            messages.Add(new GetParamAttribute(0, 0, 2));
+            messages.Add(new GetAssemblyAttribute(0, 0, 2));
             byte[][] responsesData = this.SendDataTcp(IPAddress.Parse(eipModule.IpAddress), messages.ToArray());
             if (responsesData.Length == messages.Count)
             {
                 // Reads the value from the first two attribute bytes in the machine's byte order.
-                CA.Attr02_MaxInstance = BitConverter.ToUInt16(new GetParamAttributeResponse(responsesData[0]).AttributeData, 0);
+                CA.Attr02_MaxInstance = BitConverter.ToUInt16(new GetAssemblyAttributeResponse(responsesData[0]).AttributeData, 0);
                 DataOut = CA;
                 return true;
             }
