@@ -2,7 +2,6 @@ using System.Net.Sockets;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Messages;
 using BelsaBex.Communications.Messages.OptibusAscii;
-using BelsaBex.Communications.Messages.OptibusAscii.Generation_1.IndividualCommands;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2;
 
 namespace BelsaBex.Communications

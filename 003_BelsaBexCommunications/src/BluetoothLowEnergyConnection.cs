@@ -3,7 +3,6 @@ using BelsaBex.Communications.Discovery;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Messages;
-using BelsaBex.Communications.Messages.Interfaces;
 using BelsaBex.Communications.Messages.Modbus;
 using BelsaBex.Communications.Messages.OptibusAscii;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2;
@@ -14,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.OptistickSpecific.Enums;
 
 namespace BelsaBex.Communications
 {
@@ -105,7 +105,7 @@ namespace BelsaBex.Communications
             int svn = 0;
             try
             {
-                if (await SendAndReceiveAsync(new Gen2CmdE9OptistickSpecialCommandSend(Gen2CmdE9OptistickSpecialCommandType.GetSvnNumberAndOtherGoodies, null), CancellationToken.None).ConfigureAwait(false) is Gen2CmdE9OptistickSpecialCommandReceive gen2Response
+                if (await SendAndReceiveAsync(new Gen2CmdE9OptistickSpecialCommandSend((int)CmdE9SubCommands.VersionSvnSerialNumbers, null), CancellationToken.None).ConfigureAwait(false) is Gen2CmdE9OptistickSpecialCommandReceive gen2Response
                     && gen2Response.Data is Gen2CmdE902VersionSvnSerialNumbers svnResponse) svn = svnResponse.FirmwareSvn;
             }
             catch

@@ -150,7 +150,7 @@ namespace BelsaBex.Communications
         /// disconnectBle is passed on to ConnectionManager. It also controls whether this instance
         /// stops receiving Optistick status changes.
         /// </summary>
-        public Task Stop(bool disconnectBle)
+        public Task Stop(bool disconnectBle = false)
         {
             if (Connection == null)
                 return Task.CompletedTask;

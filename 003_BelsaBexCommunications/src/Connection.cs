@@ -10,7 +10,6 @@ using BelsaBex.Communications.Messages.Modbus.Commands;
 using BelsaBex.Communications.Messages.OptibusAscii;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1.Commands;
-using BelsaBex.Communications.Messages.OptibusAscii.Generation_1.Enums;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2;
 using BelsaBex.Communications.Messages.OptibusAscii.Interfaces;
 using BelsaBex.Communications.Messages.OptibusBinary;

@@ -1,6 +1,5 @@
 using BelsaBex.Communications.Messages.OptibusAscii;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2;
-using Newtonsoft.Json;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1;
 using BelsaBex.Communications.Exceptions;
 using System.Timers;
@@ -18,6 +17,11 @@ namespace BelsaBex.Communications
         Connected,
         DownloadingLogs,
         DisconnectedGracefully,
-        DisconnectedWithError
+        DisconnectedWithError,
+        /// <summary>
+        /// The stick is locked and must be unlocked before its data can be read.
+        /// </summary>
+        IsLocked,
+        Locked = IsLocked
     }
 }

@@ -1,4 +1,3 @@
-using BelsaBex.Communications.Comms.BluegigaApi;
 using BelsaBex.Communications.Discovery;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Helpers;
@@ -779,7 +778,7 @@ namespace BelsaBex.Communications.Comms
                         // Takes the two ASCII hex characters just before '>' as the stick status,
                         // so gt must be at least 2; "...3F>" sets OptistickSmartStatus to 0x3F.
                         byte[] statusArray = [_wholeMsg[gt - 2], _wholeMsg[gt - 1]];
-                        OptistickSmartStatus = OptibusUtilities.AsciiBytesToInt(statusArray, radix: 16);
+                        OptistickSmartStatus = OptibusUtilities.AsciiBytesToInt(statusArray, numberBase: 16);
                         IsOptistickSmartStatusValid = true;
                     }
                     // For a 10-byte buffer with '\r' at index 6, removes 3 bytes (10 - 6 - 1),

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using BelsaBex.Communications.Enums;
-using Newtonsoft.Json;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 

@@ -33,6 +33,8 @@ internal static class BigEndianBinaryReaderExtension
                 DataType.UInt8 => new ValueWithStatus(reader.ReadByte(), precision, dataType, status),
                 DataType.Int16 => new ValueWithStatus(reader.ReadInt16(), precision, dataType, status),
                 DataType.UInt16 => new ValueWithStatus(reader.ReadUInt16(), precision, dataType, status),
+                DataType.UnsignedIntegerBitMapped or DataType.UnsignedIntegerEnumerated or DataType.TimeOfDay or DataType.TimeOfYear
+                    => new ValueWithStatus(reader.ReadUInt16(), precision, dataType, status),
                 DataType.Int32 => new ValueWithStatus(reader.ReadInt32(), precision, dataType, status),
                 DataType.UInt32 => new ValueWithStatus(reader.ReadUInt32(), precision, dataType, status),
                 DataType.Int64 => new ValueWithStatus(reader.ReadInt64(), precision, dataType, status),

@@ -326,7 +326,7 @@ namespace BelsaBex.Communications.Helpers
 		{
 			if (OptibusUtilities.IsAscii(_buffer, _totalNumBytesRead))
 			{
-				throw new GenerationMisMatchException(Generation.Gen3, Generation.Gen2);
+				throw new GenerationMisMatchException(3, 2);
 			}
 
 			// An exception reply has bit 0x80 set in the function code and carries address, code,
@@ -342,7 +342,7 @@ namespace BelsaBex.Communications.Helpers
 			// other generation rather than as a corrupt frame.
 			if (expectedFunctionCode != functionCode)
             {
-				throw new GenerationMisMatchException(Generation.Gen3, Generation.Gen2);
+				throw new GenerationMisMatchException(3, 2);
 			}
 
 			return GetBytesToReadCountFromFunctionCode(expectedFunctionCode, _buffer);

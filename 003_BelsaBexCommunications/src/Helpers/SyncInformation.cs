@@ -66,6 +66,21 @@ namespace BelsaBex.Communications.Helpers
         internal static char Gen1StartChar => 'z';
 
         /// <summary>
+        /// The slots a self sync message can name.
+        /// </summary>
+        internal const int Slot0 = 0, Slot1 = 1, Slot2 = 2;
+
+        /// <summary>
+        /// The generations of a sync message.
+        /// </summary>
+        internal const int Gen1 = 1, Gen2 = 2;
+
+        /// <summary>
+        /// The end flag of a sync message as a byte.
+        /// </summary>
+        internal const byte CarriageReturnSendInHex = 0x0D;
+
+        /// <summary>
         /// Gets the gen2 start char.
         /// </summary>
         /// <value>The gen2 start char.</value>

@@ -1,4 +1,5 @@
 using BelsaBex.Communications.Enums;
+using BelsaBex.Communications.Parameters;
 
 namespace BelsaBex.Communications.Looper
 {

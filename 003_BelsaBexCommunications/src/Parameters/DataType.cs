@@ -20,5 +20,21 @@ public enum DataType : byte
     Float = 0x0B,
     Double = 0x0C,
     String = 0x0D,
-    ByteArray = 0x0E
+    ByteArray = 0x0E,
+    /// <summary>
+    /// A 16-bit unsigned value whose bits each have a meaning.
+    /// </summary>
+    UnsignedIntegerBitMapped = 0x0F,
+    /// <summary>
+    /// A 16-bit unsigned value that picks one of a list of meanings.
+    /// </summary>
+    UnsignedIntegerEnumerated = 0x10,
+    /// <summary>
+    /// A time of day held in a 16-bit unsigned value.
+    /// </summary>
+    TimeOfDay = 0x11,
+    /// <summary>
+    /// A day of the year held in a 16-bit unsigned value.
+    /// </summary>
+    TimeOfYear = 0x12
 }

@@ -9,5 +9,6 @@ public enum QueueState
     Starting,
     Running,
     Stopping,
-    Stopped
+    Stopped,
+    Cancelled
 }

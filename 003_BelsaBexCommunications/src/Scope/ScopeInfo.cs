@@ -240,7 +240,7 @@ namespace BelsaBex.Communications.Scope
                             Units = units,
                             IsSigned = (dataSigned & 0x01) > 0,
                             Parameter = new IdlParameterObject((byte)(parameter / 100),
-                            (byte)(parameter % 100), 0)
+                            (byte)(parameter % 100), (byte)0)
                         });
                 }
             }

@@ -14,5 +14,14 @@ namespace BelsaBex.Communications.Utils
             // nibble is 4; e.g. 0x12FF is true, 0x14FF is false.
             return ((driveCode & 0xF0FF) == 0x10FF) && ((driveCode & 0x0F00) != 0x400);
         }
+
+        /// <summary>
+        /// Determines if a drive is a Valrira by drive code: 0x14FF, the code of the coolvert
+        /// family that IsDriveCoolvert leaves out.
+        /// </summary>
+        public static bool IsDriveValrira(ushort driveCode)
+        {
+            return driveCode == 0x14FF;
+        }
     }
 }

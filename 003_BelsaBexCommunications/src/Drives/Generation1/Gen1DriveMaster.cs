@@ -7,8 +7,6 @@ using BelsaBex.Communications.Messages.OptibusAscii;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1.Commands;
 using BelsaBex.Communications.Messages.OptibusAscii.Interfaces;
-using BelsaBex.Communications.Messages.OptibusAscii.Parameter;
-using BelsaBex.Communications.Messages.OptibusAscii.Parameter.Interfaces;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Communications.Utils;
 using System.Threading;

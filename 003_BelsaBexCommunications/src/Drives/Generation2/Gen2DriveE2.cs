@@ -6,7 +6,6 @@ using BelsaBex.Communications.Firmware;
 using BelsaBex.Communications.Firmware.Generation_2;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.EDriveSpecific;
-using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.Parameters;
 using BelsaBex.Communications.PLC;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Communications.Scope;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BelsaBex.Communications.Discovery;
-using BelsaBex.Communications.Drives.Generation2.Programming;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Firmware.Generation_2;
@@ -23,7 +22,6 @@ using BelsaBex.Communications.DataContainers.StatusData;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.PDriveSpecific;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.PDriveSpecific.DataClasses;
 using BelsaBex.Communications.Parameters;
-using BelsaBex.Communications.Scope.ScopeData;
 
 namespace BelsaBex.Communications.Drives.Generation2 {
 	internal abstract class Gen2DriveMaster : OptibusDevice, IAsciiDriveMaster {
@@ -46,7 +44,6 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 		private protected abstract int ParameterValueArrayLength { get; }
 		private protected abstract int BulkTransferOffsetForGroup0Visibility { get; }
 		private protected abstract int Group0VisibilityCount { get; }
-		public abstract Task<Gen2DrivesFullParameterSet> ReadDrivesFullParameters(int driveAddress, IProgress<ProgressModel> progress, CancellationToken token);
 		public abstract Task WriteParameterList(int driveAddress, ParameterListWriteValue[] valuesToWrite, IProgress<ProgressModel> progress, CancellationToken token);
 		public abstract Task ClearUserDefaults(int driveAddress, CancellationToken token);
 		public abstract Task SaveUserDefaults(int driveAddress, CancellationToken token);
@@ -263,7 +260,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 
 		public async Task<int[]> ReadParameterInBulk(int driveAddress, int index, CancellationToken token) {
 			// Bulk block reads exist only for E3 and P2 drives. Any other type throws.
-			var cmd = this switch {
+			OptibusMessageGen2Send cmd = this switch {
 				Gen2DriveE3 _ => ObusGen2Factory.Cmd17ParameterSetReadESend(driveAddress, index),
 				Gen2DriveP2 _ => ObusGen2Factory.Cmd27ParameterSetReadPSend(driveAddress, index),
 				_ => throw new NotSupportedException()
@@ -420,7 +417,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 				// must line up with the bus block numbers from ParameterSetOptibusStartIndex to
 				// ParameterSetOptibusEndIndex.
 				for(var i = ParameterSetOptibusStartIndex; i <= ParameterSetOptibusEndIndex; i++) {
-					var cmd = this switch {
+					OptibusMessageGen2Send cmd = this switch {
 						Gen2DriveE3 _ => ObusGen2Factory.Cmd18ParameterSetWriteESend(driveAddress, i, parameterValuesToWrite[i]),
 						Gen2DriveP2 _ => ObusGen2Factory.Cmd28ParameterSetWritePSend(driveAddress, i, parameterValuesToWrite[i]),
 						_ => throw new NotSupportedException("E2 drive does not support this function")
@@ -543,7 +540,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 		}
 
 		private async Task<string> ReadNamePart(int driveAddress, int parameter, CancellationToken token) {
-			var cmd = this switch {
+			OptibusMessageGen2Send cmd = this switch {
 				Gen2DriveP2 => ObusGen2Factory.Cmd27ParameterSetReadPSend(driveAddress, parameter),
 				Gen2DriveE3 => ObusGen2Factory.Cmd17ParameterSetReadESend(driveAddress, parameter),
 				_ => throw new NotSupportedException("Name read not supported on this device")
@@ -601,7 +598,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 		}
 		private async Task DriveControl(int driveAddress, int command, CancellationToken token) {
 			AddressInRangeTest(driveAddress);
-			var cmd = command switch {
+			OptibusMessageGen2Send cmd = command switch {
 				1 => ObusGen2Factory.Cmd01StartDriveSend(driveAddress),
 				2 => ObusGen2Factory.Cmd02StopDriveSend(driveAddress),
 				3 => ObusGen2Factory.Cmd03ResetDriveSend(driveAddress),
@@ -675,7 +672,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 		public virtual async Task<ScopeSettings> ReadScopeSettings(int driveAddress, CancellationToken token) {
 			AddressInRangeTest(driveAddress);
 			// Channel 255 requests the scope description and status, not channel data.
-			var cmd = ObusGen2Factory.Cmd2DScopeDataTransferPSend(driveAddress, channelNumber: 255, new Gen2Cmd2DMessageDataDescription());
+			var cmd = ObusGen2Factory.Cmd2DScopeDataTransferPSend(driveAddress, subCommand: 255, new Gen2Cmd2DMessageDataDescription());
 			var response = (await SendOptibusMessage<Gen2Cmd2DScopeDataTransferReceive>(cmd, token).ConfigureAwait(false))
 			   .Data as Gen2Cmd2DMessageDataDescription;
 			if(response != null) {
@@ -806,7 +803,7 @@ namespace BelsaBex.Communications.Drives.Generation2 {
 			};
 			// Channel 0 carries the scope control settings. Its reply is the status with the
 			// current channel values.
-			var cmd = ObusGen2Factory.Cmd2DScopeDataTransferPSend(driveAddress, channelNumber: 0, data);
+			var cmd = ObusGen2Factory.Cmd2DScopeDataTransferPSend(driveAddress, subCommand: 0, data);
 			var response = (await SendOptibusMessage<Gen2Cmd2DScopeDataTransferReceive>(cmd, token).ConfigureAwait(false))
 			   .Data as Gen2Cmd2DScopeStatus;
 			if(response != null) {

@@ -449,7 +449,7 @@ internal class Gen2DriveP2 : Gen2DriveMaster
         string descriptionString;
         // The description is split across the upper and lower halves and joined in that order.
         // Both halves use the same decoding.
-        if (parameterInfo.Encoding == Gen2DriveMaster.LanguageEncoding.Language)
+        if (parameterInfo.Encoding == Gen2PlcParameterInfo.StringEncoding.Ascii)
         {
             descriptionString = OptibusUtilities.AsciiBytesToString(upper.UpperDescription,
                 parameterInfo.LanguageIndex) + OptibusUtilities.AsciiBytesToString(

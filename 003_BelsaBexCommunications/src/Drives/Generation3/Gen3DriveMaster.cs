@@ -12,7 +12,6 @@ using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Firmware;
 using BelsaBex.Communications.Firmware.Generation_2;
-using BelsaBex.Communications.Interfaces;
 using BelsaBex.Communications.Messages.OptibusBinary;
 using BelsaBex.Communications.Messages.OptibusBinary.Payloads.Commands;
 using BelsaBex.Communications.Messages.OptibusBinary.Payloads.Commands.DataClasses;
@@ -20,6 +19,7 @@ using BelsaBex.Communications.Parameters;
 using BelsaBex.Communications.Utils;
 using BelsaBex.Communications.Looper;
 using BelsaBex.Communications.Extensions;
+using BelsaBex.Communications.Messages.OptibusBinary.Payloads;
 
 namespace BelsaBex.Communications.Drives.Generation3
 {
@@ -1023,7 +1023,7 @@ namespace BelsaBex.Communications.Drives.Generation3
             return fileStatus;
         }
 
-        public async Task<FileStatus> ReadFile(DeviceAddress address, string sourceFilePath, BinaryWriter fileDataStream, IProgress<ProgressModel>? progress, CancellationToken token)
+        public async Task<FileStatus> ReadFile(DeviceAddress address, string sourceFilePath, BinaryWriter fileDataStream, IProgress<ProgressModel>? progress = null, CancellationToken token = default)
         {
             ProgressModel progressModel = new ProgressModel();
             
@@ -1108,7 +1108,7 @@ namespace BelsaBex.Communications.Drives.Generation3
             return fileStatus;
         }
 
-        public async Task<FileStatus> WriteFileAsync(DeviceAddress address, string destinationFilePath, IEnumerable<byte> data, IProgress<ProgressModel>? progress, CancellationToken token, ProgressModel? combinedProgress = null, bool usePercentage = false)
+        public async Task<FileStatus> WriteFileAsync(DeviceAddress address, string destinationFilePath, IEnumerable<byte> data, IProgress<ProgressModel>? progress = null, CancellationToken token = default, ProgressModel? combinedProgress = null, bool usePercentage = false)
         {
 
             var file = data.ToArray();

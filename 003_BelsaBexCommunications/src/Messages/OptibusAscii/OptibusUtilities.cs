@@ -46,7 +46,7 @@ internal static class OptibusUtilities
     return Encoding.ASCII.GetBytes(asciiString);
   }
 
-  public static string UnicodeBytesToString(IEnumerable<byte> bytes)
+  public static string UnicodeBytesToString(this IEnumerable<byte> bytes)
   {
     var realBytes = bytes.ToArray();
     var result = new StringBuilder();
@@ -212,7 +212,7 @@ internal static class OptibusUtilities
         380, 191  // ż
   };
 
-  static public int[] StringToIntArray(string stringValue, int intArrayLength)
+  static public int[] StringToIntArray(this string stringValue, int intArrayLength)
   {
     var result = new List<int>();
     if (!string.IsNullOrEmpty(stringValue)) 
@@ -239,7 +239,7 @@ internal static class OptibusUtilities
     return result.ToArray();
   }
 
-  public static string IntArrayToString(IEnumerable<int> intValues)
+  public static string IntArrayToString(this IEnumerable<int> intValues)
   {
     var intArray = intValues as int[] ?? intValues.ToArray();
     var result = new StringBuilder();

@@ -65,48 +65,43 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd00Ping(DeviceAddress address, 
                                            ref byte txId, 
                                            ushort maxResponseSize, 
-                                           MetaDataSend[] metaData, 
                                            byte[] data = null)
         {
             // Each builder passes txId by ref so the message takes the current id and the caller's
             // counter moves on by one.
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd00PingSend(data));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd00PingSend(data));
         }
 
         public OptibusBinarySend Cmd01IdentityInfo(DeviceAddress address, 
                                                    ref byte txId, 
                                                    ushort maxResponseSize, 
-                                                   MetaDataSend[] metaData, 
-                                                   IdentityAttributes attribute)
+                                                   IdentityAttributes identity)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd01IdentitySend(attribute));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd01IdentitySend(identity));
         }
 
         public OptibusBinarySend Cmd02ProtocolInfoIsCmdSupported(DeviceAddress address, 
                                                                 ref byte txId, 
                                                                 ushort maxResponseSize, 
-                                                                MetaDataSend[] metaData, 
                                                                 byte commandId)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd02ProtocolInfoSend(commandId));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd02ProtocolInfoSend(commandId));
         }
 
         public OptibusBinarySend Cmd02ProtocolInfoPortInfo(DeviceAddress address, 
                                                            ref byte txId, 
-                                                           ushort maxResponseSize, 
-                                                           MetaDataSend[] metaData)
+                                                           ushort maxResponseSize)
         {
             // Port info is requested through the PortInfoType overload using that enum's default
             // value; the command-id overload above asks whether one command is supported.
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd02ProtocolInfoSend(default(PortInfoType)));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd02ProtocolInfoSend(default(PortInfoType)));
         }
 
         public OptibusBinarySend Cmd03Wink(DeviceAddress address, 
                                            ref byte txId, 
-                                           ushort maxResponseSize, 
-                                           MetaDataSend[] metaData)
+                                           ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd03WinkSend());
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd03WinkSend());
         }
 
         /// <summary>
@@ -116,38 +111,34 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd10ReadObjectRaw(DeviceAddress address, 
                                                     ref byte txId, 
                                                     ushort maxResponseSize, 
-                                                    MetaDataSend[] metaData, 
                                                     params ObjectIdentifier[] objects)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd10ReadObjectRawSend(objects));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd10ReadObjectRawSend(objects));
         }
 
         public OptibusBinarySend Cmd11ReadObjectExtended(DeviceAddress address, 
                                                          ref byte txId, 
                                                          ushort maxResponseSize, 
-                                                         MetaDataSend[] metaData, 
-                                                         params ObjectIdentifier[] objects)
+                                                         params ObjectIdentifier[] objectIdentifier)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd11ReadObjectExtendedSend(objects));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd11ReadObjectExtendedSend(objectIdentifier));
         }
 
         public OptibusBinarySend Cmd12WriteObject(DeviceAddress address, 
                                                   ref byte txId, 
                                                   ushort maxResponseSize, 
-                                                  MetaDataSend[] metaData, 
-                                                  params ObjectIdWithValue[] objects)
+                                                  params ObjectIdWithValue[] parameters)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd12WriteObjectSend(objects));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd12WriteObjectSend(parameters));
         }
 
         public OptibusBinarySend Cmd13ReadObjectInfo(DeviceAddress address, 
                                                      ref byte txId, 
                                                      ushort maxResponseSize,  
-                                                     MetaDataSend[] metaData, 
                                                      RequestedItem item, 
                                                      params ObjectIdentifier[] objects)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd13ObjectInfoSend(item, objects));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd13ObjectInfoSend(item, objects));
         }
 
         /// <summary>
@@ -156,22 +147,20 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd14TraverseObjects(DeviceAddress address, 
                                                       ref byte txId, 
                                                       ushort maxResponseSize, 
-                                                      MetaDataSend[] metaData, 
-                                                      ObjectIdentifier objectId,
+                                                      ObjectIdentifier objectIdentifier,
                                                       TraverseMode mode = TraverseMode.NextParameter,
-                                                      TraverseOption option = TraverseOption.Continue)
+                                                      TraverseOption OperationStatus = TraverseOption.Continue)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd14TraverseObjectsSend(objectId, mode, option));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd14TraverseObjectsSend(objectIdentifier, mode, OperationStatus));
         }
 
         public OptibusBinarySend Cmd20FileOpen(DeviceAddress address, 
                                                ref byte txId, 
                                                ushort maxResponseSize,  
-                                               MetaDataSend[] metaData, 
-                                               string filePath, 
-                                               FileOperation mode)
+                                               string openFilePath, 
+                                               FileOperation operation)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd20FileOpenSend(filePath, mode));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd20FileOpenSend(openFilePath, operation));
         }
 
         /// <summary>
@@ -180,11 +169,10 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd21FileClose(DeviceAddress address, 
                                                 ref byte txId, 
                                                 ushort maxResponseSize, 
-                                                MetaDataSend[] metaData, 
                                                 ushort handle,
                                                 uint crc)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd21FileCloseSend(handle, crc));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd21FileCloseSend(handle, crc));
         }
 
         /// <summary>
@@ -194,39 +182,35 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd22FileRead(DeviceAddress address, 
                                                ref byte txId, 
                                                ushort maxResponseSize, 
-                                               MetaDataSend[] metaData, 
                                                ushort handle,
-                                               ushort numOfBytesToRead)
+                                               ushort numberOfBytesToRead)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd22FileReadSend(handle, numOfBytesToRead));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd22FileReadSend(handle, numberOfBytesToRead));
         }
 
         public OptibusBinarySend Cmd23FileWrite(DeviceAddress address, 
                                                 ref byte txId, 
                                                 ushort maxResponseSize, 
-                                                MetaDataSend[] metaData, 
                                                 ushort handle,
-                                                byte[] dataBytes)
+                                                byte[] fileData)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd23FileWriteSend( handle, dataBytes));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd23FileWriteSend( handle, fileData));
         }
 
         public OptibusBinarySend Cmd26FileDelete(DeviceAddress address, 
                                                  ref byte txId, 
                                                  ushort maxResponseSize,  
-                                                 MetaDataSend[] metaData, 
-                                                 string path)
+                                                 string filePath)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd26FileDeleteSend(path));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd26FileDeleteSend(filePath));
         }
 
         public OptibusBinarySend Cmd30Reset(DeviceAddress address, 
                                             ref byte txId, 
                                             ushort maxResponseSize, 
-                                            MetaDataSend[] metaData, 
-                                            ResetRequest request)
+                                            ResetRequest request = ResetRequest.Normal)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd30ResetSend(request));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd30ResetSend(request));
         }
 
         /// <summary>
@@ -236,120 +220,106 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         public OptibusBinarySend Cmd31ActionDefault(DeviceAddress address, 
                                                     ref byte txId, 
                                                     ushort maxResponseSize, 
-                                                    MetaDataSend[] metaData, 
                                                     int parameterSet)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.Default(parameterSet));
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.Default(parameterSet));
         }
 
         public OptibusBinarySend Cmd31ActionFactoryDefault(DeviceAddress address, 
                                                           ref byte txId, 
-                                                          ushort maxResponseSize, 
-                                                          MetaDataSend[] metaData)
+                                                          ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.FactoryDefault());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.FactoryDefault());
         }
 
         public OptibusBinarySend Cmd31ActionUserDefault(DeviceAddress address, 
                                                         ref byte txId, 
                                                         ushort maxResponseSize, 
-                                                        MetaDataSend[] metaData, 
                                                         bool includeFieldbusSettings)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.UserDefault(includeFieldbusSettings));
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.UserDefault(includeFieldbusSettings));
         }
 
         public OptibusBinarySend Cmd31ActionSave(DeviceAddress address, 
                                                  ref byte txId, 
                                                  ushort maxResponseSize, 
-                                                 MetaDataSend[] metaData, 
                                                  int parameterSet)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.Save(parameterSet));
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.Save(parameterSet));
         }
 
         public OptibusBinarySend Cmd31ActionSaveUserDefault(DeviceAddress address, 
                                                             ref byte txId, 
-                                                            ushort maxResponseSize, 
-                                                            MetaDataSend[] metaData)
+                                                            ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.SaveUserDefault());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.SaveUserDefault());
         }
 
         public OptibusBinarySend Cmd31ActionSaveCurrentParameters(DeviceAddress address, 
                                                                   ref byte txId, 
-                                                                  ushort maxResponseSize, 
-                                                                  MetaDataSend[] metaData)
+                                                                  ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.SaveCurrentParameters());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.SaveCurrentParameters());
         }
 
         public OptibusBinarySend Cmd31ActionClear(DeviceAddress address, 
                                                   ref byte txId, 
                                                   ushort maxResponseSize, 
-                                                  MetaDataSend[] metaData, 
                                                   int parameterSet)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.Clear(parameterSet));
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.Clear(parameterSet));
         }
 
         public OptibusBinarySend Cmd31ActionClearUserDefault(DeviceAddress address, 
                                                              ref byte txId, 
-                                                             ushort maxResponseSize, 
-                                                             MetaDataSend[] metaData)
+                                                             ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.ClearUserDefault());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.ClearUserDefault());
         }
 
         public OptibusBinarySend Cmd31ActionResetStatistics(DeviceAddress address, 
                                                             ref byte txId, 
-                                                            ushort maxResponseSize, 
-                                                            MetaDataSend[] metaData)
+                                                            ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.ResetStatistics());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.ResetStatistics());
         }
 
         public OptibusBinarySend Cmd31ActionProgram(DeviceAddress address, 
                                                     ref byte txId, 
                                                     ushort maxResponseSize, 
-                                                    MetaDataSend[] metaData, 
                                                     int device)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.Program(device));
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.Program(device));
         }
 
         public OptibusBinarySend Cmd31ActionProgramDevice(DeviceAddress address, 
                                                           ref byte txId, 
-                                                          ushort maxResponseSize, 
-                                                          MetaDataSend[] metaData)
+                                                          ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.ProgramDevice());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.ProgramDevice());
         }
 
         public OptibusBinarySend Cmd31ActionProgramPowerstage(DeviceAddress address, 
                                                               ref byte txId, 
-                                                              ushort maxResponseSize, 
-                                                              MetaDataSend[] metaData)
+                                                              ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.ProgramPowerstage());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.ProgramPowerstage());
         }
 
         public OptibusBinarySend Cmd31ActionProgramBootLoader(DeviceAddress address, 
                                                               ref byte txId, 
-                                                              ushort maxResponseSize, 
-                                                              MetaDataSend[] metaData)
+                                                              ushort maxResponseSize)
         {
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, Cmd31ActionSend.ProgramBootLoader());
+            return CreateMessage(address, ref txId, maxResponseSize, null, Cmd31ActionSend.ProgramBootLoader());
         }
         public OptibusBinarySend Cmd32StatusRequest(DeviceAddress address, 
                                                     ref byte txId, 
                                                     ushort maxResponseSize, 
-                                                    MetaDataSend[] metaData, 
-                                                    StatusRequest request)
+                                                    StatusRequest statuses)
         {
             // The status payload takes an array, but this builder always sends exactly one
             // request.
-            return CreateMessage(address, ref txId, maxResponseSize, metaData, new Cmd32StatusSend(new[] { request }));
+            return CreateMessage(address, ref txId, maxResponseSize, null, new Cmd32StatusSend(new[] { statuses }));
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
         /// callers can subtract it from a size limit.
         /// </summary>
         public static int GetOverHeadSizeWithoutPayload(DeviceAddress address, 
-                                                        MetaDataSend[] datas)
+                                                        MetaDataSend[] datas = null)
         {
             IMetaData[] metaDatas;
             if (datas is IMetaData[] baseData)

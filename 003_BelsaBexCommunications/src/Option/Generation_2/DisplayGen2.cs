@@ -207,13 +207,13 @@ public class DisplayGen2 : Option
             case Gen2DisplayType.OptiPort2:
                 return deviceId == (int)DeviceId.OptiPort2 || deviceId == (int)DeviceId.BridadorOptiPort;
             case Gen2DisplayType.OptiPadOled:
-                return deviceId == (int)DeviceId.OptiPadOled;
+                return deviceId == (int)DeviceId.OledOptiPad;
             case Gen2DisplayType.OptiPadTft:
                 return deviceId == (int)DeviceId.TftOptiPad || deviceId == (int)DeviceId.BridadorTftOptiPad;
             case Gen2DisplayType.DriveOled:
-                return deviceId == (int)DeviceId.OptiDriveOled;
+                return deviceId == (int)DeviceId.OledDisplay;
             case Gen2DisplayType.DriveTft:
-                return deviceId == (int)DeviceId.TftOptiDrive;
+                return deviceId == (int)DeviceId.TftDisplay;
             default:
                 return false;
         }
@@ -224,15 +224,15 @@ public class DisplayGen2 : Option
         switch (displayType)
         {
             case Gen2DisplayType.OptiPort2:
-                return processorId == (byte)Gen2ProcessorType.Optiport;
+                return processorId == (byte)Gen2ProcessorType.OptiPort;
             case Gen2DisplayType.OptiPadOled:
-                return processorId == (byte)Gen2ProcessorType.OptiPad1;
+                return processorId == (byte)Gen2ProcessorType.Oled;
             case Gen2DisplayType.DriveOled:
-                return processorId == (byte)Gen2ProcessorType.OptiPad1;
+                return processorId == (byte)Gen2ProcessorType.Oled;
             case Gen2DisplayType.DriveTft:
-                return processorId == (byte)Gen2ProcessorType.OptiPad2;
+                return processorId == (byte)Gen2ProcessorType.Tft;
             case Gen2DisplayType.OptiPadTft:
-                return processorId == (byte)Gen2ProcessorType.OptiPad2;
+                return processorId == (byte)Gen2ProcessorType.Tft;
             default:
                 return false;
         }

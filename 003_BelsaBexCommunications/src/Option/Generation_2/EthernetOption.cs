@@ -1,7 +1,6 @@
 using BelsaBex.Communications.Discovery;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
-using BelsaBex.Communications.FileUtilities;
 using BelsaBex.Communications.Firmware;
 using BelsaBex.Communications.Helpers;
 using BelsaBex.Communications.Helpers.Generation_2;
@@ -70,8 +69,6 @@ public class EthernetOption : Option
         {
             throw new ProgrammingException(ProgrammingStatus.FileAndDeviceDoNotMatch);
         }
-
-        System.Diagnostics.Debugger.Break();
 
         var ethernetDevice = new CommsConnection(new ConnectionSettings
         {
@@ -181,7 +178,7 @@ public class EthernetOption : Option
             BluetoothLed3 = (byte)Gen2CmdE9SpecialFeaturesCommandLedAndButtonControlBluetoothLed3.NoEffect
         };
 
-        var message = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.SpecialFeatures, ledAndButtonDataClass);
+        var message = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.LedAndButtonControl, ledAndButtonDataClass);
         // This call ignores cancellation.
         return SendOptibusMessage<Gen2CmdE9OptistickSpecialCommandReceive>(message, CancellationToken.None);
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BelsaBex.Communications.Discovery;
-using BelsaBex.Communications.DriveFlashData.Generation2;
 using BelsaBex.Communications.Drives.Generation2;
 using BelsaBex.Communications.DataContainers;
 using BelsaBex.Communications.Enums;

@@ -48,7 +48,7 @@ public class GenericEthernetOption : Option
         var status = await _gen3Master.ReadFile(address, "/enet/processDataCfg.bin", fileStream,null,token);
         // A missing config file (PathNotFound) is accepted and parses as an empty collection, so
         // no streaming starts.
-        if (status is not (FileStatus.Ok or FileStatus.PathNotFound))
+        if (status is not (FileStatus.Ok or FileStatus.DoesNotExist))
             throw new FileReadException(status, "Failed to process data config");
 
         // The writer left the position at the end, so the stream is rewound before it is parsed.

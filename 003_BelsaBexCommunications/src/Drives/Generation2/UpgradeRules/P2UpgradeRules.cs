@@ -349,7 +349,7 @@ namespace BelsaBex.Communications.Drives.Generation2.UpgradeRules
 
         private bool DriveAndFileTypeMatched(DriveUpdateMode updateMode, int driveTypeIndex, int fileSubType, int fileDeviceId = -1, int fileProcessorId = -1, bool isIo = false)
         {
-            bool IsCompact2() => fileDeviceId == (int)DeviceId.Compact2P2Control && fileProcessorId == (int)Gen2ProcessorType.PrimaryOrSingleCore;
+            bool IsCompact2() => fileDeviceId == (int)DeviceId.Compact2P2Control && fileProcessorId == (int)Gen2ProcessorType.P2Io;
 
             // A drive already carrying the generic conversion code accepts any file type.
             if (GenericConversionCode == (driveTypeIndex & ConversionCodeMask))

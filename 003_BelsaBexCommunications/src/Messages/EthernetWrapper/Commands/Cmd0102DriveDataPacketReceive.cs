@@ -44,8 +44,8 @@ internal sealed class Cmd0102DriveDataPacketReceive : OptibusEthernetReceive
             if (payloadLength <= 0)
                 continue;
 
-            var messageBytes = Reader.ReadBytes(payloadLength);
-            var dataPacket = new DriveDataPacket(messageBytes, sequenceNumber);
+            var packetBytes = Reader.ReadBytes(payloadLength);
+            var dataPacket = new DriveDataPacket(packetBytes, sequenceNumber);
             dataPackets.Add(dataPacket);
         } while (Reader.PeekChar() != -1);
 

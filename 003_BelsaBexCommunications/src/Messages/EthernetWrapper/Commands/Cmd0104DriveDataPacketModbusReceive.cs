@@ -30,7 +30,7 @@ internal class Cmd0104DriveDataPacketModbusReceive : OptibusEthernetReceive
         var payloadLength = GetPayloadLength();
         if (payloadLength <= 0 || PayLoad.Count < Reader.Position + payloadLength)
             return;
-        var messageBytes = Reader.ReadBytes(payloadLength);
-        PacketData = new DriveDataPacket(messageBytes, sequenceNumber);
+        var packetBytes = Reader.ReadBytes(payloadLength);
+        PacketData = new DriveDataPacket(packetBytes, sequenceNumber);
     }
 }

@@ -12,6 +12,8 @@ internal enum BluetoothLowEnergyChipStatus : byte
     Ok = 0x03,
     /// <summary>Ok from the A1 version of the BLE chip programmer.</summary>
     SuccessOld = 0x04,
+    /// <summary>The programmer has written the new firmware to the BLE chip.</summary>
+    UpdateComplete = 0x05,
     /// <summary>Ok from the A4 version of the BLE chip programmer.</summary>
     Success = 0xFF,
     Unknown = 0xFE,

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BelsaBex.Communications.Interfaces.Messages;
 using BelsaBex.Communications.Messages.OptibusAscii.Generation_1.Commands;
 using BelsaBex.Communications.Messages.OptibusAscii.Interfaces;
 

@@ -7,5 +7,10 @@ internal class Id00TerminatorReceive : MetaDataReceive
   /// </summary>
   public static new int ExpectedDataLength => 0;
 
+  /// <summary>
+  /// The metadata id of a terminator.
+  /// </summary>
+  public static new byte Id => (byte)MetaDataId.Terminator;
+
   public Id00TerminatorReceive(byte[] metaDataBytes) : base(metaDataBytes) {}
 }

@@ -22,7 +22,7 @@ namespace BelsaBex.Communications.Messages.OptibusBinary.Payloads.Commands
             Status = Reader.ReadEnumByte<FileStatus>();
 
             // Can have Operation_Ok or EndOfFile status, but still contain data
-            if (Status <= FileStatus.EndOfFile) 
+            if (Status <= FileStatus.OkEof) 
             {
                 var dataLength = Reader.ReadUInt16();
                 Data = Reader.ReadBytes(dataLength);

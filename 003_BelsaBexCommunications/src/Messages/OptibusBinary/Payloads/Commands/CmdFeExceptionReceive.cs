@@ -1,6 +1,5 @@
 using System;
 using BelsaBex.Communications.Enums;
-using BelsaBex.Communications.Messages.OptibusAscii.Parameters;
 using BelsaBex.Communications.Messages.OptibusBinary;
 using BelsaBex.Communications.Messages.OptibusBinary.Payloads.Commands;
 

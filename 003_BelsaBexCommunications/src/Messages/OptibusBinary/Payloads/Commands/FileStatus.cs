@@ -27,4 +27,8 @@ public enum FileStatus : byte
     DirectoryNotEmpty = 0x13,
     AlreadyExists = 0x14,
     Busy = 0x15,
+    /// <summary>
+    /// Successful; the file did not exist and was created.
+    /// </summary>
+    Created = 0x16,
 }

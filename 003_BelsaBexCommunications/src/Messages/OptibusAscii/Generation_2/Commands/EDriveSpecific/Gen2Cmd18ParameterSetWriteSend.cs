@@ -1,4 +1,3 @@
-using BelsaBex.Communications.Interfaces.Messages;
 using System;
 
 namespace BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.EDriveSpecific;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelsaBex.Communications.Exceptions;
-using BelsaBex.Communications.Interfaces.Messages;
 using BelsaBex.Communications.Messages.OptibusAscii.Interfaces;
 
 namespace BelsaBex.Communications.Messages.OptibusAscii.Generation_2.Commands.EDriveSpecific;

@@ -1,0 +1,51 @@
+namespace BelsaBex.Communications.Enums
+{
+    /// <summary>
+    /// Seven-segment patterns of the drive display: bit 0 top, 1 top right, 2 bottom right, 3 bottom, 4 bottom left, 5 top left, 6 middle, 7 decimal point.
+    /// </summary>
+    public enum DisplayCharacterEncoding : byte
+    {
+        Blank = 0x00,
+        Zero = 0x3F,
+        One = 0x06,
+        Two = 0x5B,
+        Three = 0x4F,
+        Four = 0x66,
+        Five = 0x6D,
+        Six = 0x7D,
+        Seven = 0x07,
+        Eight = 0x7F,
+        Nine = 0x6F,
+        A = 0x77,
+        b = 0x7C,
+        C = 0x39,
+        c = 0x58,
+        d = 0x5E,
+        E = 0x79,
+        F = 0x71,
+        G = 0x3D,
+        H = 0x76,
+        h = 0x74,
+        j = 0x0E,
+        L = 0x38,
+        l = 0x30,
+        N = 0x37,
+        n = 0x54,
+        o = 0x5C,
+        P = 0x73,
+        q = 0x67,
+        r = 0x50,
+        t = 0x78,
+        U = 0x3E,
+        u = 0x1C,
+        y = 0x6E,
+        Decimal = 0x80,
+        Middle = 0x40,
+        Quote = 0x22,
+        TopLeft = 0x20,
+        CloseBracket = 0x0F,
+        Equal = 0x48,
+        Bottom = 0x08,
+        BottomRight = 0x04,
+    }
+}

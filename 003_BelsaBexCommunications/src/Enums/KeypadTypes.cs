@@ -1,0 +1,10 @@
+namespace BelsaBex.Communications.Enums
+{
+    /// <summary>
+    /// Keypad type byte of a drive's model information.
+    /// </summary>
+    public enum KeypadTypes : byte
+    {
+        None = 0,
+    }
+}

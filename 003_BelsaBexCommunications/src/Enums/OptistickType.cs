@@ -1,0 +1,11 @@
+namespace BelsaBex.Communications.Enums
+{
+    /// <summary>
+    /// Optistick kinds.
+    /// </summary>
+    public enum OptistickType
+    {
+        OptistickClassic,
+        OptistickSmart,
+    }
+}

@@ -1,0 +1,11 @@
+namespace BelsaBex.Communications
+{
+    /// <summary>
+    /// Units of a legacy speed value.
+    /// </summary>
+    public enum SpeedUnit
+    {
+        Rpm,
+        Hz,
+    }
+}
