@@ -40,9 +40,6 @@ using SciChart.Charting.Visuals;
 using IxviVelStudio2.Dock;
 using System.IO.Pipes;
 using BelsaBex.Ots.Model;
-using IxviVelStudio2.Project.DataObjects;
-using IxviVelStudio2.ViewModels.Pages.Scope;
-using IxviVelStudio2.ViewModels.Pages.ParameterTableCompare;
 using BelsaBex.Ots.Services.HelperClasses;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -54,10 +51,8 @@ using System.Runtime.CompilerServices;
 using BelsaBex.Ots.Parameters.Extensions;
 using BelsaBex.Communications.FTDI;
 using BelsaBex.Ots.Services.IWM.Editors;
-using IxviVelStudio2.ViewModels.Pages.Infoview;
 using Serilog.Extensions.Logging;
 using Serilog.Events;
-using IxviVelStudio2.ViewModels.Pages.PropertyManager;
 
 namespace IxviVelStudio2;
 

@@ -13,7 +13,6 @@ using IxviVelStudio2.Dock;
 using IxviVelStudio2.Resources;
 using IxviVelStudio2.Resources.Branding;
 using IxviVelStudio2.Resources.Strings;
-using IxviVelStudio2.Support;
 using IxviVelStudio2.ViewModels;
 using IxviVelStudio2.Windows;
 using System;

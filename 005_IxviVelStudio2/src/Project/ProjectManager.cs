@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 using BelsaBex.Ots.Devices;
+using BelsaBex.UserFiles.OTP;
+using IxviVelStudio2.Resources.Branding;
 using BelsaBex.Ots.Services;
 using IxviVelStudio2.Resources;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -94,6 +97,49 @@ namespace IxviVelStudio2.Project
             UpdateActiveProjectLanguage();
             OnPropertyChanged(nameof(ActiveProject));
             ProjectOpened?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Opens an empty project that takes its name and creation date from the project file.
+        /// </summary>
+        public void OpenProject(string filename)
+        {
+            ProjectFile file;
+            using (var stream = File.OpenRead(filename))
+            {
+                file = (ProjectFile)new XmlSerializer(typeof(ProjectFile)).Deserialize(stream)!;
+            }
+            CreateEmptyProject();
+            ActiveProject!.Path = filename;
+            ActiveProject.FileName = Path.GetFileName(filename);
+            ActiveProject.CreationDateTime = file.CreationDateTime;
+        }
+
+        public bool Save(string filePath)
+        {
+            if (ActiveProject == null)
+            {
+                return false;
+            }
+            var file = new ProjectFile
+            {
+                CreationDateTime = ActiveProject.CreationDateTime,
+                LastSavedDateTime = DateTime.Now,
+                Brand = BrandStrings.CompanyNameShort,
+                ProjectName = Path.GetFileNameWithoutExtension(filePath)
+            };
+            try
+            {
+                using var stream = File.Create(filePath);
+                new XmlSerializer(typeof(ProjectFile)).Serialize(stream, file);
+            }
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+            {
+                return false;
+            }
+            ActiveProject.Path = filePath;
+            ActiveProject.FileName = Path.GetFileName(filePath);
+            return true;
         }
     }
 }

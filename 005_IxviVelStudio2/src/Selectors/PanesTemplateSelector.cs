@@ -28,7 +28,7 @@ namespace IxviVelStudio2.Selectors
             { typeof(ParameterChartViewModel), typeof(ParameterChart) },
             { typeof(ParameterWatchViewModel), typeof(ParameterWatch) },
             { typeof(ScopeViewModel), typeof(ScopeView) },
-            { typeof(CustomLayoutViewModel), typeof(CustomLayout)},
+            { typeof(CustomLayoutViewModel), typeof(Views.CustomLayout)},
             { typeof(BlockDiagramLayoutViewModel), typeof(BlockDiagramLayout) },
             { typeof(NetworkOverviewViewModel), typeof(NetworkOverviewView) },
 

@@ -8,13 +8,10 @@ using System.Windows.Interop;
 using Windows.Storage;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.AppMedia;
-using IxviVelStudio2.Helpers;
 using IxviVelStudio2.Resources.Branding;
 using IxviVelStudio2.Resources.Strings;
-using IxviVelStudio2.Services.Contracts;
 using IxviVelStudio2.Win32;
 using WinRT;
-using IOSVersionHelper = BelsaBex.Logging.Utils.IOSVersionHelper;
 using UwpTransfer = Windows.ApplicationModel.DataTransfer;
 
 namespace IxviVelStudio2.Services
@@ -37,7 +34,7 @@ namespace IxviVelStudio2.Services
         {
             try
             {
-                IsSupported = versionHelper.OperatingSystem >= IOSVersionHelper.OperatingSystemVersion.Windows10
+                IsSupported = versionHelper.OperatingSystem >= WindowsVersion.Windows10
                     ? UwpTransfer.DataTransferManager.IsSupported()
                     : false;
             }

@@ -12,7 +12,6 @@ using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.Extensions;
 using IxviVelStudio2.Resources.Branding;
-using IxviVelStudio2.Services.Contracts;
 
 namespace IxviVelStudio2.Services
 {

@@ -1,6 +1,5 @@
 using IxviVelStudio2.Resources;
 using IxviVelStudio2.Resources.Strings;
-using IxviVelStudio2.Services.Contracts;
 using Serilog.Events;
 using System;
 using Wpf.Ui.Appearance;

@@ -6,12 +6,6 @@ using IxviVelStudio2.Resources.Strings;
 
 namespace IxviVelStudio2.Services
 {
-    public interface IViewCloser
-    {
-        void Close(ITabItem itemToClose);
-        void Close(ITool itemToClose);
-    }
-
     /// <summary>
     /// Closes documents and tool panes by passing them to the dock layout manager.
     /// </summary>

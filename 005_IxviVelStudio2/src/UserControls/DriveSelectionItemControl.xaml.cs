@@ -1,7 +1,6 @@
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
 using Microsoft.Extensions.DependencyInjection;
-using IxviVelStudio2.Panes;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Resources.Strings;
 using Serilog;

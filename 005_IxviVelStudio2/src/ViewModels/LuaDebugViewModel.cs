@@ -20,10 +20,10 @@ using BelsaBex.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MoonSharp.Interpreter;
+using DataType = MoonSharp.Interpreter.DataType;
 using IxviVelStudio2.Dock;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Services;
-using IxviVelStudio2.Services.Model;
 using IxviVelStudio2.Views;
 using System.Collections.ObjectModel;
 

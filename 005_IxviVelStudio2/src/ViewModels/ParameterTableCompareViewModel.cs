@@ -8,7 +8,6 @@ using BelsaBex.Ots.Extensions;
 using BelsaBex.Ots.Parameters.Compare;
 using BelsaBex.Ots.Services;
 using Microsoft.Extensions.Logging;
-using IxviVelStudio2.Enums;
 using IxviVelStudio2.Extensions;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Resources.Strings;

@@ -1,6 +1,5 @@
 using FieldBus.Modules;
 using IxviVelStudio2.Services;
-using IxviVelStudio2.Services.Ots;
 using IxviVelStudio2.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,12 +7,8 @@ using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices;
 using IxviVelStudio2.Dock;
 using FieldBus.Modules.Abstractions;
-using IxviVelStudio2.AlarmEvents.Models;
-using IxviVelStudio2.Features.ParameterSets;
-using IxviVelStudio2.Features.Scripting;
 using IxviVelStudio2.Project;
 using Serilog;
-using IxviVelStudio2.ParameterSet;
 using BelsaBex.Ots.Events;
 
 namespace IxviVelStudio2.Views;

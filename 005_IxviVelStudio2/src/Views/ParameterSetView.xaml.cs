@@ -7,7 +7,6 @@ using MoonSharp.Interpreter.Diagnostics;
 using IxviVelStudio2.Dock;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Services;
-using IxviVelStudio2.UI;
 using IxviVelStudio2.UserControls;
 using IxviVelStudio2.ViewModels;
 using System.Runtime.CompilerServices;

@@ -35,7 +35,7 @@ namespace IxviVelStudio2.Windows
 
             // The view model closes the window through this delegate rather than holding a window
             // reference.
-            vm.CloseWindow = new Close(Close);
+            vm.CloseWindow = new ScanNetworkWindowViewModel.Close(Close);
             Closing += vm.OnWindowClosing;
             Loaded += ScanNetworkWindow_Loaded;
         }

@@ -74,7 +74,7 @@ namespace IxviVelStudio2.Windows
                     try
                     {
                         // The share result is ignored; only a thrown exception counts as failure.
-                        _ = await _shareService.ShareFileAsync(newestFile.FullName);
+                        await _shareService.ShareFileAsync(newestFile.FullName);
                     }
                     catch (Exception)
                     {

@@ -6,7 +6,6 @@ using BelsaBex.Ots.BlockDiagram.Events;
 using BelsaBex.Ots.BlockDiagram.Structure;
 using BelsaBex.Ots.BlockDiagram.Views;
 using IxviVelStudio2.Extensions;
-using IxviVelStudio2.BlockDiagram.ViewModels;
 
 namespace IxviVelStudio2.BlockDiagram.Views
 {

@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.Extensions;
 using IxviVelStudio2.Resources.Strings;
-using IxviVelStudio2.Serilog;
 using IxviVelStudio2.Views.Pages.FirmwareUpdate;
 using Wpf.Ui;
 

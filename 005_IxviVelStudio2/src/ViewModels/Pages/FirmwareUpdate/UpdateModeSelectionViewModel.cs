@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
 using Microsoft.Extensions.DependencyInjection;
-using IxviVelStudio2.ViewModels.Pages.FirmwareUpdatePages;
 using IxviVelStudio2.Views.Pages.FirmwareUpdate;
 using Wpf.Ui;
 

@@ -6,7 +6,6 @@ using BelsaBex.Ots.Services;
 using Microsoft.Extensions.DependencyInjection;
 using IxviVelStudio2.Models;
 using IxviVelStudio2.Resources.Branding;
-using IxviVelStudio2.Serilog;
 using IxviVelStudio2.Services;
 using IxviVelStudio2.Views.Pages.NetworkScan;
 using Wpf.Ui;
