@@ -7,7 +7,6 @@ using Timer = System.Timers.Timer;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using BelsaBex.Extensions;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Scope;

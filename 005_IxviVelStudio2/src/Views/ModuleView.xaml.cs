@@ -9,7 +9,6 @@ using IxviVelStudio2.Dock;
 using FieldBus.Modules.Abstractions;
 using IxviVelStudio2.Project;
 using Serilog;
-using BelsaBex.Ots.Events;
 
 namespace IxviVelStudio2.Views;
 /// <summary>
