@@ -8,10 +8,8 @@ using System.Windows.Interop;
 using Windows.Storage;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.AppMedia;
-using IxviVelStudio2.Helpers;
 using IxviVelStudio2.Resources.Branding;
 using IxviVelStudio2.Resources.Strings;
-using IxviVelStudio2.Services.Contracts;
 using IxviVelStudio2.Win32;
 using WinRT;
 using UwpTransfer = Windows.ApplicationModel.DataTransfer;
@@ -36,7 +34,7 @@ namespace IxviVelStudio2.Services
         {
             try
             {
-                IsSupported = versionHelper.OperatingSystem >= Win32.WindowsVersion.Windows10
+                IsSupported = versionHelper.OperatingSystem >= WindowsVersion.Windows10
                     ? UwpTransfer.DataTransferManager.IsSupported()
                     : false;
             }
