@@ -32,8 +32,7 @@ namespace BelsaBex.Logging
         private sealed class DeferredLogger : ILogger
         {
             private readonly string _categoryName;
-            private ILoggerFactory _factory;
-            private ILogger _logger;
+            private Tuple<ILoggerFactory, ILogger> _current;
 
             public DeferredLogger(string categoryName)
             {
@@ -45,12 +44,13 @@ namespace BelsaBex.Logging
                 get
                 {
                     var factory = _loggerFactory;
-                    if (!ReferenceEquals(factory, _factory))
+                    var current = _current;
+                    if (current == null || !ReferenceEquals(factory, current.Item1))
                     {
-                        _logger = factory.CreateLogger(_categoryName);
-                        _factory = factory;
+                        current = Tuple.Create(factory, factory.CreateLogger(_categoryName));
+                        _current = current;
                     }
-                    return _logger;
+                    return current.Item2;
                 }
             }
 
