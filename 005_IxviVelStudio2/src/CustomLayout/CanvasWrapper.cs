@@ -101,7 +101,7 @@ public class CanvasWrapper : ICanvasWrapper
         if (_canvas == null) return;
         // Manual uses the layout's own dimensions; every other value goes through the preset
         // table.
-        if (layout.PresetSize == CanvasSize.Manual)
+        if (layout.PresetSize == CanvasSize.Custom)
         {
             var width = layout.CustomWidth;
             var height = layout.CustomHeight;
@@ -139,7 +139,7 @@ public class CanvasWrapper : ICanvasWrapper
                 break;
             // Manual has no fixed size and is handled by SetCanvasSize, so reaching here with it
             // is an error.
-            case CanvasSize.Manual:
+            case CanvasSize.Custom:
             default:
                 throw new ArgumentOutOfRangeException(nameof(size));
         }

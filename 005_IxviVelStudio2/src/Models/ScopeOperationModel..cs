@@ -512,7 +512,7 @@ public partial class ScopeOperationModel : ObservableObject
             SelectedDigitalInput = SelectedDigitalInput,
             SelectedParameter = SelectedParameter,
             SelectedTriggerOption = SelectedTriggerOption,
-            SelectedTrip = (byte)(SelectedTrip?.Id ?? 0),
+            SelectedTrip = (byte)(SelectedTrip?.Code ?? 0),
             TriggerLevel = (int)(TriggerLevel * 10),
             ChannelTrigger = ChannelTrigger.ToList(),
             AvailableParameters = AvailableParameters.ToList(),
@@ -549,7 +549,7 @@ public partial class ScopeOperationModel : ObservableObject
         // Throws InvalidOperationException when AvailableTrips is empty, because First() is
         // evaluated as the fallback even when a matching trip exists. Callers must supply at least
         // one trip.
-        SelectedTrip = AvailableTrips.FirstOrDefault(t => t.Id == operation.SelectedTrip, AvailableTrips.First());
+        SelectedTrip = AvailableTrips.FirstOrDefault(t => t.Code == operation.SelectedTrip, AvailableTrips.First());
         // Reverses the scaling in GetOperation, so a stored 1234 becomes a level of 123.4.
         TriggerLevel = operation.TriggerLevel / 10.0;
         // Must come after SelectedTriggerOption, or the option's default pre-trigger would

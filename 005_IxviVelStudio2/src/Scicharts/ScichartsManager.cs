@@ -344,7 +344,7 @@ public partial class ScichartsManager : ObservableObject
                 var timeToAdd = TimeSpan.FromMilliseconds(trip.TimeMs);
                 // Trip codes that are not among the available trips are skipped without adding a
                 // marker.
-                var actual = potentialTrips.FirstOrDefault(t => t.Id == trip.Code);
+                var actual = potentialTrips.FirstOrDefault(t => t.Code == trip.Code);
                 if
                 (
                     actual is not null

@@ -11,7 +11,7 @@ namespace IxviVelStudio2.Validators
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             // Strings that fail to parse, and non-string values, both get the DNS-invalid message.
-            if (value is string s && IpAddressHelper.ParseIpAddress(s, out IPAddress address) == IpAddressValidationEnum.Ok)
+            if (value is string s && IpAddressHelper.ParseIpAddress(s, out IPAddress address) == IpAddressValidationEnum.Valid)
             {
                 // An all-zero address is accepted as a DNS entry, unlike an IP address.
                 if (IpAddressHelper.ToUInt(address) == 0)
@@ -23,7 +23,7 @@ namespace IxviVelStudio2.Validators
                     return IpAddressHelper.GetAddressReservedStatus(address) switch
                     {
                         ReservedStatus.Ok => ValidationResult.ValidResult,
-                        ReservedStatus.Broadcast => new ValidationResult(false, ErrorMessageStrings.Dns_Broadcast_Error),
+                        ReservedStatus.BroadCast => new ValidationResult(false, ErrorMessageStrings.Dns_Broadcast_Error),
                         ReservedStatus.Reserved => new ValidationResult(false, ErrorMessageStrings.Dns_Error_x_x_x_0),
                         _ => new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid),
                     };

@@ -10,7 +10,7 @@ namespace IxviVelStudio2.Validators
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            if (value is string s && IpAddressHelper.ParseIpAddress(s, out IPAddress address) == IpAddressValidationEnum.Ok)
+            if (value is string s && IpAddressHelper.ParseIpAddress(s, out IPAddress address) == IpAddressValidationEnum.Valid)
             {
                 // As with DNS, an all-zero address is allowed as the gateway. Only non-zero
                 // addresses are checked for reserved ranges.
@@ -19,7 +19,7 @@ namespace IxviVelStudio2.Validators
                     : (IpAddressHelper.GetAddressReservedStatus(address)) switch
                 {
                         ReservedStatus.Ok => ValidationResult.ValidResult,
-                        ReservedStatus.Broadcast => new ValidationResult(false, ErrorMessageStrings.IP_Broadcast_Error),
+                        ReservedStatus.BroadCast => new ValidationResult(false, ErrorMessageStrings.IP_Broadcast_Error),
                         ReservedStatus.Reserved => new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid),
                         _ => new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid),
                 };

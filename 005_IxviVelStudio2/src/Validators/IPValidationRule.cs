@@ -1,4 +1,4 @@
-using BelsaBex.Communications;
+using FieldBus;
 using IxviVelStudio2.Resources.Strings;
 using System.Globalization;
 using System.Windows.Controls;
@@ -21,9 +21,7 @@ namespace IxviVelStudio2.Validators
             }
 
 
-            // This uses the TryParse helper from BelsaBex.Communications rather than the
-            // FieldBus ParseIpAddress used by the gateway and DNS rules.
-            if (!IpAddressHelper.TryParseIpAddress(s, out var address))
+            if (IpAddressHelper.ParseIpAddress(s, out var address) != IpAddressValidationEnum.Valid)
             {
                 return new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid);
             }
@@ -38,7 +36,7 @@ namespace IxviVelStudio2.Validators
             return IpAddressHelper.GetAddressReservedStatus(address) switch
             {
                 ReservedStatus.Ok => ValidationResult.ValidResult,
-                ReservedStatus.Broadcast => new ValidationResult(false, ErrorMessageStrings.IP_Broadcast_Error),
+                ReservedStatus.BroadCast => new ValidationResult(false, ErrorMessageStrings.IP_Broadcast_Error),
                 ReservedStatus.Reserved => new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid),
                 _ => new ValidationResult(false, ErrorMessageStrings.IP_Error_Invalid),
             };

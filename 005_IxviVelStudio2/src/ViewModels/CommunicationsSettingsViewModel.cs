@@ -8,6 +8,7 @@ using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Communications;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
+using FieldBus;
 using Microsoft.Extensions.DependencyInjection;
 using IxviVelStudio2.Resources.Branding;
 using IxviVelStudio2.Resources.Strings;
@@ -143,8 +144,8 @@ namespace IxviVelStudio2.ViewModels
                         return false;
                     }
                     // An address is accepted only when the helper reports it as not reserved.
-                    return IpAddressHelper.GetAddressReservedStatus(IpAddress)
-                        == ReservedStatus.None;
+                    return System.Net.IPAddress.TryParse(IpAddress, out var address)
+                        && IpAddressHelper.GetAddressReservedStatus(address) == ReservedStatus.Ok;
 
                 // Bluetooth, and any other type, can never be applied from this view.
                 default:

@@ -111,7 +111,7 @@ public partial class DashboardViewModel : ObservableObject, ITabItem
     /// A trip whose Id is 0 counts as no trip, so the fault panel stays hidden for it as it does
     /// for null.
     /// </summary>
-    public bool ShowTripInfo => CurrentTripInfo is not null && CurrentTripInfo.Id != 0;
+    public bool ShowTripInfo => CurrentTripInfo is not null && CurrentTripInfo.Code != 0;
 
     public bool IsOnline => OnlineMode == OnlineMode.Online;
 

@@ -114,7 +114,7 @@ public partial class DriveControlViewModel : ObservableObject, ITool
     /// <summary>
     /// A trip with Id 0 is treated as no active trip, the same as null.
     /// </summary>
-    public bool ShowTripInfo => CurrentTripInfo != null && CurrentTripInfo.Id != 0;
+    public bool ShowTripInfo => CurrentTripInfo != null && CurrentTripInfo.Code != 0;
     [NotifyPropertyChangedFor(nameof(ShowTripInfo))]
     [ObservableProperty]
     private Trip? _currentTripInfo;

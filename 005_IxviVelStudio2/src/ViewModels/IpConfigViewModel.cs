@@ -199,7 +199,7 @@ namespace IxviVelStudio2.ViewModels
             // Fire-and-forget: progress runs alongside the scan and ends on its own.
             _ = Task.Run(UpdateProgress); // switch to a thread pool thread
 
-            await Module.ScanModulesAsync(ModuleTypes.HICPAndEtherNetIP, nic).ConfigureAwait(false);
+            await Module.ScanModulesAsync(ModuleTypes.Hicp | ModuleTypes.EthernetIp, nic).ConfigureAwait(false);
 
             _dispatcherService.Invoke(() =>
             {

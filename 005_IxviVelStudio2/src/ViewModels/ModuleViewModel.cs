@@ -457,7 +457,7 @@ namespace IxviVelStudio2.ViewModels
             {
                 FieldBusStatus.IncorrectModuleTypeForProtocol => AppStrings.IncorrectModuleTypeForProtocol,
                 FieldBusStatus.NoResponseFromModule => AppStrings.NoResponseFromModule,
-                FieldBusStatus.NoduleDoesNotSupportCommand => AppStrings.NoduleDoesNotSupportCommand,
+                FieldBusStatus.ModuleDoesNotSupportCommand => AppStrings.NoduleDoesNotSupportCommand,
                 FieldBusStatus.WriteFailed => AppStrings.WriteFailed,
                 FieldBusStatus.InvalidIpAddress => AppStrings.InvalidIpAddress,
                 FieldBusStatus.PasswordRequired => AppStrings.PasswordRequired,
@@ -466,7 +466,7 @@ namespace IxviVelStudio2.ViewModels
                 FieldBusStatus.InvalidSubnetMask => AppStrings.InvalidSubnetMask,
                 FieldBusStatus.ModuleAndNetworkCardSameIp => AppStrings.ModuleAndNetworkCardSameIp,
                 FieldBusStatus.ModuleAndNetworkCardDifferentSubnet => AppStrings.ModuleAndNetworkCardDifferentSubnet,
-                FieldBusStatus.UnknownError => AppStrings.UnknownError,
+                FieldBusStatus.Unknown => AppStrings.UnknownError,
                 FieldBusStatus.PasswordTooLong => AppStrings.PasswordTooLong,
                 FieldBusStatus.HostNameTooLong => AppStrings.HostNameTooLong,
                 FieldBusStatus.Success => string.Empty,

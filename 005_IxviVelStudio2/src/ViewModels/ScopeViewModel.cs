@@ -312,13 +312,13 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
 
         // Trips are only charted and annotated while a capture runs, and only when the trip Id is
         // greater than 0.
-        if (IsScopeRunning && CurrentTripInfo?.Id > 0)
+        if (IsScopeRunning && CurrentTripInfo?.Code > 0)
         {
             var chartTime = ChartManager.GetLatestTime();
             ChartManager.AddTripToChart(chartTime, CurrentTripInfo);
             _scopeFile?.Annotations.Add(new TripAnnotation
             {
-                Code = CurrentTripInfo.Id,
+                Code = CurrentTripInfo.Code,
                 TimeMs = chartTime.TotalMilliseconds
             });
             Log.LogInformation("Trip {trip} added to chart with time {chartTime}", CurrentTripInfo.Display, chartTime);
@@ -1294,7 +1294,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
                     continue;
                 _scopeFile.Annotations.Add(new TripAnnotation
                 {
-                    Code = trip.Id,
+                    Code = trip.Code,
                     TimeMs = time.TotalMilliseconds
                 });
             }

@@ -121,7 +121,7 @@ public partial class TripCodeViewModel : ObservableObject, ITabItem
     {
         // Drive trips come first, each sorted by Id, then every connected option's trips in option
         // order, so the list is grouped by source rather than sorted overall.
-        var trips = _drive.Trips.OrderBy(t => t.Id);
+        var trips = _drive.Trips.OrderBy(t => t.Code);
         foreach (var trip in trips)
         {
             if (string.IsNullOrEmpty(SearchField) || Filter(trip))
@@ -135,7 +135,7 @@ public partial class TripCodeViewModel : ObservableObject, ITabItem
     {
         foreach (var option in _drive.ConnectedOptions)
         {
-            var trips = option.Trips.OrderBy(t => t.Id);
+            var trips = option.Trips.OrderBy(t => t.Code);
             foreach (var trip in trips)
             {
                 if (string.IsNullOrEmpty(SearchField) || Filter(trip))

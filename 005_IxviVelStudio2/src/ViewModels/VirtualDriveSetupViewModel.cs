@@ -309,7 +309,7 @@ public partial class VirtualDriveSetupViewModel : ObservableObject
         // Without a stored rating, only the name, type and version are restored.
         if (data.Rating == null) return;
 
-        IsKwSelected = data.Rating.PowerUnit == PowerUnitXml.kW;
+        IsKwSelected = data.Rating.PowerUnit == PowerUnitXml.Kw;
         IsHpSelected = data.Rating.PowerUnit == PowerUnitXml.Hp;
 
         foreach (var voltage in AvailableVoltages)
