@@ -1,0 +1,73 @@
+using System.ComponentModel;
+using BelsaBex.Communications.Parameters;
+
+namespace BelsaBex.Ots.Parameters
+{
+    /// <summary>
+    /// One parameter of a drive, built from its definition; raw values as the drive holds them,
+    /// display values as the user sees them.
+    /// </summary>
+    public interface IParameter : INotifyPropertyChanged
+    {
+        #region Identity
+        ObjectIdentifier ObjectId { get; }
+        /// <summary>
+        /// The id shown to the user and stored in files, e.g. P1-01.
+        /// </summary>
+        string ParameterId { get; }
+        int GroupNumber { get; }
+        int SubIndex { get; }
+        /// <summary>
+        /// The unique id used for bulk transfers; null where the definition gives none.
+        /// </summary>
+        ParameterUid BulkTransferUid { get; }
+        #endregion
+
+        #region Text
+        string Description { get; }
+        string UserDescription { get; set; }
+        string ToolTip { get; }
+        string Units { get; set; }
+        ParameterDisplayFormat DisplayFormat { get; }
+        DataType DataType { get; }
+        #endregion
+
+        #region Values
+        /// <summary>
+        /// Setting a value that does not parse or lies outside the range leaves the value as it was.
+        /// </summary>
+        string DisplayValue { get; set; }
+        ValueWithStatus ValueRaw { get; set; }
+        ValueWithStatus MinRaw { get; set; }
+        ValueWithStatus MaxRaw { get; set; }
+        ValueWithStatus FactoryDefaultRaw { get; set; }
+        ValueWithStatus UserDefaultRaw { get; set; }
+        #endregion
+
+        #region State
+        bool IsReadOnly { get; }
+        bool IsVisible { get; }
+        bool IsUserFavorite { get; set; }
+        bool IsFactoryDefault { get; }
+        bool IsUserDefault { get; }
+        /// <summary>
+        /// Set when the value changed here and has still to be written to the drive.
+        /// </summary>
+        bool WriteRequired { get; set; }
+        IParameterGroup OwnerGroup { get; }
+        string ColourString { get; set; }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Sets the value to the user default, or else the factory default.
+        /// </summary>
+        void SetParameterToDefault(bool isUserDefault, bool writeRequired);
+        IParameter Clone();
+        /// <summary>
+        /// True for the same parameter holding the same value.
+        /// </summary>
+        bool Equals(IParameter other);
+        #endregion
+    }
+}
