@@ -33,6 +33,7 @@ namespace BelsaBex.Ots.Devices.Services
         #region Constructor
         public DriveDefinitionRepro(string databasePath)
         {
+            DatabasePath = databasePath;
             _loading = Task.Run(() =>
             {
                 var definitions = Load(databasePath);
@@ -43,6 +44,8 @@ namespace BelsaBex.Ots.Devices.Services
         #endregion
 
         #region Properties and lookups
+        public string DatabasePath { get; }
+
         public IReadOnlyList<OptiDriveDefinition> Definitions => _loading.Result;
 
         public OptiDriveDefinition GetDefinition(ushort driveIdCode, IdlVersion databaseVersion)

@@ -16,6 +16,11 @@ namespace BelsaBex.Ots.Devices.Services
         event EventHandler FinishedInitialising;
 
         /// <summary>
+        /// The databases folder the definitions are read from.
+        /// </summary>
+        string DatabasePath { get; }
+
+        /// <summary>
         /// Every definition read; waits for the reading to finish.
         /// </summary>
         IReadOnlyList<OptiDriveDefinition> Definitions { get; }
