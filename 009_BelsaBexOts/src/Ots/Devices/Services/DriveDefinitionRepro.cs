@@ -25,7 +25,8 @@ namespace BelsaBex.Ots.Devices.Services
         /// </summary>
         private static readonly string[] UnitStrings = { "", "%", "Hz", "rpm", "A", "V", "kW", "HP", "s", "ms", "°C", "Nm", "bar", "h" };
 
-        private readonly Task<IReadOnlyList<OptiDriveDefinition>> _loading;
+        private readonly Task _loading;
+        private volatile IReadOnlyList<OptiDriveDefinition> _definitions;
         #endregion
 
         public event EventHandler FinishedInitialising;
@@ -34,11 +35,11 @@ namespace BelsaBex.Ots.Devices.Services
         public DriveDefinitionRepro(string databasePath)
         {
             DatabasePath = databasePath;
+            // The definitions are in place before the event, so its handlers can look them up.
             _loading = Task.Run(() =>
             {
-                var definitions = Load(databasePath);
+                _definitions = Load(databasePath);
                 FinishedInitialising?.Invoke(this, EventArgs.Empty);
-                return definitions;
             });
         }
         #endregion
@@ -46,7 +47,15 @@ namespace BelsaBex.Ots.Devices.Services
         #region Properties and lookups
         public string DatabasePath { get; }
 
-        public IReadOnlyList<OptiDriveDefinition> Definitions => _loading.Result;
+        public IReadOnlyList<OptiDriveDefinition> Definitions
+        {
+            get
+            {
+                if (_definitions == null)
+                    _loading.Wait();
+                return _definitions;
+            }
+        }
 
         public OptiDriveDefinition GetDefinition(ushort driveIdCode, IdlVersion databaseVersion)
         {
