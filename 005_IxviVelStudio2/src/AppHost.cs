@@ -38,18 +38,13 @@ using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals;
 using IxviVelStudio2.Dock;
 using System.IO.Pipes;
-using IxviVelStudio2.Project.DataObjects;
-using IxviVelStudio2.ViewModels.Pages.Scope;
-using IxviVelStudio2.ViewModels.Pages.ParameterTableCompare;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
 using Microsoft.Extensions.Logging;
 using System.Runtime.CompilerServices;
-using IxviVelStudio2.ViewModels.Pages.Infoview;
 using Serilog.Extensions.Logging;
 using Serilog.Events;
-using IxviVelStudio2.ViewModels.Pages.PropertyManager;
 
 namespace IxviVelStudio2;
 
