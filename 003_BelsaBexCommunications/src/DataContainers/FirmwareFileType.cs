@@ -8,5 +8,11 @@ namespace BelsaBex.Communications.DataContainers
         Invalid,
         IoStage,
         PowerStage,
+        Encoder,
+        ETHERNET,
+        InputOutput = IoStage,
+        DRIVE = IoStage,
+        Power = PowerStage,
+        ENCODER = Encoder,
     }
 }

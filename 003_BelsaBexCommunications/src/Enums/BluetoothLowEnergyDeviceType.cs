@@ -8,5 +8,7 @@ namespace BelsaBex.Communications.Enums
         Unknown,
         OptistickSmart,
         Gen2DriveBle,
+        IxviVelDrive = Gen2DriveBle,
+        OptiStickSmart = OptistickSmart,
     }
 }

@@ -26,5 +26,7 @@ namespace BelsaBex.Communications.Enums
         FoldBackActive = 1 << 16,
         HandModeSet = 1 << 17,
         UserDigitalFunction = 1 << 18,
+        /// <summary>The drive runs on its external 24 V supply, so its power stage cannot be updated.</summary>
+        POWER_UPDATE_DISABLED = External24V,
     }
 }

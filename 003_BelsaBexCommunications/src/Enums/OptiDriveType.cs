@@ -16,5 +16,8 @@ namespace BelsaBex.Communications.Enums
         Gen2P2SD,
         Gen2P2SDD,
         Gen2Eco,
+        PedalDrive = E2,
+        PerformanceDrive = P2,
+        EcoDrive = Eco,
     }
 }

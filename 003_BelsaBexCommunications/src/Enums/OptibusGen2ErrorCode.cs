@@ -10,5 +10,9 @@ namespace BelsaBex.Communications.Enums
         ParameterIndexOverLimit = 3,
         CommandIsNotSupported = 4,
         NoValidDataInMemory = 5,
+        ValueOutOfRange = 6,
+        WriteProtect = 7,
+        Function_not_supported = CommandIsNotSupported,
+        PLC_program_does_not_exist = NoValidDataInMemory,
     }
 }

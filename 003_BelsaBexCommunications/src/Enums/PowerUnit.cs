@@ -9,5 +9,6 @@ namespace BelsaBex.Communications.Enums
         Kw = 1,
         HorsePower = Hp,
         KW = Kw,
+        kW = Kw,
     }
 }

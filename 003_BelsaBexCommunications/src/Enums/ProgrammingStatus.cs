@@ -22,6 +22,7 @@ namespace BelsaBex.Communications.Enums
         UpdatingDeviceNotSupported,
         BrandingMisMatch,
         FileAndDeviceDoNotMatch,
+        FileAndDeviceDoNoMatch = FileAndDeviceDoNotMatch,
         DeviceVersionIsBelowFileMinimumVersion,
         DeviceVersionIsAboveFileMaximumVersion,
         DriveAndFileSizeMisMatch,

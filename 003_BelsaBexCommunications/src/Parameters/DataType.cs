@@ -12,6 +12,7 @@ public enum DataType : byte
     Int16 = 0x03,
     UInt16 = 0x04,
     Int32 = 0x05,
+    Integer32 = Int32,
     UInt32 = 0x06,
     Int64 = 0x07,
     UInt64 = 0x08,

@@ -62,5 +62,6 @@ public enum ParameterDisplayFormat
     /// <summary>
     /// Value is usually a collection of bitfields where specific fie
     /// </summary>
-    TripCode = 12
+    TripCode = 12,
+    Decimal = Normal
 }

@@ -13,5 +13,9 @@ public enum ParameterPriority
     Low = -1,
     Normal = 0,
     High = 1,
-    VeryHigh = 2
+    VeryHigh = 2,
+    BackgroundVerySlow = VeryLow,
+    BackgroundSlow = Low,
+    HIGH = High,
+    RealTime = VeryHigh
 }

@@ -288,6 +288,7 @@ namespace BelsaBex.Communications.Parameters
         public static ValueWithStatus Timeout { get; } = new ValueWithStatus(ValueStatus.Timeout);
         public static ValueWithStatus Unknown { get; } = new ValueWithStatus(ValueStatus.Unknown);
         public static ValueWithStatus Zero { get; } = new ValueWithStatus(0, ValueStatus.Ok);
+        public static ValueWithStatus False { get; } = new ValueWithStatus(false, ValueStatus.Ok);
 
         internal void SerialiseValueAndDp(BigEndianBinaryWriter w)
         {

@@ -10,5 +10,7 @@ public enum ScopeStatus : int
   Capturing,
   Error,
   Saving,
-  Unavailable
+  Unavailable,
+  NotAvailable,
+  ReadError = Error
 }

@@ -7,4 +7,5 @@ public enum ScopeTransferStatus : int
     /// </summary>
     Ok,
     Error,
+    Complete = Ok,
 }
