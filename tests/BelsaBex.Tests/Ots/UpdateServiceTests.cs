@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using BelsaBex.Communications;
 using BelsaBex.LegacyUpdates;
-using BelsaBex.Ots.Devices.Services;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
 using UpdateServer;
 using Xunit;

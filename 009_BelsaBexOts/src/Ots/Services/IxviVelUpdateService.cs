@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using BelsaBex.Communications;
 using BelsaBex.LegacyUpdates;
 using BelsaBex.Logging;
-using BelsaBex.Ots.Devices.Services;
+using BelsaBex.Ots.Devices;
 using Microsoft.Extensions.Logging;
 
 namespace BelsaBex.Ots.Services

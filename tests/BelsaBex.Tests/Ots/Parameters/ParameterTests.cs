@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using BelsaBex.Communications.Parameters;
-using BelsaBex.Ots.Devices.Services;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;

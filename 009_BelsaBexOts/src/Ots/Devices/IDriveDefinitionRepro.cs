@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
 
-namespace BelsaBex.Ots.Devices.Services
+namespace BelsaBex.Ots.Devices
 {
     /// <summary>
     /// The drive definitions of the databases folder.

@@ -9,7 +9,7 @@ using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
 using Microsoft.Extensions.Logging;
 
-namespace BelsaBex.Ots.Devices.Services
+namespace BelsaBex.Ots.Devices
 {
     /// <summary>
     /// Reads every OptiDriveDefinition XML file (*.xml) of the databases folder in the background;
