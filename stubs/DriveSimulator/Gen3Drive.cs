@@ -30,7 +30,26 @@ public sealed class Gen3Drive
         Parameters[(0, 4, 0)] = new Parameter(0, 0, 255, readOnly: true);     // trip code
         Parameters[(14, 3, 0)] = new Parameter(0, 0, 1);                      // scope capture mode
         Parameters[(14, 4, 0)] = new Parameter(0, 0, 1);                      // scope arm
-        Files["/model/info"] = Encoding.ASCII.GetBytes("Stand-in Gen3 drive");
+        Files["/model/info"] = ModelInfo();
+    }
+
+    /// <summary>Scheme 0 model information, little-endian: versions, checksums, id, serial number and ratings.</summary>
+    static byte[] ModelInfo()
+    {
+        using var ms = new MemoryStream();
+        using var w = new BinaryWriter(ms);
+        w.Write("DRF\0"u8);
+        w.Write((ushort)80);
+        w.Write(0x020A0000u); w.Write(0x01050000u); w.Write(0x01000000u);   // IO 2.10, power stage 1.5, database 1.0
+        w.Write((ushort)0x1234); w.Write((ushort)0x4321); w.Write((ushort)0);
+        w.Write((ushort)0x3000); w.Write((ushort)1); w.Write(123456789UL);
+        w.Write((ushort)1); w.Write((ushort)1);
+        w.Write((byte)2); w.Write((byte)0x33); w.Write((byte)0); w.Write((byte)20);
+        w.Write((ushort)400); w.Write((ushort)480); w.Write((ushort)95); w.Write((ushort)140); w.Write((ushort)400); w.Write((ushort)50);
+        w.Write((byte)50); w.Write((byte)1); w.Write((byte)2); w.Write((byte)0);
+        w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0304u); w.Write(0u); w.Write(0u);
+        w.Write((ushort)800); w.Write((ushort)40);
+        return ms.ToArray();
     }
 
     public byte Address { get; }
