@@ -3,7 +3,7 @@ using DriveSimulator;
 
 var ip = args.Length > 0 ? args[0] : "127.0.0.2";
 using var standIn = new StandIn(ip);
-Console.WriteLine($"Gen2 drive (Optibus ASCII, address {standIn.Gen2.Address}): {standIn.Gen2Line.PortName}");
+Console.WriteLine($"Gen2 drive (Optibus ASCII, address {standIn.Gen2.Address}): {standIn.Gen2Line.PortName} (USB: {standIn.Gen2UsbLine.PortName})");
 Console.WriteLine($"Gen3 drive (Modbus RTU / Optibus binary, address {standIn.Gen3.Address}): {standIn.Gen3Line.PortName}");
 Console.WriteLine($"Ethernet option: {ip}:{EthernetModule.Port} (UDP and TCP)");
 Console.WriteLine("Ctrl+C stops.");
