@@ -6,13 +6,11 @@ using System.Text;
 
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Logging;
-using BelsaBex.Logging.Utils;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.Extensions;
 using IxviVelStudio2.Resources.Branding;
-using IxviVelStudio2.Services.Contracts;
 
 namespace IxviVelStudio2.Services
 {
