@@ -12,7 +12,7 @@ public sealed class Gen2Drive
 {
     public const int ParameterCount = 256, SetWords = 304, NameWord = 280;
     /// <summary>Error codes sent in an FF answer.</summary>
-    public const byte ErrorCommandNotSupported = 0x01, ErrorValueOutOfRange = 0x03, ErrorReadOnly = 0x04;
+    public const byte ErrorParameterIndexOverLimit = 0x03, ErrorCommandNotSupported = 0x04, ErrorValueOutOfRange = 0x06, ErrorReadOnly = 0x07;
 
     public Gen2Drive(int address = 1, ushort driveCode = 0x1000)
     {
@@ -219,12 +219,12 @@ public sealed class Gen2Drive
             value = parameter == 0 ? ControlWord : ReadOnly[parameter];
             max = parameter == 30 ? SerialMax : 0xFFFF;
             min = parameter == 30 ? SerialMin : 0;
-            if (parameter == 30) { boundaryDp = SerialTail >> 8; symbol = SerialTail & 0xFF; }
+            if (parameter == 30) { boundaryDp = (SerialTail >> 8) << 4; symbol = SerialTail & 0xFF; }
         }
         else
         {
             var word = WordOf(group, parameter);
-            if (parameter < 1 || word < 0 || word >= ParameterCount) return Error(ErrorValueOutOfRange, out reply);
+            if (parameter < 1 || word < 0 || word >= ParameterCount) return Error(ErrorParameterIndexOverLimit, out reply);
             value = Set[word]; max = MaxOf(word); min = 0; boundaryDp = 1;
         }
         return [(byte)group, (byte)parameter, (byte)sub, .. Word(value), .. Word(max), .. Word(min), (byte)boundaryDp, (byte)symbol];
@@ -246,7 +246,7 @@ public sealed class Gen2Drive
         else
         {
             var word = WordOf(group, parameter);
-            if (parameter < 1 || word < 0 || word >= ParameterCount) return Error(ErrorValueOutOfRange, out reply);
+            if (parameter < 1 || word < 0 || word >= ParameterCount) return Error(ErrorParameterIndexOverLimit, out reply);
             if (value > MaxOf(word)) return Error(ErrorValueOutOfRange, out reply);
             Set[word] = value;
         }

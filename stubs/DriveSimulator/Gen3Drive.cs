@@ -152,7 +152,7 @@ public sealed class Gen3Drive
 
     byte[] DeviceIdentification(byte[] body)
     {
-        string[] objects = ["Stand-in Drives", "SIM-G3", "1.00"];
+        string[] objects = ["SIM", "G3", "1.0"];
         var bytes = objects.SelectMany((o, i) => new byte[] { (byte)i, (byte)o.Length }.Concat(Encoding.ASCII.GetBytes(o)));
         return [Address, 0x2B, 0x0E, body[3], 0x01, 0x00, 0x00, (byte)objects.Length, .. bytes];
     }
