@@ -73,6 +73,22 @@ public class NavigationView : Control, INavigationView
         DefaultStyleKeyProperty.OverrideMetadata(typeof(NavigationView), new FrameworkPropertyMetadata(typeof(NavigationView)));
     }
 
+    /// <summary>
+    /// The frame lets go of the page while the view is unloaded, so a page the container keeps can
+    /// be shown by the next window that opens it.
+    /// </summary>
+    public NavigationView()
+    {
+        Loaded += (_, _) =>
+        {
+            if (_frame is not null) _frame.Content = _currentPage;
+        };
+        Unloaded += (_, _) =>
+        {
+            if (_frame is not null) _frame.Content = null;
+        };
+    }
+
     public event TypedEventHandler<NavigationView, RoutedEventArgs>? BackRequested;
 
     public object? Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
