@@ -14,7 +14,6 @@ using BelsaBex.Ots.Services;
 using Microsoft.Extensions.Logging;
 using IxviVelStudio2.Models;
 using IxviVelStudio2.Project;
-using ViewModelBase = IxviVelStudio2.Models.ViewModelBase;
 using IMessageService = BelsaBex.Ots.Services.IMessageService;
 using IxviVelStudio2.Resources.Strings;
 using System.Windows.Input;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices;
 using IxviVelStudio2.Dock;
-using FieldBus.Modules.Abstractions;
 using IxviVelStudio2.Project;
 using Serilog;
 
