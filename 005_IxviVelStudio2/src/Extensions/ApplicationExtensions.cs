@@ -32,7 +32,7 @@ public static class ApplicationExtensions
     /// <summary>
     /// A null local version compares as lower, so any server version counts as an update.
     /// </summary>
-    public static bool IsUpdateAvailable(Version serverVersion) => GetVersion() < serverVersion;
+    public static bool IsUpdateAvailable(this Version serverVersion) => GetVersion() < serverVersion;
 
 
 
