@@ -10,7 +10,7 @@ namespace DriveSimulator;
 /// 100 * group + parameter. Files live in a small file system; /scope/config, /scope/info and
 /// /scope/data belong to the scope, which captures when armed (P14-04) and then disarms.
 /// </summary>
-public sealed class Gen3Drive
+public sealed partial class Gen3Drive
 {
     public sealed class Parameter(int value, int min, int max, int precision = 0, int units = 0, bool readOnly = false)
     {
@@ -204,14 +204,17 @@ public sealed class Gen3Drive
                 return [answer, 0];
             case 0x31:
                 return [answer, .. Action(r)];
+            case 0x32:
+                return [answer, .. Status(r)];
             default:
                 return [0xFE, Wire.ErrorCommandNotSupported];
         }
     }
 
-    static string Identity(byte attribute) => attribute switch
+    string Identity(byte attribute) => attribute switch
     {
-        Wire.IdentitySoftwareVersion => "2.10",
+        Wire.IdentitySoftwareVersion => SoftwareVersion,
+        Wire.IdentityPowerstageSoftwareVersion => PowerstageSoftwareVersion,
         Wire.IdentityModelName => "SIM-G3-0075",
         _ => "SIM-" + attribute
     };
@@ -307,6 +310,7 @@ public sealed class Gen3Drive
     byte[] Action(BeReader r)
     {
         var type = r.U8();
+        if (type == 3) return [type, (byte)Program(r.U8())];
         var set = type is 0 or 1 or 2 ? r.U8() : 0;
         foreach (var p in Parameters.Values.Where(p => !p.ReadOnly))
         {

@@ -15,7 +15,7 @@ internal static class Wire
     public const byte FileOk = 0x00, FileOkEof = 0x01, FileInvalidHandle = 0x02, FileDoesNotExist = 0x05, FileCrcError = 0x0B;
 
     // Optibus binary identity attributes answered with a string.
-    public const byte IdentitySoftwareVersion = 3, IdentityModelName = 7;
+    public const byte IdentitySoftwareVersion = 3, IdentityModelName = 7, IdentityPowerstageSoftwareVersion = 14;
 
     // Optibus binary error codes (answer 0xFE).
     public const byte ErrorCommandNotSupported = 0x01;

@@ -1,0 +1,54 @@
+// Stand-in for a drive: the Gen3 drive's firmware programming (I/O, encoder and power stage images) and its update status.
+using System.Text;
+
+namespace DriveSimulator;
+
+/// <summary>
+/// Programming: after an image is written to /fw/app (I/O or encoder) or /ps/fw (power stage),
+/// the program action checks the image's first line, "model version", against what the drive
+/// takes and installs it; the power stage then reports its progress in steps until completed.
+/// </summary>
+public sealed partial class Gen3Drive
+{
+    public const string Model = "SIM-G3", EncoderModel = "SIM-ENC";
+    public string SoftwareVersion { get; private set; } = "2.10";
+    public string PowerstageSoftwareVersion { get; private set; } = "1.00";
+    public string EncoderVersion { get; private set; } = "1.00";
+
+    const byte UpdateOk = 0, UpdateCompleted = 1;
+    const sbyte ErrorIncompatible = -2, ErrorNoValidImage = -3;
+    const byte FirmwareUpdateStatus = 8;
+    int _powerStageDone = -1;
+    string? _powerStageImage;
+
+    /// <summary>The program action for device 0 (I/O or encoder) or 1 (power stage).</summary>
+    sbyte Program(byte device)
+    {
+        if (!Files.TryGetValue(device == 0 ? "/fw/app" : "/ps/fw", out var image)) return ErrorNoValidImage;
+        var header = Encoding.ASCII.GetString(image, 0, Math.Max(0, Array.IndexOf(image, (byte)'\n'))).Split(' ');
+        if (header.Length != 2) return ErrorNoValidImage;
+        switch (device, header[0])
+        {
+            case (0, Model): SoftwareVersion = header[1]; return 0;
+            case (0, EncoderModel): EncoderVersion = header[1]; return 0;
+            case (1, Model): _powerStageImage = header[1]; _powerStageDone = 0; return 0;
+            default: return ErrorIncompatible;
+        }
+    }
+
+    /// <summary>Status records; the firmware update status moves a power stage programming on by half each time it is asked.</summary>
+    byte[] Status(BeReader r)
+    {
+        var requests = r.Bytes(r.U8());
+        var reply = new List<byte> { (byte)requests.Count(q => q == FirmwareUpdateStatus) };
+        if (reply[0] == 0) return [.. reply];
+        if (_powerStageDone >= 0 && (_powerStageDone += 50) >= 100)
+        {
+            PowerstageSoftwareVersion = _powerStageImage!;
+            _powerStageDone = -1;
+            reply.AddRange([FirmwareUpdateStatus, UpdateCompleted, 100]);
+        }
+        else reply.AddRange([FirmwareUpdateStatus, UpdateOk, (byte)(_powerStageDone < 0 ? 100 : _powerStageDone)]);
+        return [.. reply];
+    }
+}
