@@ -30,9 +30,9 @@ namespace BelsaBex.Communications.Utils
         private const string PlcFileTag = "OPX";
 
         /// <summary>
-        /// Bytes written to the drive in one PLC block.
+        /// Program bytes written to the drive in one PLC block, sent as 32 hex characters.
         /// </summary>
-        private const int PlcBlockSize = 32;
+        private const int PlcBlockSize = 16;
 
         /// <summary>
         /// Fields in the last line of a power stage firmware file.
@@ -172,7 +172,7 @@ namespace BelsaBex.Communications.Utils
 
         /// <summary>
         /// Reads a compiled PLC program from the bytes of an .opx file: its header, the program,
-        /// and the program cut into the 32-byte blocks the drive takes.
+        /// and the program cut into the blocks the drive takes, each as its 32 hex characters.
         /// </summary>
         /// <exception cref="FileReadException">The bytes are not a PLC file.</exception>
         public Gen2PlcDataFile ProcessPlcFileData(byte[] fileBytes)
@@ -197,7 +197,7 @@ namespace BelsaBex.Communications.Utils
             {
                 var block = new byte[PlcBlockSize];
                 Array.Copy(plcFile.PLCProgramBytes, offset, block, 0, Math.Min(PlcBlockSize, plcFile.PLCProgramBytes.Length - offset));
-                plcFile.OptibusMessagePayloadBytes.Add(block);
+                plcFile.OptibusMessagePayloadBytes.Add(Encoding.ASCII.GetBytes(Convert.ToHexString(block)));
             }
 
             return plcFile;
