@@ -8,6 +8,7 @@ using Xunit;
 namespace BelsaBex.Tests.Communications;
 
 /// <summary>Gen3 drive, power stage and encoder firmware programmed into the stand-in drive over its serial line.</summary>
+[Collection(nameof(DeviceLines))]
 public class Gen3FirmwareTests : IDisposable
 {
     readonly StandIn _standIn = new();

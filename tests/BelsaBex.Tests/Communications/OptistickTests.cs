@@ -8,7 +8,12 @@ using Xunit;
 
 namespace BelsaBex.Tests.Communications;
 
+/// <summary>Device tests answer within the protocol's short reply waits, so they run apart from the other tests.</summary>
+[CollectionDefinition(nameof(DeviceLines), DisableParallelization = true)]
+public class DeviceLines;
+
 /// <summary>The classic Optistick on its USB serial line: information, a P2 parameter set and a PLC program.</summary>
+[Collection(nameof(DeviceLines))]
 public class OptistickTests
 {
     [Fact]
