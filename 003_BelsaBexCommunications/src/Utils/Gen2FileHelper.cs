@@ -30,9 +30,9 @@ namespace BelsaBex.Communications.Utils
         private const string PlcFileTag = "OPX";
 
         /// <summary>
-        /// Program bytes written to the drive in one PLC block, sent as 32 hex characters.
+        /// Bytes written to the drive in one PLC block.
         /// </summary>
-        private const int PlcBlockSize = 16;
+        private const int PlcBlockSize = 32;
 
         /// <summary>
         /// Fields in the last line of a power stage firmware file.
@@ -172,7 +172,7 @@ namespace BelsaBex.Communications.Utils
 
         /// <summary>
         /// Reads a compiled PLC program from the bytes of an .opx file: its header, the program,
-        /// and the program cut into the blocks the drive takes, each as its 32 hex characters.
+        /// and the program cut into the 32-byte blocks the drive takes.
         /// </summary>
         /// <exception cref="FileReadException">The bytes are not a PLC file.</exception>
         public Gen2PlcDataFile ProcessPlcFileData(byte[] fileBytes)
@@ -193,10 +193,11 @@ namespace BelsaBex.Communications.Utils
             plcFile.Header.FirmWare = firmware;
             plcFile.PLCProgramBytes = fileBytes.Skip(endOfHeader + 1).ToArray();
 
-            for (var offset = 0; offset < plcFile.PLCProgramBytes.Length; offset += PlcBlockSize)
+            // Each block carries 16 program bytes as 32 ASCII hex characters, as the drive reads them back.
+            for (var offset = 0; offset < plcFile.PLCProgramBytes.Length; offset += PlcBlockSize / 2)
             {
-                var block = new byte[PlcBlockSize];
-                Array.Copy(plcFile.PLCProgramBytes, offset, block, 0, Math.Min(PlcBlockSize, plcFile.PLCProgramBytes.Length - offset));
+                var block = new byte[PlcBlockSize / 2];
+                Array.Copy(plcFile.PLCProgramBytes, offset, block, 0, Math.Min(block.Length, plcFile.PLCProgramBytes.Length - offset));
                 plcFile.OptibusMessagePayloadBytes.Add(Encoding.ASCII.GetBytes(Convert.ToHexString(block)));
             }
 
