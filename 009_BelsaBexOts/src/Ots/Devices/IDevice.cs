@@ -1,0 +1,14 @@
+using System;
+
+namespace BelsaBex.Ots.Devices
+{
+    /// <summary>
+    /// A drive or option the program talks to; also what a parameter belongs to.
+    /// </summary>
+    public interface IDevice
+    {
+        OnlineMode OnlineMode { get; }
+
+        event EventHandler<OnlineModeChangedEventArgs> OnlineModeChanged;
+    }
+}

@@ -1,0 +1,24 @@
+using BelsaBex.Communications.Enums;
+using BelsaBex.Ots.Devices.Services;
+using BelsaBex.Ots.Enums;
+using BelsaBex.Ots.Services;
+using BelsaBex.UserFiles;
+using BelsaBex.UserFiles.OTP;
+
+namespace BelsaBex.Ots.Devices
+{
+    /// <summary>
+    /// A generation 3 drive.
+    /// </summary>
+    public class OptiDrive : DriveBase
+    {
+        public OptiDrive(OptiDriveDefinition definition, Rating rating, string driveTypeName, ILuaService luaService, IParameterFavouritesService favourites, DriveSource source)
+            : base(definition, rating, driveTypeName, luaService, favourites, source)
+        {
+        }
+
+        public override OptiDriveType DriveType => OptiDriveType.P3;
+
+        public override int Generation => 3;
+    }
+}
