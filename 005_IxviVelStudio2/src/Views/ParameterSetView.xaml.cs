@@ -1,13 +1,10 @@
 using CommunityToolkit.Mvvm.Input;
 using BelsaBex.Ots.Devices;
-using BelsaBex.Ots.Messages.Writable;
-using BelsaBex.Ots.Structures;
 using Microsoft.Extensions.DependencyInjection;
 using MoonSharp.Interpreter.Diagnostics;
 using IxviVelStudio2.Dock;
 using IxviVelStudio2.Project;
 using IxviVelStudio2.Services;
-using IxviVelStudio2.UI;
 using IxviVelStudio2.UserControls;
 using IxviVelStudio2.ViewModels;
 using System.Runtime.CompilerServices;
