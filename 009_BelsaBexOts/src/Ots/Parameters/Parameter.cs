@@ -27,6 +27,7 @@ namespace BelsaBex.Ots.Parameters
         private ValueWithStatus _factoryDefaultRaw;
         private ValueWithStatus _userDefaultRaw;
         private bool _writeRequired;
+        private bool _isUserFavorite;
         private string _userDescription = string.Empty;
         #endregion
 
@@ -230,7 +231,11 @@ namespace BelsaBex.Ots.Parameters
 
         internal bool IsVisibilityCodeDefinition => Definition.IsVisibilityCodeDefinition;
 
-        public bool IsUserFavorite { get; set; }
+        public bool IsUserFavorite
+        {
+            get => _isUserFavorite;
+            set { _isUserFavorite = value; Notify(nameof(IsUserFavorite)); }
+        }
 
         public bool IsFactoryDefault => ValueRaw.AsDecimal == FactoryDefaultRaw.AsDecimal;
 
