@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using BelsaBex.Communications.Enums;
-using BelsaBex.Ots.Devices.Services;
 using BelsaBex.Ots.Enums;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;

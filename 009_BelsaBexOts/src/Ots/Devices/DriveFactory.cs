@@ -4,7 +4,6 @@ using BelsaBex.Communications;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.DriveInstance;
-using BelsaBex.Ots.Devices.Services;
 using BelsaBex.Ots.Enums;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;

@@ -1,5 +1,4 @@
 using BelsaBex.Communications.Enums;
-using BelsaBex.Ots.Devices.Services;
 using BelsaBex.Ots.Enums;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;

@@ -1,6 +1,5 @@
 using BelsaBex.Communications;
 using BelsaBex.Communications.Enums;
-using BelsaBex.Ots.Devices.Services;
 using BelsaBex.Ots.Enums;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace BelsaBex.Ots.Devices.Services
+namespace BelsaBex.Ots.Devices
 {
     /// <summary>
     /// The parameters the user marked as favourites, kept per drive type.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace BelsaBex.Ots.Devices.Services
+namespace BelsaBex.Ots.Devices
 {
     /// <summary>
     /// Keeps the favourites of each drive type in a text file of the favourites folder, named
