@@ -37,6 +37,7 @@ namespace BelsaBex.Communications.Helpers.BluegigaApi
         private byte[] _response;
         private readonly AutoResetEvent _responseReceived = new(false);
         private Thread _readThread;
+        private readonly System.Collections.Concurrent.BlockingCollection<BgApiEvent> _events = new();
 
         #endregion
 
@@ -81,6 +82,9 @@ namespace BelsaBex.Communications.Helpers.BluegigaApi
             _port.Open();
             _readThread = new Thread(ReadPackets) { IsBackground = true, Name = "BgApi" };
             _readThread.Start();
+            // Events are handled on their own thread, in order: a handler that sends the next
+            // command must not hold up the reading of that command's response.
+            new Thread(() => { foreach (var evt in _events.GetConsumingEnumerable()) ApiEvent?.Invoke(evt); }) { IsBackground = true, Name = "BgApi events" }.Start();
         }
 
         /// <summary>
@@ -92,6 +96,8 @@ namespace BelsaBex.Communications.Helpers.BluegigaApi
             {
                 _port.Close();
             }
+
+            _events.CompleteAdding();
         }
 
         /// <summary>
@@ -120,7 +126,7 @@ namespace BelsaBex.Communications.Helpers.BluegigaApi
                     var payload = ReadExactly(stream, ((header[0] & 0x07) << 8) | header[1]);
                     if ((header[0] & EventFlag) != 0)
                     {
-                        ApiEvent?.Invoke(CreateEvent(header[2], header[3], payload));
+                        _events.Add(CreateEvent(header[2], header[3], payload));
                     }
                     else
                     {
