@@ -362,6 +362,8 @@ public sealed partial class Gen3Drive
         var handle = r.U16();
         var wanted = r.U16();
         if (!_handles.TryGetValue(handle, out var file) || file.Write) return [Wire.FileInvalidHandle];
+        // The process data is a stream: every read gives its present values.
+        if (file.Path == ProcessDataPath) { var snapshot = ProcessDataSnapshot(); file.Data.AddRange(snapshot); return [Wire.FileOk, .. Be16(snapshot.Length), .. snapshot]; }
         var content = Files[file.Path];
         var n = Math.Min(Math.Min(wanted, maxResponse - 64), content.Length - file.Position);
         var chunk = content.AsSpan(file.Position, n).ToArray();
