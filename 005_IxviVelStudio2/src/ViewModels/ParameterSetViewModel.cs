@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
+using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Logging;
@@ -554,7 +555,7 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
             {
                 // For a write-protect error, the failed value is put back on the parameter only if
                 // the drive view allows the operation. The message is shown either way.
-                if (e.Exception is Gen2ErrorException {Error: Gen2ParameterErrors.WriteProtect})
+                if (e.Exception is Gen2ErrorException {Error: OptibusGen2ErrorCode.WriteProtect})
                 {
                     if(await _driveView.CheckOperationIsAllowed())
                         if(e.Parameter is Parameter val) 
