@@ -40,7 +40,7 @@ public sealed class Gen3Drive
         using var w = new BinaryWriter(ms);
         w.Write("DRF\0"u8);
         w.Write((ushort)80);
-        w.Write(0x020A0000u); w.Write(0x01050000u); w.Write(0x01000000u);   // IO 2.10, power stage 1.5, database 1.0
+        w.Write(0x020A0000u); w.Write(0x01050000u); w.Write(0x19010700u);   // IO 2.10, power stage 1.5, database 25.1.7
         w.Write((ushort)0x1234); w.Write((ushort)0x4321); w.Write((ushort)0);
         w.Write((ushort)0x3000); w.Write((ushort)1); w.Write(123456789UL);
         w.Write((ushort)1); w.Write((ushort)1);

@@ -5,7 +5,7 @@ namespace BelsaBex.Ots.Devices
     /// <summary>
     /// Base of the devices: the online state and its change event. A device starts offline.
     /// </summary>
-    public abstract class Device : IDevice
+    public abstract partial class Device : IDevice
     {
         private OnlineMode _onlineMode = DefaultOnlineMode;
 

@@ -16,7 +16,7 @@ namespace BelsaBex.Ots.Devices
     /// record or the virtual drive set-up, and the parameters built from the drive's definition.
     /// The user's favourite parameters are kept per drive type by the favourites service.
     /// </summary>
-    public abstract class DriveBase : Device, IDrive
+    public abstract partial class DriveBase : Device, IDrive
     {
         #region Fields
         private readonly IParameterFavouritesService _favourites;

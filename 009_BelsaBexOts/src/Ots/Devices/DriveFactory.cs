@@ -142,7 +142,7 @@ namespace BelsaBex.Ots.Devices
         /// <summary>
         /// The type name of the definition's drive that has the rating, else of its first drive.
         /// </summary>
-        private static string GetDriveTypeName(OptiDriveDefinition definition, ushort ratingCode)
+        internal static string GetDriveTypeName(OptiDriveDefinition definition, ushort ratingCode)
         {
             var infos = definition.DriveInformationDefinition.DriveInfos;
             return (infos.FirstOrDefault(i => i.DriveRatingInformation.Any(r => r.Code == ratingCode)) ?? infos.FirstOrDefault())?.DriveTypeName ?? string.Empty;

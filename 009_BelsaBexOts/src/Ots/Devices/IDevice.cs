@@ -5,7 +5,7 @@ namespace BelsaBex.Ots.Devices
     /// <summary>
     /// A drive or option the program talks to; also what a parameter belongs to.
     /// </summary>
-    public interface IDevice
+    public partial interface IDevice
     {
         OnlineMode OnlineMode { get; }
 

@@ -11,7 +11,7 @@ namespace BelsaBex.Ots.Devices
     /// <summary>
     /// A drive of a project: its identity, rating and database, and its parameters.
     /// </summary>
-    public interface IDrive : IDevice
+    public partial interface IDrive : IDevice
     {
         #region Identity
         string Name { get; set; }

@@ -9,7 +9,7 @@ namespace BelsaBex.Ots.Devices
     /// <summary>
     /// A generation 3 drive.
     /// </summary>
-    public class OptiDrive : DriveBase
+    public partial class OptiDrive : DriveBase
     {
         public OptiDrive(OptiDriveDefinition definition, Rating rating, string driveTypeName, ILuaService luaService, IParameterFavouritesService favourites, DriveSource source)
             : base(definition, rating, driveTypeName, luaService, favourites, source)

@@ -10,7 +10,7 @@ namespace BelsaBex.Ots.Devices
     /// <summary>
     /// A generation 1 or 2 drive; its type follows from its drive code.
     /// </summary>
-    public class OptiDriveLegacy : DriveBase
+    public partial class OptiDriveLegacy : DriveBase
     {
         public OptiDriveLegacy(OptiDriveDefinition definition, Rating rating, string driveTypeName, ILuaService luaService, IParameterFavouritesService favourites, DriveSource source, int generation = 2)
             : base(definition, rating, driveTypeName, luaService, favourites, source)

@@ -1,0 +1,132 @@
+using BelsaBex.Communications;
+using BelsaBex.Communications.Enums;
+using BelsaBex.Ots.Devices;
+using BelsaBex.Ots.Devices.Services;
+using DriveSimulator;
+using Xunit;
+
+namespace BelsaBex.Tests.Ots.Online;
+
+/// <summary>Drives found, taken online and offline, their parameters to and from the stand-in.</summary>
+[Collection("Online drives")]
+public class OnlineDriveTests(OnlineDriveFixture fixture)
+{
+    [Fact]
+    public async Task DrivesAreDiscoveredOnSerialAddressesAndBehindTheEthernetOption()
+    {
+        var found = new List<IDrive>();
+        fixture.Discovery.DriveDiscovered += Found;
+        try
+        {
+            await fixture.Discovery.DiscoverDrivesAsync(CancellationToken.None, [fixture.Gen2Address, fixture.Gen3Address], 2);
+            var module = await fixture.Discovery.GetEthernetDeviceInfoAsync(CancellationToken.None, OnlineDriveFixture.ClientIp, OnlineDriveFixture.ModuleIp);
+            Assert.Equal(fixture.StandIn.Ethernet!.IpAddress, module.ModuleIp.ToString());
+            await fixture.Discovery.DiscoverDrivesAsync(CancellationToken.None, [module.ConnectionAddress!.Value], 2);
+        }
+        finally
+        {
+            fixture.Discovery.DriveDiscovered -= Found;
+        }
+
+        Assert.Equal([(fixture.Gen2Address, 1, 2), (fixture.Gen3Address, 2, 3)], found.Take(2).Select(d => (d.ConnectionAddress!.Value, (int)d.DeviceAddress.SlaveId, d.Generation)));
+        Assert.Equal([1, 2], found.Skip(2).Select(d => (int)d.DeviceAddress.SlaveId));
+        Assert.All(found, d => Assert.Equal(OnlineMode.Offline, d.OnlineMode));
+        Assert.Equal(fixture.StandIn.Gen2.Name, found[0].Name);
+        void Found(object? sender, DriveDiscoveredEventArgs e) => found.Add(e.Drive);
+    }
+
+    [Fact]
+    public async Task Gen2DriveGoesOnlineItsParametersAreReadChangedAndWrittenAndItGoesOffline()
+    {
+        var modes = new List<OnlineMode>();
+        var drive = (DriveBase)await fixture.Discovery.GetDriveAsync(CancellationToken.None, fixture.Gen2Address, 1);
+        drive.OnlineModeChanged += (_, e) => modes.Add(e.Status);
+        await drive.GoOnLine();
+
+        fixture.StandIn.Gen2.Set[1] = 21;
+        await drive.ReadParametersFromDrive();
+        var minSpeed = (BelsaBex.Ots.Parameters.Parameter)drive.ParameterManager.GetParameter("MinSpeed");
+        Assert.Equal(21, minSpeed.ValueRaw.AsInt);
+        Assert.True(minSpeed.TrySetRaw(37));
+        await drive.WriteParametersToDrive();
+        await drive.GoOffLine();
+
+        Assert.Equal(37, fixture.StandIn.Gen2.Set[1]);
+        Assert.False(minSpeed.WriteRequired);
+        Assert.Equal([OnlineMode.Connecting, OnlineMode.Online, OnlineMode.Offline], modes);
+    }
+
+    [Fact]
+    public async Task Gen3DriveTakesTheParametersThatNeedWriting()
+    {
+        var drive = await fixture.OnlineAsync(fixture.Gen3Address, 2);
+        fixture.StandIn.Gen3.Parameters[(1, 3, 0)].Value = 44;
+        await drive.ReadParametersFromDrive();
+        var accel = (BelsaBex.Ots.Parameters.Parameter)drive.ParameterManager.GetParameter("AccelTime");
+        Assert.Equal(44, accel.ValueRaw.AsInt);
+
+        Assert.True(accel.TrySetRaw(55));
+        await drive.WriteParametersWhichRequireIt();
+        await drive.GoOffLine();
+
+        Assert.Equal(55, fixture.StandIn.Gen3.Parameters[(1, 3, 0)].Value);
+        Assert.False(accel.WriteRequired);
+    }
+
+    [Fact]
+    public async Task OneDrivesParametersAreClonedToAnother()
+    {
+        using var other = new StandIn();
+        var source = await fixture.OnlineAsync(fixture.Gen2Address, 1);
+        var target = await fixture.OnlineAsync(new ConnectionAddress(other.Gen2Line.PortName, ConnectionType.Serial), 1);
+        fixture.StandIn.Gen2.Set[50] = 66;   // P2-01
+        await source.ReadParametersFromDrive();
+        await target.ReadParametersFromDrive();
+
+        Assert.Equal(DriveCloneStatus.Ok, await target.CloneAsync(null!, source));
+        await source.GoOffLine();
+        await target.GoOffLine();
+
+        Assert.Equal(66, other.Gen2.Set[50]);
+    }
+
+    [Fact]
+    public async Task DriveControlStartsSetsSpeedWithinLimitsStopsAndResets()
+    {
+        var drive = await fixture.OnlineAsync(fixture.Gen2Address, 1);
+        await drive.ReadParametersFromDrive();
+        var control = drive.DriveControl;
+        var tripped = new TaskCompletionSource();
+        drive.TripChanged += (_, _) => { if (drive.CurrentTrip?.Code == 3) tripped.TrySetResult(); };
+
+        await control.SetSpeedRefAsync(100000);
+        await control.StartDriveAsync();
+        Assert.Equal((true, (int)control.MaxSpeed), (fixture.StandIn.Gen2.Running, fixture.StandIn.Gen2.SpeedReference));
+        await control.StopDriveAsync();
+        Assert.False(fixture.StandIn.Gen2.Running);
+
+        fixture.StandIn.Gen2.TripCode = 3;
+        await tripped.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Over current", drive.CurrentTrip.ShortDescription[0].Value);
+        await control.ResetDriveAsync();
+        await drive.GoOffLine();
+
+        Assert.Equal(0, fixture.StandIn.Gen2.TripCode);
+    }
+
+    [Fact]
+    public async Task DriveThatStopsAnsweringIsReconnectedThenTakenOffline()
+    {
+        var lost = new StandIn();
+        var drive = await fixture.OnlineAsync(new ConnectionAddress(lost.Gen2Line.PortName, ConnectionType.Serial), 1);
+        var modes = new List<OnlineMode>();
+        var offline = new TaskCompletionSource();
+        drive.OnlineModeChanged += (_, e) => { modes.Add(e.Status); if (e.Status == OnlineMode.Offline) offline.TrySetResult(); };
+
+        lost.Gen2.CorruptChecksums = true;
+        await offline.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        lost.Dispose();
+
+        Assert.Equal([OnlineMode.ReConnect, OnlineMode.Offline], modes);
+    }
+}
