@@ -50,7 +50,7 @@ namespace BelsaBex.Ots.Devices
             }
         }
 
-        private static int SetIndex(Parameter parameter) => (parameter.GroupNumber - 1) * 50 + parameter.ParameterNumber - 1;
+        internal static int SetIndex(Parameter parameter) => (parameter.GroupNumber - 1) * 50 + parameter.ParameterNumber - 1;
 
         #region Parameters
         protected override async Task ReadParameterValuesAsync(IProgress<ProgressModel> progress, CancellationToken token)
