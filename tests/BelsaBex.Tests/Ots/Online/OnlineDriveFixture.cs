@@ -47,5 +47,6 @@ public sealed class OnlineDriveFixture : IDisposable
     }
 }
 
-[CollectionDefinition("Online drives")]
+/// <summary>Device tests answer within the protocol's short reply waits, so they run apart from the other tests.</summary>
+[CollectionDefinition("Online drives", DisableParallelization = true)]
 public sealed class OnlineDriveCollection : ICollectionFixture<OnlineDriveFixture>;
