@@ -4,10 +4,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using BelsaBex.Communications;
 using BelsaBex.Communications.Discovery;
+using BelsaBex.Ots.Devices.Services;
 
-namespace BelsaBex.Ots.Devices.Services
+namespace BelsaBex.Ots.Devices
 {
     /// <summary>
+    /// In BelsaBex.Ots.Devices, where every 005 caller finds it (DeviceCloningViewModel imports no
+    /// Devices.Services).
     /// Finds drives on serial, USB, Bluetooth and Ethernet links, and Ethernet options and BLE
     /// devices; what it finds is told by its events.
     /// </summary>
