@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BelsaBex.Antlr;
 using BelsaBex.Communications.Parameters;
+using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
 using ParameterType = BelsaBex.UserFiles.OTP.ParameterType;
 
@@ -304,6 +305,20 @@ namespace BelsaBex.Ots.Parameters
         public int GetAbsResult(int val) => Math.Abs(val);
         public int DriveCode => Manager.DriveCode;
         public string DriveDescription => Manager.DriveDescription;
+
+        /// <summary>
+        /// The definition's display format; a dashboard shows its format string's value.
+        /// </summary>
+        public DisplayFormatSpecification FormatDisplay => Definition.FormatDisplay;
+
+        /// <summary>
+        /// A monitor expression on this parameter: a { } formula through Lua, else the legacy
+        /// monitor grammar.
+        /// </summary>
+        internal object EvaluateMonitor(string text)
+        {
+            return LuaUtils.ContainsLua(text) ? Manager.EvaluateFormula(text, ValueRaw.AsDecimal) : new MonitorExpressionProcessor().Process(this, text);
+        }
         #endregion
     }
 }
