@@ -87,17 +87,33 @@ namespace BelsaBex.Ots.Devices
                 return LockedStatus.Unlocked;
             }
 
-            var status = await new OptistickSmart(Connection).GetOptistickSmartStatus(CancellationToken.None).ConfigureAwait(false);
-            return status == OptistickSmartStatus.IsLocked ? LockedStatus.LockedByAnotherUser : LockedStatus.Unlocked;
+            await Connection.Start().ConfigureAwait(false);
+            try
+            {
+                var status = await new OptistickSmart(Connection).GetOptistickSmartStatus(CancellationToken.None).ConfigureAwait(false);
+                return status == OptistickSmartStatus.IsLocked ? LockedStatus.LockedByAnotherUser : LockedStatus.Unlocked;
+            }
+            finally
+            {
+                await Connection.Stop(false).ConfigureAwait(false);
+            }
         }
 
-        public Task Unlock()
+        public async Task Unlock()
         {
             if (Connection == null || !Connection.Settings.IsBle)
             {
-                return Task.CompletedTask;
+                return;
             }
-            return new OptistickSmart(Connection).UnlockAsync(CancellationToken.None);
+            await Connection.Start().ConfigureAwait(false);
+            try
+            {
+                await new OptistickSmart(Connection).UnlockAsync(CancellationToken.None).ConfigureAwait(false);
+            }
+            finally
+            {
+                await Connection.Stop(false).ConfigureAwait(false);
+            }
         }
         #endregion
     }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BelsaBex.Tests.Ots.Online;
 
-/// <summary>Firmware programmed through the drive, and an Optistick's information and stored drive.</summary>
+/// <summary>Firmware programmed through the drive; an Optistick's information and stored drive.</summary>
 [Collection("Online drives")]
 public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
 {

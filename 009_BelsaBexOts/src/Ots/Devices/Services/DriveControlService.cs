@@ -12,8 +12,8 @@ namespace BelsaBex.Ots.Devices.Services
 {
     /// <summary>
     /// The control of one drive, through the drive's own protocol. The speed limits are the
-    /// drive's MinSpeed and MaxSpeed parameters; the monitored values are its read-only
-    /// parameters, fed by a parameter monitor of the drive while monitoring runs.
+    /// drive's MinSpeed and MaxSpeed parameters; the monitored values are those its
+    /// definition names, fed by a parameter monitor of the drive while monitoring runs.
     /// </summary>
     public class DriveControlService : IDriveControlService
     {
@@ -59,7 +59,7 @@ namespace BelsaBex.Ots.Devices.Services
         public bool IsControllingTheDrive { get; private set; }
 
         public IEnumerable<MonitorValue> MonitorValuesCollection =>
-            _monitorValues ??= _drive.ParameterManager.Parameters.Where(p => p.IsReadOnly).Select(p => new MonitorValue(p)).ToList();
+            _monitorValues ??= MonitorValue.Create(_drive.Definition.MonitorDefinition, _drive.ParameterManager);
         #endregion
 
         #region Control
