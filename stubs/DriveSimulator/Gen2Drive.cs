@@ -8,7 +8,7 @@ namespace DriveSimulator;
 /// ASCII hex; answers start with ')'. Its parameter set is 38 blocks of 8 words (256 parameter
 /// words, visibility, name, checksum), with user defaults 100 blocks above.
 /// </summary>
-public sealed class Gen2Drive
+public sealed partial class Gen2Drive
 {
     public const int ParameterCount = 256, SetWords = 304, NameWord = 280;
     /// <summary>Error codes sent in an FF answer.</summary>
@@ -69,6 +69,7 @@ public sealed class Gen2Drive
     {
         while (true)
         {
+            if (buffer.Count > 0 && buffer[0] == ':') return TakeRecord(buffer);
             var end = buffer.IndexOf(13);
             if (end < 0) return null;
             var start = buffer.FindLastIndex(end, b => RequestFlags.Contains(b) || b == '#' || b == 'z');
@@ -97,6 +98,7 @@ public sealed class Gen2Drive
     /// <summary>The drive's answer to one request frame, or null when it stays silent.</summary>
     public byte[]? Answer(byte[] frame)
     {
+        if (frame[0] == ':') return AnswerRecord(frame);
         lock (this)
         {
             if (frame.Length < 8 || frame[^1] != 13) return null;
@@ -152,6 +154,7 @@ public sealed class Gen2Drive
                 return [];
             case 0x03:
                 TripCode = 0;
+                Restart();
                 return [];
             case 0x04:
                 Array.Copy(UserDefaults, Set, ParameterCount);
@@ -169,7 +172,7 @@ public sealed class Gen2Drive
             case 0x0F: // control 1 asks whether the read-only values are ready; control 0 reads 8 of them
                 return d[0] == 1 ? [0, d[1], .. new byte[16]] : [0, d[1], .. Enumerable.Range(d[1] * 8, 8).SelectMany(i => Word(ReadOnly[i % 256]))];
             case 0x20:
-                return [.. Word(0x0304), .. Word(DriveCode), .. Word(312), .. Word(0x1234), .. Word(305), .. Word(0x4321), 1, .. Word(75)];
+                return [.. Word(0x0304), .. Word(DriveCode), .. Word(IoVersion), .. Word(0x1234), .. Word(305), .. Word(0x4321), 1, .. Word(75)];
             case 0x21:
                 return [(byte)Status, (byte)TripCode, 0x05, .. Word(Running ? 1 : 0), 0, 0, .. Word(Set[0]), .. Word(50), .. Word(0), .. Word(MotorSpeed), 0];
             case 0x23:
@@ -204,8 +207,11 @@ public sealed class Gen2Drive
 
     bool PlcUsed => Plc.Any(b => b != 0);
 
-    /// <summary>Drive status byte: 0 stopped, 1 running, 9 tripped.</summary>
-    public int Status => TripCode != 0 ? 9 : Running ? 1 : 0;
+    /// <summary>The enable input is open: a stopped drive then reports inhibit.</summary>
+    public bool Inhibited { get; set; }
+
+    /// <summary>Drive status byte: 0 stopped, 1 running, 9 tripped, 10 inhibited.</summary>
+    public int Status => TripCode != 0 ? 9 : Running ? 1 : Inhibited ? 10 : 0;
 
     /// <summary>The motor runs at the speed reference while the drive runs.</summary>
     public int MotorSpeed => Running && TripCode == 0 ? Math.Min(SpeedReference, Set[0] * 10) : 0;
@@ -239,6 +245,7 @@ public sealed class Gen2Drive
             if (sub == 255)
             {
                 ControlWord = value;
+                EnterProgramming((value & 0x8000) != 0);
                 if (value == 0x1000) Array.Copy(Set, UserDefaults, SetWords);
                 if (value == 0x2000) Array.Clear(UserDefaults);
             }
@@ -248,7 +255,9 @@ public sealed class Gen2Drive
             var word = WordOf(group, parameter);
             if (parameter < 1 || word < 0 || word >= ParameterCount) return Error(ErrorParameterIndexOverLimit, out reply);
             if (value > MaxOf(word)) return Error(ErrorValueOutOfRange, out reply);
-            Set[word] = value;
+            // P6-01 at 1 to 3 is the mode switch (I/O and power, I/O, power), not a setting.
+            if (word == WordOf(6, 1) && value is >= 1 and <= 3) EnterProgramming(value <= 2);
+            else Set[word] = value;
         }
         return [(byte)group, (byte)parameter, (byte)sub, .. Word(value)];
     }
