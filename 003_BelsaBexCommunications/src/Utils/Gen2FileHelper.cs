@@ -193,11 +193,12 @@ namespace BelsaBex.Communications.Utils
             plcFile.Header.FirmWare = firmware;
             plcFile.PLCProgramBytes = fileBytes.Skip(endOfHeader + 1).ToArray();
 
-            for (var offset = 0; offset < plcFile.PLCProgramBytes.Length; offset += PlcBlockSize)
+            // Each block carries 16 program bytes as 32 ASCII hex characters, as the drive reads them back.
+            for (var offset = 0; offset < plcFile.PLCProgramBytes.Length; offset += PlcBlockSize / 2)
             {
-                var block = new byte[PlcBlockSize];
-                Array.Copy(plcFile.PLCProgramBytes, offset, block, 0, Math.Min(PlcBlockSize, plcFile.PLCProgramBytes.Length - offset));
-                plcFile.OptibusMessagePayloadBytes.Add(block);
+                var block = new byte[PlcBlockSize / 2];
+                Array.Copy(plcFile.PLCProgramBytes, offset, block, 0, Math.Min(block.Length, plcFile.PLCProgramBytes.Length - offset));
+                plcFile.OptibusMessagePayloadBytes.Add(Encoding.ASCII.GetBytes(Convert.ToHexString(block)));
             }
 
             return plcFile;
