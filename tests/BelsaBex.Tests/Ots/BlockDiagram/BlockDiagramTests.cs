@@ -6,14 +6,12 @@ using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using BelsaBex.Collections;
-using BelsaBex.Communications;
 using BelsaBex.FileUtilities;
 using BelsaBex.Ots.BlockDiagram.Managers;
 using BelsaBex.Ots.BlockDiagram.Storage;
 using BelsaBex.Ots.BlockDiagram.Structure;
 using BelsaBex.Ots.BlockDiagram.Views;
 using BelsaBex.Ots.Services;
-using DriveSimulator;
 using Xunit;
 
 namespace BelsaBex.Tests.Ots.BlockDiagram
@@ -42,7 +40,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             public bool IsControlKeyPressed => false;
         }
 
-        private static BlockDiagramSystemView NewSystem() =>
+        internal static BlockDiagramSystemView NewSystem() =>
             new BlockDiagramSystemView("Main", Library.FindSimpleBlock, new LuaService(false), new Clipboard(), new Keyboard());
 
         private static IBlockView Drop(BlockDiagramView diagram, string block, double x, double y)
@@ -80,7 +78,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             diagram.NotifyLeftMouseButtonReleased(end);
         }
 
-        private static BlockDiagramView InputNotLed(BlockDiagramSystemView system)
+        internal static BlockDiagramView InputNotLed(BlockDiagramSystemView system)
         {
             var diagram = system.SelectedDiagram;
             var input = Drop(diagram, "Logic input", 100, 100);
@@ -226,35 +224,6 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             Pin(and, "B").IsIntentionallyUnconnected = true;
             Assert.False(diagram.IsShowingError);
             Assert.False(and.IsShowingError);
-        }
-
-        [Fact]
-        public void TheProgramIsWrittenToTheDriveAndReadBack()
-        {
-            using var standIn = new StandIn();
-            var manager = new LegacyOptidriveManager();
-            manager.UpdateCommsToRs485(standIn.Gen2Line.PortName);
-            manager.StartComms();
-            try
-            {
-                using var system = NewSystem();
-                var diagram = InputNotLed(system);
-                ((DecimalPropertyView)diagram.BlockViews[0].Properties[0]).Value = 1;
-                var program = BlockDiagramProgram.Compile(system.DiagramSystem);
-
-                system.DownloadToDriveAsync(manager, DeviceAddress.AddressDrive(1), null).Wait();
-                var body = program.Skip(BlockDiagramProgram.FileHeader.Length).ToArray();
-                Assert.Equal(body, standIn.Gen2.Plc.Take(body.Length));
-
-                using var other = NewSystem();
-                other.UploadFromDriveAsync(manager, DeviceAddress.AddressDrive(1), null).Wait();
-                Assert.Equal(program, BlockDiagramProgram.Compile(other.DiagramSystem));
-                Assert.Equal(2, other.SelectedDiagram.NetViews.Count);
-            }
-            finally
-            {
-                manager.StopComms();
-            }
         }
     }
 }
