@@ -1,0 +1,9 @@
+namespace BelsaBex.Ots.Scope
+{
+    public enum LoggingState
+    {
+        Idle,
+        Logging,
+        Streaming
+    }
+}
