@@ -8,6 +8,9 @@ Console.WriteLine($"Gen3 drive (Modbus RTU / Optibus binary, address {standIn.Ge
 var stick = new Optistick();
 using var stickLine = new SerialLine(Optistick.TakeFrame, stick.Answer);
 Console.WriteLine($"Optistick (Optibus ASCII, address {Optistick.Address}): {stickLine.PortName}");
+var display = new RemoteDisplay();
+using var displayLine = new SerialLine(BootLoader.TakeRecord, display.Answer);
+Console.WriteLine($"Remote display (OptiPort) in its boot loader: {displayLine.PortName}");
 using var dongle = new BluegigaDongle(new OptistickSmart());
 Console.WriteLine($"Bluegiga BLE dongle with an Optistick Smart in range: {dongle.PortName}");
 Console.WriteLine($"Ethernet option: {ip}:{EthernetModule.Port} (UDP and TCP)");

@@ -1,12 +1,13 @@
 using BelsaBex.Communications;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
+using BelsaBex.Communications.Option.Generation_2;
 using DriveSimulator;
 using Xunit;
 
 namespace BelsaBex.Tests.Communications;
 
-/// <summary>Gen2 drive firmware files checked against and programmed into a stand-in drive of their own, its enable input open.</summary>
+/// <summary>Gen2 drive and remote display firmware files checked against and programmed into stand-ins of their own, the drive's enable input open.</summary>
 [Collection(nameof(DeviceLines))]
 public class Gen2FirmwareTests : IDisposable
 {
@@ -24,10 +25,10 @@ public class Gen2FirmwareTests : IDisposable
 
     /// <summary>An I/O file: image records, then processor_device_serial_sub_new_min_max_oem_target_type_subtype.</summary>
     /// <remarks>The image's first word is its version in hundredths (3.20 here), as the stand-in reads it.</remarks>
-    string IoFile(string name, int device)
+    string IoFile(string name, int device, int processor = 5)
     {
         var path = Path.Combine(_folder, name);
-        File.WriteAllLines(path, [":02000000000140BD", ":0000000001FF", $"IO_5_{device}_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
+        File.WriteAllLines(path, [":02000000000140BD", ":0000000001FF", $"IO_{processor}_{device:X}_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
         return path;
     }
 
@@ -49,6 +50,23 @@ public class Gen2FirmwareTests : IDisposable
         var refused = Assert.Throws<ProgrammingException>(() =>
             _manager.UpgradeDriveFirmware(Drive, DriveUpdateMode.Automatic, IoFile("other.upghs", 1), null, true, null!));
         Assert.Equal(ProgrammingStatus.FileAndDeviceDoNotMatch, refused.Status);
+    }
+
+    [Fact]
+    public void RemoteDisplayIsProgrammedAndAForeignFileRefused()
+    {
+        var display = new RemoteDisplay();
+        using var line = new SerialLine(BootLoader.TakeRecord, display.Answer);
+        var connection = new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(line.PortName, ConnectionType.Usb) });
+        connection.Start().Wait();
+        var updater = new DisplayGen2(connection);
+
+        var refused = Assert.ThrowsAsync<ProgrammingException>(() => updater.UpdateRemoteDisplay(Gen2DisplayType.OptiPort2, null!, IoFile("drive.upghs", 0), default)).Result;
+        Assert.Equal(ProgrammingStatus.FileAndDeviceDoNotMatch, refused.Status);
+        updater.UpdateRemoteDisplay(Gen2DisplayType.OptiPort2, null!, IoFile("optiport.upghs", 17, processor: 2), default).Wait();
+        connection.Stop(false).Wait();
+
+        Assert.Equal(320, display.Loader.Version);
     }
 
     public void Dispose()
