@@ -10,6 +10,7 @@ using BelsaBex.Ots.Services;
 using BelsaBex.ScopeInstance;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
+using BelsaBex.Ots.Devices.Services;
 
 namespace BelsaBex.Ots.Devices
 {

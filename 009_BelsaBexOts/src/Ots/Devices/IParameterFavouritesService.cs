@@ -1,6 +1,7 @@
+using BelsaBex.Ots.Devices.Services;
 using System.Collections.Generic;
 
-namespace BelsaBex.Ots.Devices
+namespace BelsaBex.Ots.Devices.Services
 {
     /// <summary>
     /// The parameters the user marked as favourites, kept per drive type.

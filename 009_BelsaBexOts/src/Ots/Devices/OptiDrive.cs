@@ -3,6 +3,7 @@ using BelsaBex.Ots.Enums;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
+using BelsaBex.Ots.Devices.Services;
 
 namespace BelsaBex.Ots.Devices
 {

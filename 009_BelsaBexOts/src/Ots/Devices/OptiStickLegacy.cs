@@ -14,6 +14,7 @@ using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
+using BelsaBex.Ots.Devices.Services;
 
 namespace BelsaBex.Ots.Devices
 {

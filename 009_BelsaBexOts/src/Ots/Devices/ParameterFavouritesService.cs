@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BelsaBex.Ots.Devices.Services;
 
 namespace BelsaBex.Ots.Devices
 {
