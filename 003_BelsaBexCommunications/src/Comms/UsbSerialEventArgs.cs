@@ -10,6 +10,6 @@ namespace BelsaBex.Communications.Comms
         /// <summary>
         /// Gets or Sets the serial port info property. <see cref="SerialPortInformation"/>
         /// </summary>
-        public SerialPortInformation? SerialPortInfo { get; set; }       
+        public SerialPortInformation SerialPortInfo { get; set; }       
     }
 }

@@ -37,7 +37,7 @@ namespace BelsaBex.UserFiles
         /// <param name="version"></param>
         /// <param name="extraIdentifier"></param>
         /// <param name="gitHash"></param>
-        public IdlVersion(string version, string extraIdentifier, string gitHash = "")
+        public IdlVersion(string version, string extraIdentifier = "", string gitHash = "")
         {
             // Version.Parse throws on null or malformed text and needs at least two parts, so "2"
             // alone fails.

@@ -8,6 +8,7 @@ using BelsaBex.Ots.Services;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Extensions;
 using Microsoft.Extensions.Logging;
+using DriveNotFoundException = BelsaBex.Ots.Devices.DriveNotFoundException;
 
 namespace IxviVelStudio2.ViewModels;
 

@@ -61,23 +61,23 @@ namespace IxviVelStudio2.Views
                       Generation = 3,
                       IoVersion = new IdlVersionXml(new IdlVersion("1.0.3.0")
                       {
-                          NumberOfPartsToShow = VersionDisplay.Major
+                          NumberOfPartsToShow = VersionDisplay.FourPart
                       }),
                       PowerVersion = new IdlVersionXml(new IdlVersion("1.0.3.0")
                       {
-                          NumberOfPartsToShow = VersionDisplay.Major
+                          NumberOfPartsToShow = VersionDisplay.FourPart
                       }),
                       DatabaseVersion = new IdlVersionXml(new IdlVersion("25.1.7")
                       {
-                          NumberOfPartsToShow = VersionDisplay.Major
+                          NumberOfPartsToShow = VersionDisplay.FourPart
                       }),
                       DrivesActualDatabaseVersion = new IdlVersionXml(new IdlVersion("25.1.7")
                       {
-                          NumberOfPartsToShow = VersionDisplay.Major
+                          NumberOfPartsToShow = VersionDisplay.FourPart
                       }),
                       IdCode = 0x300B,
                       Address = 1,
-                      PowerUnit = PowerUnitXml.Rfe,
+                      PowerUnit = PowerUnitXml.Kw,
                       RatingCode = 0x2405,
                       SerialNumber = "01",
                       ProductModelCode = "BOB"

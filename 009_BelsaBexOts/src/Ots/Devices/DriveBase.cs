@@ -38,7 +38,7 @@ namespace BelsaBex.Ots.Devices
             DrivesActualDatabaseVersion = DatabaseVersion;
             DriveSource = source;
             _favourites = favourites;
-            ParameterManager = new ParameterManager(definition, rating, luaService);
+            ParameterManager = new ParameterManager(definition, rating, luaService) { Device = this };
 
             var favouriteIds = new HashSet<string>(favourites?.GetFavourites(DriveTypeName) ?? Enumerable.Empty<string>());
             foreach (var parameter in ParameterManager.Parameters)

@@ -22,10 +22,5 @@ namespace BelsaBex.Ots.Devices
         public override OptiDriveType DriveType => LegacyOptidriveManager.GetDriveTypeFromDriveCode(IdCode);
 
         public override int Generation { get; }
-
-        /// <summary>
-        /// Whether the drive holds a saved set of user default values.
-        /// </summary>
-        public bool HasUserDefaults { get; internal set; }
     }
 }

@@ -57,7 +57,7 @@ namespace BelsaBex.Ots.Parameters
 
             public ParameterBitAllocation Allocation { get; }
             public IParameter BackingParameter { get; }
-            public string Caption => GetText(Allocation.Caption);
+            public string Caption => GetText(Allocation.Caption, ((BinaryParameter)BackingParameter).Manager.LanguageCode);
             public bool Value => ((BackingParameter.ValueRaw.AsLong >> Allocation.Bit) & 1) == 1;
         }
     }

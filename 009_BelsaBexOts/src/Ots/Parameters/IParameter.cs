@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using BelsaBex.Communications.Parameters;
+using BelsaBex.Ots.Devices;
 
 namespace BelsaBex.Ots.Parameters
 {
@@ -55,6 +56,10 @@ namespace BelsaBex.Ots.Parameters
         /// </summary>
         bool WriteRequired { get; set; }
         IParameterGroup OwnerGroup { get; }
+        /// <summary>
+        /// The drive or option the parameter belongs to.
+        /// </summary>
+        IDevice Device { get; }
         string ColourString { get; set; }
         #endregion
 

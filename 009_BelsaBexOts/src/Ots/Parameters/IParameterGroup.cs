@@ -11,5 +11,9 @@ namespace BelsaBex.Ots.Parameters
         string Description { get; }
         bool IsVisible { get; }
         IEnumerable<IParameter> Parameters { get; }
+        /// <summary>
+        /// Whether a writable parameter of the group holds other than its factory default.
+        /// </summary>
+        bool CheckForChangesToDefaults();
     }
 }

@@ -20,6 +20,11 @@ namespace BelsaBex.Ots.Parameters
         IParameter GetParameter(ObjectIdentifier objectId);
 
         /// <summary>
+        /// By the unique id of a bulk transfer (PUID); null if none has it.
+        /// </summary>
+        IParameter GetParameter(ushort uniqueId);
+
+        /// <summary>
         /// By the id shown to the user and stored in files, e.g. "P1-01".
         /// </summary>
         IParameter FindDriveParameterById(string parameterId);

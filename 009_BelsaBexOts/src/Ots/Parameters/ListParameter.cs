@@ -28,7 +28,7 @@ namespace BelsaBex.Ots.Parameters
         /// <summary>
         /// The texts of the options whose condition holds.
         /// </summary>
-        public IEnumerable<string> Options => AvailableOptions.Select(o => GetText(o.OptionText)).ToList();
+        public IEnumerable<string> Options => AvailableOptions.Select(o => GetText(o.OptionText, Manager.LanguageCode)).ToList();
 
         private IEnumerable<ListOptionType> AvailableOptions =>
             (_list.Options ?? new ListOptionType[0]).Where(o => string.IsNullOrWhiteSpace(o.Condition) || Manager.EvaluateCondition(o.Condition));
@@ -38,11 +38,11 @@ namespace BelsaBex.Ots.Parameters
             get
             {
                 var option = _list.Options?.FirstOrDefault(o => o.OptionValue == ValueRaw.AsInt);
-                return option != null ? GetText(option.OptionText) : ValueRaw.AsInt.ToString();
+                return option != null ? GetText(option.OptionText, Manager.LanguageCode) : ValueRaw.AsInt.ToString();
             }
             set
             {
-                var option = AvailableOptions.FirstOrDefault(o => GetText(o.OptionText) == value);
+                var option = AvailableOptions.FirstOrDefault(o => GetText(o.OptionText, Manager.LanguageCode) == value);
                 SetFromDisplay(option?.OptionValue);
             }
         }

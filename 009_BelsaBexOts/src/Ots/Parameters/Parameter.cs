@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BelsaBex.Antlr;
 using BelsaBex.Communications.Parameters;
+using BelsaBex.Ots.Devices;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
 using ParameterType = BelsaBex.UserFiles.OTP.ParameterType;
@@ -104,7 +105,7 @@ namespace BelsaBex.Ots.Parameters
         #endregion
 
         #region Text
-        public string Description => GetText(Definition.ShortDescription);
+        public string Description => GetText(Definition.ShortDescription, Manager.LanguageCode);
 
         public string UserDescription
         {
@@ -112,7 +113,7 @@ namespace BelsaBex.Ots.Parameters
             set { _userDescription = value; Notify(nameof(UserDescription)); }
         }
 
-        public string ToolTip => GetText(Definition.LongDescription);
+        public string ToolTip => GetText(Definition.LongDescription, Manager.LanguageCode);
 
         public virtual string Units { get; set; } = string.Empty;
 
@@ -121,11 +122,12 @@ namespace BelsaBex.Ots.Parameters
         public DataType DataType { get; }
 
         /// <summary>
-        /// The text in the current UI language, else English, else the first given.
+        /// The text in the language given, or else the current UI language; else English, else the
+        /// first given.
         /// </summary>
-        internal static string GetText(List<Text> texts)
+        internal static string GetText(List<Text> texts, string language = null)
         {
-            var language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+            language ??= CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             return (texts.FirstOrDefault(t => t.LanguageCode == language)
                     ?? texts.FirstOrDefault(t => t.LanguageCode == "en")
                     ?? texts.FirstOrDefault())?.Value ?? string.Empty;
@@ -252,6 +254,8 @@ namespace BelsaBex.Ots.Parameters
 
         public IParameterGroup OwnerGroup { get; }
 
+        public IDevice Device => Manager.Device;
+
         public string ColourString { get; set; }
         #endregion
 
@@ -275,6 +279,11 @@ namespace BelsaBex.Ots.Parameters
         {
             return other != null && ObjectId == other.ObjectId && ValueRaw.AsDecimal == other.ValueRaw.AsDecimal;
         }
+
+        /// <summary>
+        /// Every property is announced anew, since the texts are now in another language.
+        /// </summary>
+        internal void OnLanguageChanged() => Notify(string.Empty);
 
         protected void Notify(params string[] names)
         {

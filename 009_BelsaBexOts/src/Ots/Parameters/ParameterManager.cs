@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Logging;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
@@ -52,10 +53,12 @@ namespace BelsaBex.Ots.Parameters
                 {
                     Parameter parameter = item switch
                     {
+                        RangeParameterType range when string.Equals(range.DisplayFormat, nameof(ParameterDisplayFormat.IpAddress), StringComparison.OrdinalIgnoreCase) => new IPAddressParameter(range, groupDefinition, group, this),
                         RangeParameterType range => new RangeParameter(range, groupDefinition, group, this),
                         ListParameterType list => new ListParameter(list, groupDefinition, group, this),
                         BinaryParameterType binary => new BinaryParameter(binary, groupDefinition, group, this),
                         LogParameterType log => new LogParameter(log, groupDefinition, group, this),
+                        CompositeParameterType composite => new CompositeParameter(composite, groupDefinition, group, this),
                         _ => null
                     };
                     if (parameter == null)
@@ -88,6 +91,16 @@ namespace BelsaBex.Ots.Parameters
 
         public ILuaService LuaService { get; }
 
+        /// <summary>
+        /// The drive or option these parameters belong to.
+        /// </summary>
+        public IDevice Device { get; internal set; }
+
+        /// <summary>
+        /// The language the definition's texts are shown in; null for the current UI language.
+        /// </summary>
+        public string LanguageCode { get; private set; }
+
         public IEnumerable<IParameter> Parameters => _parameters;
 
         public bool HasParametersChanged => _parameters.Any(p => p.WriteRequired);
@@ -107,6 +120,11 @@ namespace BelsaBex.Ots.Parameters
         {
             return objectId != null && _byObjectId.TryGetValue(objectId, out var parameter) ? parameter : null;
         }
+
+        /// <summary>
+        /// By the unique id of a bulk transfer (PUID).
+        /// </summary>
+        public IParameter GetParameter(ushort uniqueId) => GetParameter(new ParameterUid(uniqueId, 0));
 
         public IParameter FindDriveParameterById(string parameterId)
         {
@@ -169,6 +187,17 @@ namespace BelsaBex.Ots.Parameters
             ParameterValueChanged?.Invoke(this, parameter.ObjectId);
             if (parameter.IsVisibilityCodeDefinition)
                 VisibilityParameterValueChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The texts are taken in the language from now on, e.g. "de"; every parameter announces
+        /// its texts anew.
+        /// </summary>
+        public void UpdateLanguage(string languageCode)
+        {
+            LanguageCode = languageCode;
+            foreach (var parameter in _parameters)
+                parameter.OnLanguageChanged();
         }
 
         private void EvaluateAll()
