@@ -28,6 +28,7 @@ public sealed partial class Gen3Drive
         Parameters[(0, 2, 0)] = new Parameter(0, 0, 65535, 1, readOnly: true); // motor current
         Parameters[(0, 3, 0)] = new Parameter(540, 0, 1000, readOnly: true);  // DC bus voltage
         Parameters[(0, 4, 0)] = new Parameter(0, 0, 255, readOnly: true);     // trip code
+        Parameters[(0, 5, 0)] = new Parameter(0, 0, 65535, readOnly: true);   // id of the option fitted (12547: lift encoder)
         Parameters[(14, 3, 0)] = new Parameter(0, 0, 1);                      // scope capture mode
         Parameters[(14, 4, 0)] = new Parameter(0, 0, 1);                      // scope arm
         Files["/model/info"] = ModelInfo();

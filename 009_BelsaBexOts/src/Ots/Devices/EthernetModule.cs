@@ -9,6 +9,7 @@ using BelsaBex.Communications.Discovery;
 using BelsaBex.Communications.Option.Generation_3;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Logging;
+using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles.OTP;
 using Microsoft.Extensions.Logging;
 
@@ -18,7 +19,7 @@ namespace BelsaBex.Ots.Devices
     /// An Ethernet option as its search found it: the drives behind it are reached over its link.
     /// It streams its process data and takes new firmware, webserver and protocol images.
     /// </summary>
-    public class EthernetModule : Device, IOption
+    public partial class EthernetModule : Device, IOption
     {
         #region Fields
         private static readonly ILogger Log = LogFactoryManager.CreateLogger<EthernetModule>();
@@ -29,9 +30,12 @@ namespace BelsaBex.Ots.Devices
         public event EventHandler<ProcessDataStreamEndedEventArgs> ProcessDataStreamCompleted;
 
         #region Constructor
-        public EthernetModule(EthernetDeviceInfo info, string clientIp)
+        public EthernetModule(EthernetDeviceInfo info, string clientIp, IDriveDefinitionRepro repro = null, ILuaService luaService = null)
         {
             Info = info;
+            _repro = repro;
+            _luaService = luaService;
+            ParameterManager = CreateParameterManager(new OptiDriveDefinition());
             ConnectionManager.UpdateConnection(new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(clientIp, info.ModuleIpAddress.ToString()) }));
         }
         #endregion
@@ -65,6 +69,7 @@ namespace BelsaBex.Ots.Devices
             {
                 Info = info;
             }
+            await ReadParameterDefinitionAsync().ConfigureAwait(false);
         }
 
         public IParameterMonitor GetParameterMonitor(string name) => new OptidriveManager(ConnectionManager.Connection).GetParameterMonitor(DeviceAddress, name);

@@ -211,7 +211,7 @@ namespace BelsaBex.Ots.Devices.Services
             {
                 foreach (var info in await new CommsDeviceDiscoverer().SearchForEthernetDevices(localIp, token).ConfigureAwait(false))
                 {
-                    EthernetDeviceDiscovered?.Invoke(this, new EthernetModuleDiscoveredEventArgs(new EthernetModule(info, localIp)));
+                    EthernetDeviceDiscovered?.Invoke(this, new EthernetModuleDiscoveredEventArgs(new EthernetModule(info, localIp, _repro, _luaFactory.GetNewService(true))));
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace BelsaBex.Ots.Devices.Services
         public async Task<EthernetModule> GetEthernetDeviceInfoAsync(CancellationToken token, string clientIp, string moduleIp)
         {
             var info = (await new CommsDeviceDiscoverer().SearchForEthernetDevices(clientIp, token, moduleIp).ConfigureAwait(false)).FirstOrDefault();
-            return info == null ? null : new EthernetModule(info, clientIp);
+            return info == null ? null : new EthernetModule(info, clientIp, _repro, _luaFactory.GetNewService(true));
         }
 
         public async Task DiscoverBleDeviceAsync(TimeSpan timeout)
