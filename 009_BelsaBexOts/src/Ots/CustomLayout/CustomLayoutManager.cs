@@ -16,8 +16,9 @@ namespace BelsaBex.Ots.CustomLayout
 {
     /// <summary>
     /// Shows a layout file for a drive: its items built by the control factory onto the canvas,
-    /// and, while monitoring, each item with Var entries brought up to date when one of its
-    /// parameters changes. A Var is given to the item's { } expressions as a Lua global of its name.
+    /// and, while monitoring, the parameters the items' Var entries name polled from the drive by a
+    /// parameter monitor, each item brought up to date when one of its parameters changes. A Var
+    /// is given to the item's { } expressions as a Lua global of its name.
     /// </summary>
     public class CustomLayoutManager : IDisposable
     {
@@ -31,6 +32,7 @@ namespace BelsaBex.Ots.CustomLayout
         private readonly List<ILayoutViewControl> _controls = new List<ILayoutViewControl>();
         private StorableLayout _layout;
         private bool _isMonitoring;
+        private IParameterMonitor _monitor;
         #endregion
 
         #region Constructor
@@ -167,7 +169,10 @@ namespace BelsaBex.Ots.CustomLayout
 
         #region Monitoring
         /// <summary>
-        /// From now on a change of a parameter an item reads updates that item.
+        /// Polls the items' parameters from the drive; from now on a change of a parameter an
+        /// item reads updates that item. The monitor is started on the dispatcher, whose thread
+        /// its values come back to, and before its parameters are added, as the monitor's loop
+        /// drops what is added while it is stopped.
         /// </summary>
         public void StartMonitor()
         {
@@ -175,6 +180,11 @@ namespace BelsaBex.Ots.CustomLayout
                 return;
             _isMonitoring = true;
             _drive.ParameterManager.ParameterValueChanged += ParameterManager_ParameterValueChanged;
+            _monitor = _drive.GetParameterMonitor("Custom layout");
+            _monitor.ParameterValueChanged += Monitor_ParameterValueChanged;
+            _dispatcher.Invoke(_monitor.Start);
+            foreach (var objectId in _links.SelectMany(l => l.Variables.Values).Where(p => p != null).Select(p => p.ObjectId).Distinct())
+                _monitor.AddParameter(objectId);
         }
 
         public void StopMonitor()
@@ -183,6 +193,19 @@ namespace BelsaBex.Ots.CustomLayout
                 return;
             _isMonitoring = false;
             _drive.ParameterManager.ParameterValueChanged -= ParameterManager_ParameterValueChanged;
+            _monitor.Stop();
+            _monitor.ParameterValueChanged -= Monitor_ParameterValueChanged;
+            _monitor = null;
+        }
+
+        /// <summary>
+        /// Takes the value read into the drive's parameter, which then updates the items reading it.
+        /// </summary>
+        private void Monitor_ParameterValueChanged(object sender, ParameterChangedEventArgs e)
+        {
+            var parameter = _drive.ParameterManager.GetParameter(e.Parameter);
+            if (parameter != null && e.Value.IsStatusOk)
+                parameter.ValueRaw = e.Value;
         }
 
         private void ParameterManager_ParameterValueChanged(object sender, ObjectIdentifier objectId)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Ots.BlockDiagram.Structure;
@@ -10,17 +11,20 @@ using BelsaBex.Ots.CustomLayout;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;
+using BelsaBex.Tests.Ots.Online;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
+using Nito.AsyncEx;
 using Xunit;
 
 namespace BelsaBex.Tests.Ots.CustomLayout
 {
     /// <summary>
-    /// A layout file shown for a P2 drive through the layout manager, with a plain canvas and
-    /// factory in place of the program's WPF ones.
+    /// A layout file shown through the layout manager for the stand-in's Gen2 drive, with a plain
+    /// canvas and factory in place of the program's WPF ones.
     /// </summary>
-    public class CustomLayoutTests : IDisposable
+    [Collection("Online drives")]
+    public class CustomLayoutTests(OnlineDriveFixture fixture) : IDisposable
     {
         private const string LayoutXml = @"<Canvas PresetSize=""A4Landscape"">
   <TextBlock Name=""Speed""><Position><X>10</X><Y>{ 20 + 5 }</Y></Position><Var Parameter=""P0-01"" /><Text>{ ""Speed "" .. value / 10 }</Text></TextBlock>
@@ -31,22 +35,19 @@ namespace BelsaBex.Tests.Ots.CustomLayout
 </Canvas>";
 
         private readonly string _folder = Directory.CreateTempSubdirectory("layout").FullName;
-        private readonly IDrive _drive;
         private readonly Canvas _canvas = new Canvas();
-        private readonly CustomLayoutManager _manager;
-
-        public CustomLayoutTests()
-        {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            var repro = new DriveDefinitionRepro(Path.Combine(AppContext.BaseDirectory, "Databases"));
-            var definition = repro.GetDefinition(0x1000, new IdlVersion("2.31", ""));
-            _drive = DriveFactory.CreateFromVirtualDrive(new ParameterFavouritesService(Path.Combine(_folder, "Favourites")), new LuaServiceFactory().GetNewService(true),
-                definition, "P2", repro.GetRating(definition, 0x0203), "Fan");
-            var lua = new LuaServiceFactory().GetNewService(true);
-            _manager = new CustomLayoutManager(_drive, lua, new Dispatcher(), new Factory(lua, _drive.ParameterManager)) { CanvasWrapper = _canvas };
-        }
 
         public void Dispose() => Directory.Delete(_folder, true);
+
+        private async Task<(IDrive, CustomLayoutManager)> ShowAsync()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var drive = await fixture.Discovery.GetDriveAsync(CancellationToken.None, fixture.Gen2Address, 1);
+            var lua = new LuaServiceFactory().GetNewService(true);
+            var manager = new CustomLayoutManager(drive, lua, new Dispatcher(), new Factory(lua, drive.ParameterManager)) { CanvasWrapper = _canvas };
+            manager.UpdateFromFile(Write("view.xml", LayoutXml));
+            return (drive, manager);
+        }
 
         private string Write(string name, string xml)
         {
@@ -57,42 +58,49 @@ namespace BelsaBex.Tests.Ots.CustomLayout
 
         private string Shown(string name) => _canvas.Controls.Single(c => c.Item.Name == name).Shown;
 
+        /// <summary>
+        /// Run in a context of its own, as on the program's UI thread, which the monitor's values come back to.
+        /// </summary>
         [Fact]
-        public void LayoutItemsFollowTheDrivesParameterWhileMonitored()
+        public void LayoutItemsFollowAParameterTheDriveChangesWhileMonitored() => AsyncContext.Run(async () =>
         {
-            _manager.UpdateFromFile(Write("view.xml", LayoutXml));
+            fixture.StandIn.Gen2.ReadOnly[1] = 0;
+            var (drive, manager) = await ShowAsync();
 
             Assert.Equal(new[] { "Speed", "Running", "Frequency", "Spare" }, _canvas.Controls.Select(c => c.Item.Name));
             Assert.Equal((10, 25), _canvas.Positions[_canvas.Controls[0]]);
             Assert.Equal(CanvasSize.A4Landscape, _canvas.Size);
             Assert.Equal(("Speed 0", "False", "0.0", "True"), (Shown("Speed"), Shown("Running"), Shown("Frequency"), Shown("Spare")));
 
-            var frequency = _drive.ParameterManager.GetParameter(new IdlParameterObject(0, 1));
-            frequency.ValueRaw = new ValueWithStatus(255);
-            Assert.Equal("Speed 0", Shown("Speed"));
-
-            _manager.StartMonitor();
-            frequency.ValueRaw = new ValueWithStatus(300);
+            await drive.GoOnLine();
+            manager.StartMonitor();
+            var frequency = drive.ParameterManager.GetParameter(new IdlParameterObject(0, 1));
+            var followed = new TaskCompletionSource();
+            drive.ParameterManager.ParameterValueChanged += (_, _) => { if (frequency.ValueRaw.AsInt == 300) followed.TrySetResult(); };
+            fixture.StandIn.Gen2.ReadOnly[1] = 300;   // P0-01, output frequency
+            await followed.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(("Speed 30", "True", "30.0"), (Shown("Speed"), Shown("Running"), Shown("Frequency")));
 
-            _manager.StopMonitor();
+            manager.StopMonitor();
+            await drive.GoOffLine();
+            fixture.StandIn.Gen2.ReadOnly[1] = 0;
             frequency.ValueRaw = new ValueWithStatus(0);
             Assert.Equal("True", Shown("Running"));
-        }
+        });
 
         [Fact]
-        public void SavedLayoutLoadsBack()
+        public async Task SavedLayoutLoadsBack()
         {
-            _manager.UpdateFromFile(Write("view.xml", LayoutXml));
+            var (_, manager) = await ShowAsync();
             var saved = Path.Combine(_folder, "view.xmltest");
 
-            _manager.SaveView(saved);
-            _manager.UpdateFromFile(saved);
+            manager.SaveView(saved);
+            manager.UpdateFromFile(saved);
 
             Assert.Equal(4, _canvas.Controls.Count);
             Assert.Equal("{ f > 0 }", ((LedItem)_canvas.Controls[1].Item).OnValue);
             Assert.Equal(("OutputFrequency", "f"), (_canvas.Controls[1].Item.Vars[0].Parameter, _canvas.Controls[1].Item.Vars[0].Name));
-            Assert.Throws<InvalidOperationException>(() => _manager.UpdateFromFile(Write("bad.xml", "<Canvas><Led>")));
+            Assert.Throws<InvalidOperationException>(() => manager.UpdateFromFile(Write("bad.xml", "<Canvas><Led>")));
         }
 
         /// <summary>

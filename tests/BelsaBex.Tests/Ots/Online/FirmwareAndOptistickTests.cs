@@ -23,6 +23,21 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
     }
 
     [Fact]
+    public async Task Gen2DriveFirmwareIsFoundAndProgrammedThroughTheDrive()
+    {
+        using var standIn = new StandIn();
+        standIn.Gen2.Inhibited = true;
+        var drive = await fixture.OnlineAsync(new ConnectionAddress(standIn.Gen2Line.PortName, ConnectionType.Serial), 1);
+        File.WriteAllLines(Path.Combine(_folder, "drive.upghs"), [":02000000000140BD", ":0000000001FF", "IO_5_0_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
+
+        var found = Assert.Single(await drive.GetUpdateCandidatesAsync(_folder, null!, CancellationToken.None));
+        await drive.Update(fixture.Repro, found.FilePath, null!, null!, CancellationToken.None);
+        await drive.GoOffLine();
+
+        Assert.Equal(320, standIn.Gen2.IoVersion);
+    }
+
+    [Fact]
     public async Task Gen3DriveFirmwareIsProgrammedThroughTheDrive()
     {
         var drive = await fixture.OnlineAsync(fixture.Gen3Address, 2);
