@@ -82,7 +82,7 @@ namespace BelsaBex.Ots.Devices
         /// </summary>
         public async Task<LockedStatus> GetWriteLockedState()
         {
-            if (Connection == null || !Connection.Settings.IsBle)
+            if (Connection == null || !(Connection.Settings.IsBle || Connection.Settings.IsBleDongle))
             {
                 return LockedStatus.Unlocked;
             }
@@ -101,7 +101,7 @@ namespace BelsaBex.Ots.Devices
 
         public async Task Unlock()
         {
-            if (Connection == null || !Connection.Settings.IsBle)
+            if (Connection == null || !(Connection.Settings.IsBle || Connection.Settings.IsBleDongle))
             {
                 return;
             }

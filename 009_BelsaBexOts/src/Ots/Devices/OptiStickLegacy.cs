@@ -33,7 +33,7 @@ namespace BelsaBex.Ots.Devices
         {
             ConnectionManager.UpdateConnection(connection);
             LuaService = luaService;
-            _stick = connection.Settings.IsBle ? new OptistickSmart(connection) : new Optistick2(connection);
+            _stick = connection.Settings.IsBle || connection.Settings.IsBleDongle ? new OptistickSmart(connection) : new Optistick2(connection);
         }
 
         /// <summary>
@@ -91,7 +91,11 @@ namespace BelsaBex.Ots.Devices
 
         public Task WritePlc(IProgress<ProgressModel> progress, string filePath) => Run(() => _stick.WritePlc(progress, filePath, CancellationToken.None));
 
-        public Task<LockedStatus> GetLockedStatus() => ConnectionManager.GetWriteLockedState();
+        /// <summary>
+        /// Whether the stick itself is locked: only a Smart stick locks, and tells it over its link.
+        /// </summary>
+        public async Task<LockedStatus> GetLockedStatus()
+            => await ConnectionManager.GetWriteLockedState().ConfigureAwait(false) == LockedStatus.Unlocked ? LockedStatus.NotLocked : LockedStatus.Locked;
 
         public Task UnLock() => ConnectionManager.Unlock();
 

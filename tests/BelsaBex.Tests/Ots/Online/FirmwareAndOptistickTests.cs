@@ -1,4 +1,5 @@
 using BelsaBex.Communications;
+using BelsaBex.Communications.Comms;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
@@ -69,5 +70,21 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         Assert.Equal(("2.15", OptionType.Analog), (stick.Version, stick.OptionType));
         Assert.Equal(("P2", 0x1000), (drive.DriveTypeName, (int)drive.IdCode));
         Assert.Equal(1, drive.ParameterManager.GetParameter("MinSpeed").ValueRaw.AsInt);
+    }
+
+    [Fact]
+    public async Task OptistickSmartIsFoundLockedAndUnlocked()
+    {
+        var standIn = new OptistickSmart();
+        using var dongle = new BluegigaDongle(standIn);
+        var found = Assert.Single(await new CommsDeviceDiscoverer().SearchForBleDevicesAsync(300, dongle.PortName));
+        var connection = new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(found, dongle.PortName) });
+
+        var stick = await OptiStickLegacy.CreateOptiStick(connection, new LuaServiceFactory().GetNewService(true), CancellationToken.None);
+        Assert.Equal((OptionType.OptistickSmart, LockedStatus.Locked), (stick.OptionType, await stick.GetLockedStatus()));
+        await stick.UnLock();
+
+        Assert.False(standIn.IsLocked);
+        Assert.Equal(LockedStatus.NotLocked, await stick.GetLockedStatus());
     }
 }
