@@ -3,6 +3,7 @@ using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Devices.Services;
 using DriveSimulator;
+using Nito.AsyncEx;
 using Xunit;
 
 namespace BelsaBex.Tests.Ots.Online;
@@ -113,6 +114,25 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
 
         Assert.Equal(0, fixture.StandIn.Gen2.TripCode);
     }
+
+    /// <summary>Run in a context of its own, as on the program's UI thread, which the monitor's values come back to.</summary>
+    [Fact]
+    public void DashboardValuesFollowTheDriveWhileMonitored() => AsyncContext.Run(async () =>
+    {
+        var drive = await fixture.OnlineAsync(fixture.Gen2Address, 1);
+        var frequency = drive.DriveControl.MonitorValuesCollection.First();
+        var followed = new TaskCompletionSource();
+        frequency.PropertyChanged += (_, _) => { if (frequency.Value == "25.5") followed.TrySetResult(); };
+
+        drive.DriveControl.StartMonitoring(CancellationToken.None);
+        fixture.StandIn.Gen2.ReadOnly[1] = 255;   // P0-01, output frequency
+        await followed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        drive.DriveControl.StopMonitoring();
+        await drive.GoOffLine();
+        fixture.StandIn.Gen2.ReadOnly[1] = 0;
+
+        Assert.Equal("Output frequency", frequency.Caption);
+    });
 
     [Fact]
     public async Task DriveThatStopsAnsweringIsReconnectedThenTakenOffline()

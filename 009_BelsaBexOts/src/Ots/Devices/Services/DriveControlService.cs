@@ -112,11 +112,12 @@ namespace BelsaBex.Ots.Devices.Services
             }
             _monitor = _drive.GetParameterMonitor($"Drive control {_drive.Name}");
             _monitor.ParameterValueChanged += Monitor_ParameterValueChanged;
+            // Started first: the monitor's loop drops what is added while it is stopped.
+            _monitor.Start();
             foreach (var value in MonitorValuesCollection)
             {
                 _monitor.AddParameter(value.Parameter.ObjectId);
             }
-            _monitor.Start();
             token.Register(StopMonitoring);
         }
 
