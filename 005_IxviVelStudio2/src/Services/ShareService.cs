@@ -46,9 +46,21 @@ namespace IxviVelStudio2.Services
             
         }
         
-        public Task ShareImageAsync(Stream image)
+        /// <summary>
+        /// The image (a bitmap) is written to a file in the temp folder, which is then shared.
+        /// </summary>
+        public async Task ShareImageAsync(Stream image)
         {
-            throw new System.NotImplementedException("Not finished");
+            var filePath = Path.Combine(Path.GetTempPath(), $"{BrandStrings.AppName}_{DateTime.Now:yyyyMMdd_HHmmss}.bmp");
+            if (image.CanSeek)
+            {
+                image.Position = 0;
+            }
+            await using (var file = File.Create(filePath))
+            {
+                await image.CopyToAsync(file).ConfigureAwait(false);
+            }
+            await ShareFileAsync(filePath).ConfigureAwait(false);
         }
 
         public Task ShareFileAsync(string filePath)
