@@ -26,7 +26,7 @@ public class LocExtension : MarkupExtension
         // makes WPF evaluate it again for each real instance.
         if (target?.GetType().Name == "SharedDp")
         {
-            return target;
+            return this;
         }
         //get the first string in a "." delimited string
         var partialBaseName = _stringName.Split('.').FirstOrDefault();
