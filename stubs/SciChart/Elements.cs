@@ -39,9 +39,13 @@ namespace SciChart.Charting.Visuals.Annotations
         public static readonly DependencyProperty LabelPlacementProperty =
             DependencyProperty.Register(nameof(LabelPlacement), typeof(LabelPlacement), typeof(VerticalLineAnnotation), new PropertyMetadata(LabelPlacement.Top));
 
+        public static readonly DependencyProperty CoordinateModeProperty =
+            DependencyProperty.Register(nameof(CoordinateMode), typeof(AnnotationCoordinateMode), typeof(VerticalLineAnnotation), new PropertyMetadata(AnnotationCoordinateMode.Absolute));
+
         public IComparable? X1 { get => (IComparable?)GetValue(X1Property); set => SetValue(X1Property, value); }
         public bool ShowLabel { get => (bool)GetValue(ShowLabelProperty); set => SetValue(ShowLabelProperty, value); }
         public LabelPlacement LabelPlacement { get => (LabelPlacement)GetValue(LabelPlacementProperty); set => SetValue(LabelPlacementProperty, value); }
+        public AnnotationCoordinateMode CoordinateMode { get => (AnnotationCoordinateMode)GetValue(CoordinateModeProperty); set => SetValue(CoordinateModeProperty, value); }
     }
 }
 
