@@ -9,6 +9,6 @@ public static class KeyExtensions
     /// <summary>
     /// Relies on a conversion from Key to KeyboardKey.
     /// </summary>
-    public static KeyboardKey GetKey(this Key k) => k ;
+    public static KeyboardKey GetKey(this Key k) => (KeyboardKey)k ;
 
 }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using BelsaBex.Communications.Parameters;
 
@@ -38,6 +39,10 @@ namespace BelsaBex.Ots.Parameters
         /// </summary>
         string DisplayValue { get; set; }
         ValueWithStatus ValueRaw { get; set; }
+        /// <summary>
+        /// Raised whenever the raw value changes.
+        /// </summary>
+        event EventHandler OnValueChanged;
         ValueWithStatus MinRaw { get; set; }
         ValueWithStatus MaxRaw { get; set; }
         ValueWithStatus FactoryDefaultRaw { get; set; }

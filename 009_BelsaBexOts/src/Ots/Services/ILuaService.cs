@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 
 namespace BelsaBex.Ots.Services
@@ -14,6 +15,11 @@ namespace BelsaBex.Ots.Services
         /// The parameters offered to scripts as globals, by their use id; null gives none.
         /// </summary>
         IParameterManager ParameterManager { get; set; }
+
+        /// <summary>
+        /// The device the scripts run for; setting a drive offers its parameters as globals.
+        /// </summary>
+        IDevice Device { get; set; }
 
         /// <summary>
         /// Receives the text of the script's print calls.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.UserFiles;
 using MoonSharp.Interpreter;
@@ -18,6 +19,7 @@ namespace BelsaBex.Ots.Services
         #region Fields
         private readonly Script _script = new Script(CoreModules.Preset_SoftSandbox);
         private readonly object _lock = new object();
+        private IDevice _device;
         #endregion
 
         #region Constructor
@@ -29,6 +31,16 @@ namespace BelsaBex.Ots.Services
 
         #region Properties
         public IParameterManager ParameterManager { get; set; }
+
+        public IDevice Device
+        {
+            get => _device;
+            set
+            {
+                _device = value;
+                ParameterManager = (value as IDrive)?.ParameterManager;
+            }
+        }
 
         public Action<string> DebugPrint
         {

@@ -37,8 +37,9 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
                 text.Append("D;").Append(diagram.Name).Append('\n');
                 foreach (var block in BlockDiagramSystemView.EvaluationOrder(diagram))
                 {
-                    var inputs = diagram.Nets.SelectMany(n => n.Targets.Where(t => t.Block == block && n.Source.Block != null)
-                        .Select(t => $"{t.Name}={n.Source.Block.Id}.{n.Source.Name}"));
+                    var inputs = diagram.Nets.SelectMany(n => n.Targets.Where(t => t.Block == block)
+                        .Select(t => (Target: t, Source: BlockSourceOf(diagram, n.Source))).Where(l => l.Source != null)
+                        .Select(l => $"{l.Target.Name}={l.Source.Block.Id}.{l.Source.Name}"));
                     text.Append($"B;{block.Id};{block.Name};")
                         .Append(string.Join(",", block.Properties.Where(p => p.Kind != PropertyKind.Lua).Select(p => $"{p.Name}={p.Value}")))
                         .Append(';').Append(string.Join(",", inputs)).Append('\n');
@@ -46,6 +47,22 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
             }
 
             return Encoding.ASCII.GetBytes(FileHeader + text + "\0");
+        }
+
+        /// <summary>
+        /// The block output that drives a net's source: itself, or through internal connectors
+        /// the source of the net that feeds the connector of their name; null when none does.
+        /// </summary>
+        private static ConnectionPoint BlockSourceOf(Structure.BlockDiagram diagram, ConnectionPoint source)
+        {
+            for (var hops = 0; source != null && source.Block == null && hops <= diagram.InternalConnectors.Count; hops++)
+            {
+                var name = diagram.InternalConnectors.FirstOrDefault(c => c.ConnectionPoint == source)?.Name;
+                var fed = diagram.InternalConnectors.FirstOrDefault(c => c.Name == name && c.ConnectionPoint.Direction == SignalDirection.In);
+                source = diagram.Nets.FirstOrDefault(n => fed != null && n.Targets.Contains(fed.ConnectionPoint))?.Source;
+            }
+
+            return source?.Block != null ? source : null;
         }
 
         /// <summary>
@@ -102,6 +119,11 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
                 {
                     var source = link[1].Split('.', 2);
                     var sourcePoint = owner.Blocks.FirstOrDefault(b => b.Id.ToString() == source[0])?.Outputs.FirstOrDefault(p => p.Name == source[1]);
+                    while (block.Inputs.All(p => p.Name != link[0]) && block.Inputs.Count() < block.Definition.MaxInputs)
+                    {
+                        block.SetInputCount(block.Inputs.Count() + 1);
+                    }
+
                     var targetPoint = block.Inputs.FirstOrDefault(p => p.Name == link[0]);
                     if (sourcePoint == null || targetPoint == null)
                     {

@@ -77,6 +77,7 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
                     Y = b.Position.Y,
                     IsFlipped = b.IsFlipped,
                     SequenceNumber = b.SequenceNumber,
+                    InputCount = b.Inputs.Count(),
                     Description = b.Description,
                     Properties = b.Properties.Select(p => new StorableProperty { Name = p.Name, Value = p.Value, LuaParameters = p.LuaParameters.ToList() }).ToList(),
                     Unconnected = b.ConnectionPoints.Where(p => p.IsIntentionallyUnconnected).Select(p => p.Name).ToList()
@@ -85,7 +86,10 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
                 {
                     X = c.Position.X, Y = c.Position.Y, Width = c.Width, Height = c.Height, IsBorderVisible = c.IsBorderVisible, Text = c.Text
                 }).ToList(),
-                InternalConnectors = connectors.Select(c => new StorableInternalConnector { Name = c.Name, X = c.Position.X, Y = c.Position.Y }).ToList()
+                InternalConnectors = connectors.Select(c => new StorableInternalConnector
+                {
+                    Name = c.Name, X = c.Position.X, Y = c.Position.Y, Direction = c.ConnectionPoint.Direction, Signal = c.ConnectionPoint.SignalType
+                }).ToList()
             };
 
             StorablePin PinOf(ConnectionPoint point)
@@ -149,6 +153,7 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
                     }
                 }
 
+                block.SetInputCount(stored.InputCount);
                 block.ConnectionPoints.Where(p => stored.Unconnected.Contains(p.Name)).ToList().ForEach(p => p.IsIntentionallyUnconnected = true);
                 blocks[stored.Id] = block;
                 diagram.Blocks.Add(block);
@@ -167,6 +172,12 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
             }
 
             var connectors = InternalConnectors.Select(c => new InternalConnector(c.Name, new Position(c.X + shift, c.Y + shift))).ToList();
+            for (var i = 0; i < connectors.Count; i++)
+            {
+                connectors[i].ConnectionPoint.Direction = InternalConnectors[i].Direction;
+                connectors[i].ConnectionPoint.SignalType = InternalConnectors[i].Signal;
+            }
+
             diagram.InternalConnectors.AddRange(connectors);
             added.AddRange(connectors);
 
@@ -201,6 +212,7 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
         [XmlAttribute] public double Y { get; set; }
         [XmlAttribute] public bool IsFlipped { get; set; }
         [XmlAttribute] public int SequenceNumber { get; set; }
+        [XmlAttribute] public int InputCount { get; set; }
         [XmlAttribute] public string Description { get; set; } = "";
 
         [XmlElement("Property")]
@@ -256,5 +268,7 @@ namespace BelsaBex.Ots.BlockDiagram.Storage
         [XmlAttribute] public string Name { get; set; } = "";
         [XmlAttribute] public double X { get; set; }
         [XmlAttribute] public double Y { get; set; }
+        [XmlAttribute] public SignalDirection Direction { get; set; }
+        [XmlAttribute] public SignalType Signal { get; set; }
     }
 }

@@ -48,7 +48,10 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
     }
 
     /// <summary>
-    /// A named connector: a labelled pin that a net can end on.
+    /// A named connector: a labelled pin that joins nets of one diagram by its name. Joined
+    /// while unconnected, the pin turns to suit the other end: an input when an output feeds it,
+    /// an output when it feeds an input. The connectors that feed nets carry the value of the
+    /// fed connector of their name.
     /// </summary>
     public class InternalConnector
     {

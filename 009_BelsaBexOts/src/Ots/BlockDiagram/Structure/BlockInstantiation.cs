@@ -71,8 +71,10 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
 
                 foreach (var input in Inputs)
                 {
-                    globals[input.Name] = input.SignalType == SignalType.Logic ? input.Value.AsBool : (object)(double)input.Value.Value;
+                    globals[input.Name] = ValueOf(input);
                 }
+
+                globals["Inputs"] = Inputs.Select(ValueOf).ToList();
 
                 foreach (var property in Properties.Where(p => p.Kind == PropertyKind.Decimal))
                 {
@@ -97,6 +99,29 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
                     outputs.ForEach(o => o.Value = source.Value);
                 }
             }
+        }
+
+        private static object ValueOf(ConnectionPoint input) =>
+            input.SignalType == SignalType.Logic ? input.Value.AsBool : (object)(double)input.Value.Value;
+
+        /// <summary>
+        /// Gives the block this many inputs, between its defined ones and MaxInputs: added inputs
+        /// follow the last defined one, with its signal and the next letters of its name.
+        /// </summary>
+        /// <returns>The inputs removed.</returns>
+        public List<ConnectionPoint> SetInputCount(int count)
+        {
+            var defined = Definition.Pins.Where(p => p.Direction == SignalDirection.In).ToList();
+            count = defined.Count == 0 ? 0 : Math.Max(defined.Count, Math.Min(Definition.MaxInputs, count));
+            var removed = Inputs.Skip(count).ToList();
+            removed.ForEach(p => ConnectionPoints.Remove(p));
+            for (var added = Inputs.Count() - defined.Count + 1; Inputs.Count() < count; added++)
+            {
+                var pin = new PinDefinition { Name = ((char)(defined.Last().Name[0] + added)).ToString(), Direction = SignalDirection.In, Signal = defined.Last().Signal };
+                ConnectionPoints.Insert(ConnectionPoints.IndexOf(Inputs.Last()) + 1, new ConnectionPoint(this, pin));
+            }
+
+            return removed;
         }
     }
 
@@ -124,9 +149,12 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
 
         public string Name { get; }
 
-        public SignalDirection Direction { get; }
+        /// <summary>
+        /// Set for an internal connector's point when it is joined.
+        /// </summary>
+        public SignalDirection Direction { get; internal set; }
 
-        public SignalType SignalType { get; }
+        public SignalType SignalType { get; internal set; }
 
         public bool IsIntentionallyUnconnected { get; set; }
 

@@ -6,8 +6,8 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
     /// <summary>
     /// A block as the library defines it: its pins, properties, symbol and behaviour. Blocks with
     /// Lua code compute their outputs from it (inputs and properties are globals by name, the
-    /// code returns one value per output); a block without code passes its first property, or
-    /// else its first input, to its outputs.
+    /// inputs in order also as the table Inputs; the code returns one value per output); a block
+    /// without code passes its first property, or else its first input, to its outputs.
     /// </summary>
     public class SimpleBlock
     {
@@ -18,6 +18,11 @@ namespace BelsaBex.Ots.BlockDiagram.Structure
         [XmlAttribute] public double Height { get; set; } = 40;
         [XmlAttribute] public bool IsSwitch { get; set; }
         [XmlAttribute] public bool HasSequenceNumber { get; set; }
+
+        /// <summary>
+        /// Up to how many inputs the user may give the block; 0 keeps the defined ones.
+        /// </summary>
+        [XmlAttribute] public int MaxInputs { get; set; }
 
         [XmlElement("Pin")]
         public List<PinDefinition> Pins { get; set; } = new List<PinDefinition>();

@@ -291,6 +291,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
                 {
                     foreach (var block in EvaluationOrder(diagram))
                     {
+                        PassConnectors(diagram);
                         foreach (var net in diagram.Nets)
                         {
                             net.Targets.Where(t => t.Block == block).ToList().ForEach(t => t.Value = net.Source.Value);
@@ -306,10 +307,28 @@ namespace BelsaBex.Ots.BlockDiagram.Views
                         }
                     }
 
-                    foreach (var net in diagram.Nets)
-                    {
-                        net.Targets.Where(t => t.Block == null).ToList().ForEach(t => t.Value = net.Source.Value);
-                    }
+                    PassConnectors(diagram);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Nets set the internal connectors they feed; each connector that feeds a net takes the
+        /// value of the fed connector of its name.
+        /// </summary>
+        private static void PassConnectors(Structure.BlockDiagram diagram)
+        {
+            foreach (var net in diagram.Nets)
+            {
+                net.Targets.Where(t => t.Block == null).ToList().ForEach(t => t.Value = net.Source.Value);
+            }
+
+            foreach (var connector in diagram.InternalConnectors.Where(c => c.ConnectionPoint.Direction == SignalDirection.Out))
+            {
+                var fed = diagram.InternalConnectors.FirstOrDefault(c => c.Name == connector.Name && c.ConnectionPoint.Direction == SignalDirection.In);
+                if (fed != null)
+                {
+                    connector.ConnectionPoint.Value = fed.ConnectionPoint.Value;
                 }
             }
         }

@@ -293,7 +293,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         {
             BlockView b => (b.Position, b.Width, b.Height),
             CommentBoxView c => (c.Position, c.Width, c.Height),
-            InternalConnectorView i => (i.Position, 0, 0),
+            InternalConnectorView i => (i.Position, InternalConnectorView.Width, InternalConnectorView.Height),
             _ => (new HighPrecisionPoint(double.NaN, double.NaN), 0, 0)
         };
         #endregion
@@ -495,10 +495,21 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
         /// <summary>
         /// Joins an output to an input of the same signal type: the input joins the output's net,
-        /// or a new net. An input takes one net only; anything else is refused.
+        /// or a new net. An input takes one net only; anything else is refused. An unconnected
+        /// internal connector's pin first turns to suit a block's pin.
         /// </summary>
         private void Connect(ConnectionPoint first, ConnectionPoint second)
         {
+            foreach (var (pin, other) in new[] { (first, second), (second, first) })
+            {
+                if (pin.Block == null && other.Block != null && !IsConnected(pin))
+                {
+                    pin.Direction = other.Direction == SignalDirection.Out ? SignalDirection.In : SignalDirection.Out;
+                    pin.SignalType = other.SignalType;
+                    ViewOf(pin)?.RaiseArrowDirectionChanged();
+                }
+            }
+
             if (first.Direction == second.Direction || first.SignalType != second.SignalType)
             {
                 return;
@@ -613,24 +624,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             var blocks = selected.OfType<BlockView>().Select(b => b.Block).ToList();
             var connectors = selected.OfType<InternalConnectorView>().Select(c => c.Connector).ToList();
             var removedPoints = new HashSet<ConnectionPoint>(blocks.SelectMany(b => b.ConnectionPoints).Concat(connectors.Select(c => c.ConnectionPoint)));
-            foreach (var netView in NetViews.Cast<NetView>().ToList())
-            {
-                var net = netView.Net;
-                net.Targets.RemoveAll(removedPoints.Contains);
-                if (netView.IsSelected || removedPoints.Contains(net.Source) || net.Targets.Count == 0)
-                {
-                    Model.Nets.Remove(net);
-                    netView.Detach();
-                    NetViews.Remove(netView);
-                }
-                else
-                {
-                    netView.RaiseConfigurationChanged();
-                }
-
-                RaiseConnectionStateChanged(net);
-            }
-
+            RemoveNetEnds(removedPoints, true);
             foreach (var view in selected)
             {
                 switch (view)
@@ -643,6 +637,31 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
             Renumber(Model.Blocks.Where(b => b.Definition.HasSequenceNumber).OrderBy(b => b.SequenceNumber).ToList());
             UpdateSelectionStatus();
+        }
+
+        /// <summary>
+        /// Drops the net ends on these pins, and the nets left without source or targets (and,
+        /// with withSelectedNets, the selected nets).
+        /// </summary>
+        internal void RemoveNetEnds(ICollection<ConnectionPoint> removedPoints, bool withSelectedNets)
+        {
+            foreach (var netView in NetViews.Cast<NetView>().ToList())
+            {
+                var net = netView.Net;
+                net.Targets.RemoveAll(removedPoints.Contains);
+                if ((withSelectedNets && netView.IsSelected) || removedPoints.Contains(net.Source) || net.Targets.Count == 0)
+                {
+                    Model.Nets.Remove(net);
+                    netView.Detach();
+                    NetViews.Remove(netView);
+                }
+                else
+                {
+                    netView.RaiseConfigurationChanged();
+                }
+
+                RaiseConnectionStateChanged(net);
+            }
         }
 
         public void Cut()

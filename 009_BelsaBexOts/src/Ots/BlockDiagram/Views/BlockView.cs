@@ -22,10 +22,15 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         private bool _showFound;
         private bool _isSimulationRunning;
 
+        private readonly List<IConnectionPointView> _connectionPoints;
+
         public BlockView(BlockInstantiation block)
         {
             Block = block;
-            ConnectionPoints = block.ConnectionPoints.Select(p => new ConnectionPointView(p, this)).ToList();
+            _connectionPoints = block.ConnectionPoints.Select(p => (IConnectionPointView)new ConnectionPointView(p, this)).ToList();
+            MultiPointConnectorViews = block.Definition.MaxInputs > block.Inputs.Count()
+                ? new List<IConnectorView> { new MultiPointConnectorView(this) }
+                : new List<IConnectorView>();
             Properties = block.Properties.Select(PropertyViewFor).ToList();
             foreach (var property in Properties.OfType<PropertyView>())
             {
@@ -53,11 +58,11 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
         public BlockInstantiation Block { get; }
 
-        public IReadOnlyList<IConnectionPointView> ConnectionPoints { get; }
+        public IReadOnlyList<IConnectionPointView> ConnectionPoints => _connectionPoints;
 
         public IReadOnlyList<IPropertyView> Properties { get; }
 
-        public IReadOnlyList<IConnectorView> MultiPointConnectorViews { get; } = new List<IConnectorView>();
+        public IReadOnlyList<IConnectorView> MultiPointConnectorViews { get; }
 
         public string Name => Block.Name;
 
@@ -215,6 +220,26 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             Moved?.Invoke(this, new PointEventArgs(Position));
         }
 
+        /// <summary>
+        /// Changes the number of inputs; the nets on removed inputs lose those ends.
+        /// </summary>
+        internal void SetInputCount(int count)
+        {
+            var removed = Block.SetInputCount(count);
+            if (Block.ConnectionPoints.Count == _connectionPoints.Count && removed.Count == 0)
+            {
+                return;
+            }
+
+            var views = Block.ConnectionPoints.Select(p => _connectionPoints.FirstOrDefault(v => v.ConnectionPoint == p)
+                ?? new ConnectionPointView(p, this) { IsSimulationRunning = IsSimulationRunning }).ToList();
+            _connectionPoints.Clear();
+            _connectionPoints.AddRange(views);
+            Diagram?.RemoveNetEnds(removed, false);
+            ConfigurationChanged?.Invoke(this, EventArgs.Empty);
+            Diagram?.OnBlockGeometryChanged(this);
+        }
+
         internal void RaiseSequenceNumberChanged() => SequenceNumberChanged?.Invoke(this, new NewSequenceNumberEventArgs(SequenceNumber));
 
         internal void RaiseFound(bool found) => ShowFound = found;
@@ -289,7 +314,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             {
                 if (BlockView == null)
                 {
-                    return new HighPrecisionPoint(0, 0);
+                    return new HighPrecisionPoint(Side == IConnectionPointView.BlockSide.Left ? 0 : InternalConnectorView.Width, InternalConnectorView.Height / 2);
                 }
 
                 var samePins = BlockView.Block.ConnectionPoints.Where(p => p.Direction == SignalDirection).ToList();
@@ -361,5 +386,29 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         public void NotifyLeftMouseButtonReleased() => Diagram?.OnConnectionPointReleased(this);
 
         internal void RaiseConnectionStateChanged() => ConnectionStateChanged?.Invoke(this, EventArgs.Empty);
+
+        internal void RaiseArrowDirectionChanged() => ArrowDirectionChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The inputs of a block whose library definition lets the user add inputs up to MaxInputs.
+    /// </summary>
+    public class MultiPointConnectorView : IConnectorView
+    {
+        private readonly BlockView _block;
+
+        public MultiPointConnectorView(BlockView block) => _block = block;
+
+        public int ConnectionPointCount
+        {
+            get => _block.Block.Inputs.Count();
+            set => _block.SetInputCount(value);
+        }
+
+        public string Direction => "input";
+
+        public int MinConnectionPoints => _block.Block.Definition.Pins.Count(p => p.Direction == SignalDirection.In);
+
+        public int MaxConnectionPoints => _block.Block.Definition.MaxInputs;
     }
 }

@@ -161,6 +161,11 @@ namespace BelsaBex.Ots.BlockDiagram.Views
     /// </summary>
     public class InternalConnectorView : IInternalConnectorView
     {
+        /// <summary>
+        /// The connector's size on the diagram; its pin sits halfway down its left or right side.
+        /// </summary>
+        public const double Width = 60, Height = 20;
+
         private bool _isSelected;
         private bool _isSimulationRunning;
 

@@ -170,7 +170,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
     /// </summary>
     public interface IConnectorView
     {
-        object ConnectionPointCount { get; set; }
+        int ConnectionPointCount { get; set; }
         string Direction { get; }
         int MaxConnectionPoints { get; }
         int MinConnectionPoints { get; }
