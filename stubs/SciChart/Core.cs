@@ -68,6 +68,9 @@ namespace SciChart.Drawing.VisualXcceleratorRasterizer
     {
         /// <summary>The colour packed as 0xAARRGGBB.</summary>
         public static int ToArgb(this Color color) => (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
+
+        /// <summary>The colour from 0xAARRGGBB.</summary>
+        public static Color ToColor(this int argb) => Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
     }
 }
 

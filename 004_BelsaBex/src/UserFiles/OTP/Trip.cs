@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Xml.Serialization;
 namespace BelsaBex.UserFiles.OTP
 {
@@ -32,5 +34,12 @@ namespace BelsaBex.UserFiles.OTP
         [XmlAttribute]
         [DefaultValue("")]
         public string Display { get; set; } = string.Empty;
+        /// <summary>
+        /// The short description in the current UI language, else English, else the first given.
+        /// </summary>
+        [XmlIgnore]
+        public string Caption => (ShortDescription.FirstOrDefault(t => t.LanguageCode == CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)
+                                  ?? ShortDescription.FirstOrDefault(t => t.LanguageCode == "en")
+                                  ?? ShortDescription.FirstOrDefault())?.Value ?? string.Empty;
     }
 }

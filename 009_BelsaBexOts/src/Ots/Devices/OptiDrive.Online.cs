@@ -18,7 +18,11 @@ namespace BelsaBex.Ots.Devices
     {
         private OptidriveManager _manager;
 
-        internal OptidriveManager Manager => _manager ??= new OptidriveManager(ConnectionManager.Connection);
+        /// <summary>
+        /// Without a link (a drive from a file) the manager talks to no drive, and its scope poll
+        /// delay reads 0.
+        /// </summary>
+        internal OptidriveManager Manager => _manager ??= ConnectionManager.IsCommuncationsSetup ? new OptidriveManager(ConnectionManager.Connection) : new OptidriveManager();
 
         /// <summary>
         /// The flags of the drive's state, e.g. whether it waits for firmware.

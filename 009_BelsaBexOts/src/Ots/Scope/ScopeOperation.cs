@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BelsaBex.Communications.Scope;
+using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.IxviVel.UserFiles.OTS;
 using BelsaBex.Ots.Parameters;
 using BelsaBex.UserFiles.OTP;
@@ -123,5 +124,12 @@ namespace BelsaBex.Ots.Scope
             }
             return channels;
         }
+
+        /// <summary>
+        /// Takes the settings of the scope header the drive sent with its data, and gives the
+        /// drive's channels it records.
+        /// </summary>
+        public List<IScopeChannel> ReadScopeInfoFile(IDrive drive, ScopeInfo info, IxviVelScopeMetaData metaData)
+            => ReadScopeInfo(drive.ScopeService.GetAvailableScopeChannels(), info, metaData);
     }
 }
