@@ -207,6 +207,55 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
         }
 
         [Fact]
+        public void InternalConnectorsOfOneNamePassTheirValueInTheSimulationAndTheProgram()
+        {
+            using var system = NewSystem();
+            var diagram = system.SelectedDiagram;
+            var input = Drop(diagram, "Logic input", 100, 100);
+            var led = Drop(diagram, "LED", 500, 100);
+            var entry = Library.LibraryGroups.SelectMany(g => g.Entries).OfType<InternalConnectorLibraryEntry>().Single();
+            diagram.CreateBlockFromDragData(new BlockDragData(entry, new HighPrecisionPoint(0, 0)), new HighPrecisionPoint(200, 100));
+            diagram.CreateBlockFromDragData(new BlockDragData(entry, new HighPrecisionPoint(0, 0)), new HighPrecisionPoint(400, 100));
+            Connect(diagram, Pin(input, "Q"), diagram.InternalConnectorViews[0].ConnectionPoint);
+            Connect(diagram, diagram.InternalConnectorViews[1].ConnectionPoint, Pin(led, "A"));
+            Assert.Equal(2, diagram.NetViews.Count);
+            Assert.Equal(IConnectionPointView.BlockSide.Right, diagram.InternalConnectorViews[1].ConnectionPoint.Side);
+            Assert.Contains($"B;{led.Block.Id};LED;;A={input.Block.Id}.Q", Encoding.ASCII.GetString(BlockDiagramProgram.Compile(system.DiagramSystem)));
+
+            var lit = new ManualResetEventSlim();
+            Pin(led, "A").ValueChanged += (_, e) => { if (e.NewValue.AsBool) lit.Set(); };
+            ((DecimalPropertyView)input.Properties[0]).Value = 1;
+            system.StartSimulation();
+            Assert.True(lit.Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void InputsTheUserAddsAreEvaluatedAndRemovingThemDropsTheirNets()
+        {
+            using var system = NewSystem();
+            var diagram = system.SelectedDiagram;
+            var add = Drop(diagram, "ADD", 300, 100);
+            var constant = Drop(diagram, "Constant", 100, 100);
+            ((DecimalPropertyView)constant.Properties[0]).Value = 2;
+            var inputs = Assert.Single(add.MultiPointConnectorViews);
+            Assert.Equal((2, 4), (inputs.MinConnectionPoints, inputs.MaxConnectionPoints));
+            inputs.ConnectionPointCount = 3;
+            Assert.Equal(new[] { "A", "B", "C", "Q" }, add.ConnectionPoints.Select(p => p.Name));
+            Connect(diagram, Pin(constant, "Q"), Pin(add, "C"));
+
+            var sum = new ManualResetEventSlim();
+            Pin(add, "Q").ValueChanged += (_, e) => { if (e.NewValue.AsInt == 2) sum.Set(); };
+            system.StartSimulation();
+            Assert.True(sum.Wait(TimeSpan.FromSeconds(5)));
+            system.StopSimulation();
+
+            inputs.ConnectionPointCount = 2;
+            Assert.Empty(diagram.NetViews);
+            system.Undo();
+            Assert.True(Pin(diagram.BlockViews[0], "C").IsConnected);
+        }
+
+        [Fact]
         public void AnUnconnectedInputIsReportedAsAnError()
         {
             using var system = NewSystem();
