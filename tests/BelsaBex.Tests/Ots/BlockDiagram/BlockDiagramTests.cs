@@ -105,9 +105,11 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             diagram.NotifyPreviewLeftMouseButtonPressed(At(Pin(input, "Q")));
             Pin(input, "Q").NotifyLeftMouseButtonPressed();
             Assert.Equal(ConnectionManagerStatus.Connecting, diagram.ConnectionManager.Status);
+            Assert.Equal(new[] { false, true, false }, input.ConnectionPoints.Concat(not.ConnectionPoints).Select(p => p.IsHighlighted));
             diagram.NotifyPreviewLeftMouseButtonReleased(At(Pin(not, "A")), true);
             Pin(not, "A").NotifyLeftMouseButtonReleased();
             Assert.Equal(ConnectionManagerStatus.Idle, diagram.ConnectionManager.Status);
+            Assert.False(Pin(not, "A").IsHighlighted);
             var net = Assert.Single(diagram.NetViews);
             Assert.True(Pin(not, "A").IsConnected);
 

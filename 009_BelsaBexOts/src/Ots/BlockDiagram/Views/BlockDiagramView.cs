@@ -253,12 +253,10 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         #endregion
 
         #region Geometry helpers
-        internal ConnectionPointView ViewOf(ConnectionPoint point)
-        {
-            return BlockViews.SelectMany(b => b.ConnectionPoints)
-                .Concat(InternalConnectorViews.Select(c => c.ConnectionPoint))
-                .OfType<ConnectionPointView>().FirstOrDefault(p => p.ConnectionPoint == point);
-        }
+        private IEnumerable<ConnectionPointView> PointViews =>
+            BlockViews.SelectMany(b => b.ConnectionPoints).Concat(InternalConnectorViews.Select(c => c.ConnectionPoint)).OfType<ConnectionPointView>();
+
+        internal ConnectionPointView ViewOf(ConnectionPoint point) => PointViews.FirstOrDefault(p => p.ConnectionPoint == point);
 
         internal HighPrecisionPoint PositionOf(ConnectionPoint point) => ViewOf(point)?.AbsolutePosition ?? new HighPrecisionPoint();
 
@@ -409,7 +407,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         /// </summary>
         public void NotifyLeftMouseButtonReleased(HighPrecisionPoint position)
         {
-            ConnectionManager.Stop();
+            StopConnecting();
         }
 
         public void NotifyMouseWheel(int delta, HighPrecisionPoint position)
@@ -449,10 +447,26 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
         internal void OnElementPressed(object element) => _pressedElement = element;
 
+        /// <summary>
+        /// Starts drawing a connection; the pins it can end on are highlighted until it stops.
+        /// </summary>
         internal void OnConnectionPointPressed(ConnectionPointView point)
         {
             _pressedElement = point;
             ConnectionManager.Start(point, point.AbsolutePosition);
+            foreach (var view in PointViews)
+            {
+                view.IsHighlighted = view != point && CanConnect(point.ConnectionPoint, view.ConnectionPoint);
+            }
+        }
+
+        private void StopConnecting()
+        {
+            ConnectionManager.Stop();
+            foreach (var view in PointViews)
+            {
+                view.IsHighlighted = false;
+            }
         }
 
         internal void OnConnectionPointReleased(ConnectionPointView point)
@@ -462,7 +476,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
                 Connect(start.ConnectionPoint, point.ConnectionPoint);
             }
 
-            ConnectionManager.Stop();
+            StopConnecting();
         }
         #endregion
 
@@ -500,27 +514,23 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         /// </summary>
         private void Connect(ConnectionPoint first, ConnectionPoint second)
         {
+            if (!CanConnect(first, second))
+            {
+                return;
+            }
+
             foreach (var (pin, other) in new[] { (first, second), (second, first) })
             {
-                if (pin.Block == null && other.Block != null && !IsConnected(pin))
+                if (Adapts(pin, other))
                 {
-                    pin.Direction = other.Direction == SignalDirection.Out ? SignalDirection.In : SignalDirection.Out;
+                    pin.Direction = Opposite(other.Direction);
                     pin.SignalType = other.SignalType;
                     ViewOf(pin)?.RaiseArrowDirectionChanged();
                 }
             }
 
-            if (first.Direction == second.Direction || first.SignalType != second.SignalType)
-            {
-                return;
-            }
-
             var source = first.Direction == SignalDirection.Out ? first : second;
             var target = source == first ? second : first;
-            if (Model.Nets.Any(n => n.Targets.Contains(target)) || (source.Block != null && source.Block == target.Block))
-            {
-                return;
-            }
 
             var net = Model.Nets.FirstOrDefault(n => n.Source == source);
             if (net == null)
@@ -539,6 +549,26 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
             OnChanged();
         }
+
+        /// <summary>
+        /// Whether the rules of Connect let these pins be joined.
+        /// </summary>
+        private bool CanConnect(ConnectionPoint first, ConnectionPoint second)
+        {
+            bool firstAdapts = Adapts(first, second), secondAdapts = Adapts(second, first);
+            var firstDirection = firstAdapts ? Opposite(second.Direction) : first.Direction;
+            var secondDirection = secondAdapts ? Opposite(first.Direction) : second.Direction;
+            var target = firstDirection == SignalDirection.In ? first : second;
+            return firstDirection != secondDirection && (firstAdapts || secondAdapts || first.SignalType == second.SignalType)
+                && !Model.Nets.Any(n => n.Targets.Contains(target)) && (first.Block == null || first.Block != second.Block);
+        }
+
+        /// <summary>
+        /// An unconnected internal connector's pin turns to suit a block's pin.
+        /// </summary>
+        private bool Adapts(ConnectionPoint pin, ConnectionPoint other) => pin.Block == null && other.Block != null && !IsConnected(pin);
+
+        private static SignalDirection Opposite(SignalDirection direction) => direction == SignalDirection.Out ? SignalDirection.In : SignalDirection.Out;
 
         private void RaiseConnectionStateChanged(Net net)
         {

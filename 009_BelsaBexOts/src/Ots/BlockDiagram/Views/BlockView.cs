@@ -266,6 +266,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
     {
         private bool _isShowingError;
         private bool _isSimulationRunning;
+        private bool _isHighlighted;
 
         public ConnectionPointView(ConnectionPoint connectionPoint, BlockView block)
         {
@@ -353,7 +354,21 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             }
         }
 
-        public bool IsHighlighted => false;
+        /// <summary>
+        /// Set while a connection drawn from another pin can end on this one.
+        /// </summary>
+        public bool IsHighlighted
+        {
+            get => _isHighlighted;
+            internal set
+            {
+                if (_isHighlighted != value)
+                {
+                    _isHighlighted = value;
+                    HighlightStateChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
 
         public bool IsShowingError
         {
