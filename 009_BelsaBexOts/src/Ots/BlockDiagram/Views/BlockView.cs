@@ -28,7 +28,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         {
             Block = block;
             _connectionPoints = block.ConnectionPoints.Select(p => (IConnectionPointView)new ConnectionPointView(p, this)).ToList();
-            MultiPointConnectorViews = block.Definition.MaxInputs > block.Inputs.Count()
+            MultiPointConnectorViews = block.Definition.MaxInputs > block.Definition.Pins.Count(p => p.Direction == SignalDirection.In)
                 ? new List<IConnectorView> { new MultiPointConnectorView(this) }
                 : new List<IConnectorView>();
             Properties = block.Properties.Select(PropertyViewFor).ToList();
