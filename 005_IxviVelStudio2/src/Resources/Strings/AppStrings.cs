@@ -375,6 +375,15 @@ namespace IxviVelStudio2.Resources.Strings {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Callibrated and minimum value menus apply.
+        /// </summary>
+        public static string CallibratedAndMinimumValueMenusApply {
+            get {
+                return ResourceManager.GetString("CallibratedAndMinimumValueMenusApply", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         public static string Cancel {
