@@ -28,7 +28,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
         {
             Block = block;
             _connectionPoints = block.ConnectionPoints.Select(p => (IConnectionPointView)new ConnectionPointView(p, this)).ToList();
-            MultiPointConnectorViews = block.Definition.MaxInputs > block.Inputs.Count()
+            MultiPointConnectorViews = block.Definition.MaxInputs > block.Definition.Pins.Count(p => p.Direction == SignalDirection.In)
                 ? new List<IConnectorView> { new MultiPointConnectorView(this) }
                 : new List<IConnectorView>();
             Properties = block.Properties.Select(PropertyViewFor).ToList();
@@ -266,6 +266,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
     {
         private bool _isShowingError;
         private bool _isSimulationRunning;
+        private bool _isHighlighted;
 
         public ConnectionPointView(ConnectionPoint connectionPoint, BlockView block)
         {
@@ -353,7 +354,21 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             }
         }
 
-        public bool IsHighlighted => false;
+        /// <summary>
+        /// Set while a connection drawn from another pin can end on this one.
+        /// </summary>
+        public bool IsHighlighted
+        {
+            get => _isHighlighted;
+            internal set
+            {
+                if (_isHighlighted != value)
+                {
+                    _isHighlighted = value;
+                    HighlightStateChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
 
         public bool IsShowingError
         {
