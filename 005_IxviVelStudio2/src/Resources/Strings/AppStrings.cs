@@ -537,6 +537,15 @@ namespace IxviVelStudio2.Resources.Strings {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Choose source bits.
+        /// </summary>
+        public static string ChooseSourceBits {
+            get {
+                return ResourceManager.GetString("ChooseSourceBits", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Clear.
         /// </summary>
         public static string Clear {
