@@ -375,6 +375,15 @@ namespace IxviVelStudio2.Resources.Strings {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Callibrated and minimum value menus apply.
+        /// </summary>
+        public static string CallibratedAndMinimumValueMenusApply {
+            get {
+                return ResourceManager.GetString("CallibratedAndMinimumValueMenusApply", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         public static string Cancel {
@@ -524,6 +533,15 @@ namespace IxviVelStudio2.Resources.Strings {
         public static string CheckingForUpdates {
             get {
                 return ResourceManager.GetString("CheckingForUpdates", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose source bits.
+        /// </summary>
+        public static string ChooseSourceBits {
+            get {
+                return ResourceManager.GetString("ChooseSourceBits", resourceCulture);
             }
         }
         
