@@ -74,7 +74,7 @@ public class MessageService : IMessageService
 
     public async Task<MessageResult> ShowOkCancelAsync(string message, string caption)
     {
-        return await await _dispatcherService.InvokeAsync(async () =>
+        return await _dispatcherService.InvokeAsync(async () =>
         {
             var dialog = new ContentDialog(_presenter.Presenter)
             {
@@ -91,7 +91,7 @@ public class MessageService : IMessageService
 
     public async Task<MessageResult> ShowYesNoAsync(string message, string caption)
     {
-        return await await _dispatcherService.InvokeAsync(async () =>
+        return await _dispatcherService.InvokeAsync(async () =>
         {
             var dialog = new ContentDialog(_presenter.Presenter)
             {
@@ -105,7 +105,7 @@ public class MessageService : IMessageService
 
     public async Task<MessageResult> ShowYesNoCancelAsync(string message, string caption)
     {
-        return await await _dispatcherService.InvokeAsync(async () =>
+        return await _dispatcherService.InvokeAsync(async () =>
         {
             var dialog = new ContentDialog(_presenter.Presenter)
             {
@@ -127,7 +127,7 @@ public class MessageService : IMessageService
 
     public async Task<MessageResult> ShowCustomMessageAsync(string message, string caption, string yesText, string noText, string cancelText)
     {
-        return await await _dispatcherService.InvokeAsync(async () =>
+        return await _dispatcherService.InvokeAsync(async () =>
         {
             var dialog = new ContentDialog(_presenter.Presenter)
             {
