@@ -1,11 +1,14 @@
 namespace BelsaBex.Communications.Comms
 {
     using System;
+    using System.Collections.Generic;
     using System.IO.Ports;
     using System.Linq;
+    using System.Runtime.Versioning;
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
+    using Microsoft.Win32;
 
     /// <summary>
     /// A serial port of this computer, through System.IO.Ports.
@@ -102,14 +105,45 @@ namespace BelsaBex.Communications.Comms
 
         /// <summary>
         /// Lists the serial ports of this computer; a USB serial port (ttyUSB, ttyACM) is a USB
-        /// link and a Bluetooth serial port (rfcomm) an outgoing Bluetooth Classic link.
+        /// link and a Bluetooth serial port (rfcomm) an outgoing Bluetooth Classic link. On Windows
+        /// a COM port's kind is the bus of the device that owns it (see <see cref="GetWindowsPortTypes"/>).
         /// </summary>
         public SerialPortInformation[] GetPortNames()
         {
+            var windowsPortTypes = OperatingSystem.IsWindows() ? GetWindowsPortTypes() : new Dictionary<string, SerialPortType>();
             return SerialPort.GetPortNames().OrderBy(p => p).Select(p => new SerialPortInformation(p, p,
                 p.Contains("ttyUSB") || p.Contains("ttyACM") ? SerialPortType.Usb :
                 p.Contains("rfcomm") ? SerialPortType.BtClassicOutGoing :
+                windowsPortTypes.TryGetValue(p, out var type) ? type :
                 SerialPortType.Unknown)).ToArray();
+        }
+
+        /// <summary>
+        /// The COM ports of devices on the USB and FTDI buses (USB links) and on the Bluetooth bus
+        /// (Bluetooth Classic links), by the PortName each device instance keeps under
+        /// HKLM\SYSTEM\CurrentControlSet\Enum\&lt;bus&gt;\&lt;device&gt;\&lt;instance&gt;\Device Parameters.
+        /// </summary>
+        [SupportedOSPlatform("windows")]
+        private static Dictionary<string, SerialPortType> GetWindowsPortTypes()
+        {
+            var types = new Dictionary<string, SerialPortType>(StringComparer.OrdinalIgnoreCase);
+            foreach (var (bus, type) in new[] { ("USB", SerialPortType.Usb), ("FTDIBUS", SerialPortType.Usb), ("BTHENUM", SerialPortType.BtClassicOutGoing) })
+            {
+                using var busKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\" + bus);
+                foreach (var device in busKey?.GetSubKeyNames() ?? Array.Empty<string>())
+                {
+                    using var deviceKey = busKey.OpenSubKey(device);
+                    foreach (var instance in deviceKey?.GetSubKeyNames() ?? Array.Empty<string>())
+                    {
+                        using var parameters = deviceKey.OpenSubKey(instance + @"\Device Parameters");
+                        if (parameters?.GetValue("PortName") is string port)
+                        {
+                            types[port] = type;
+                        }
+                    }
+                }
+            }
+            return types;
         }
 
         #endregion
