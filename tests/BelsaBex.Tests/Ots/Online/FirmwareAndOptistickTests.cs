@@ -1,4 +1,5 @@
 using BelsaBex.Communications;
+using BelsaBex.Communications.Comms;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Services;
@@ -20,6 +21,21 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         var path = Path.Combine(_folder, name);
         File.WriteAllText(path, firstLines + "\n" + new string('x', 700));
         return path;
+    }
+
+    [Fact]
+    public async Task Gen2DriveFirmwareIsFoundAndProgrammedThroughTheDrive()
+    {
+        using var standIn = new StandIn();
+        standIn.Gen2.Inhibited = true;
+        var drive = await fixture.OnlineAsync(new ConnectionAddress(standIn.Gen2Line.PortName, ConnectionType.Serial), 1);
+        File.WriteAllLines(Path.Combine(_folder, "drive.upghs"), [":02000000000140BD", ":0000000001FF", "IO_5_0_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
+
+        var found = Assert.Single(await drive.GetUpdateCandidatesAsync(_folder, null!, CancellationToken.None));
+        await drive.Update(fixture.Repro, found.FilePath, null!, null!, CancellationToken.None);
+        await drive.GoOffLine();
+
+        Assert.Equal(320, standIn.Gen2.IoVersion);
     }
 
     [Fact]
@@ -54,5 +70,21 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         Assert.Equal(("2.15", OptionType.Analog), (stick.Version, stick.OptionType));
         Assert.Equal(("P2", 0x1000), (drive.DriveTypeName, (int)drive.IdCode));
         Assert.Equal(1, drive.ParameterManager.GetParameter("MinSpeed").ValueRaw.AsInt);
+    }
+
+    [Fact]
+    public async Task OptistickSmartIsFoundLockedAndUnlocked()
+    {
+        var standIn = new OptistickSmart();
+        using var dongle = new BluegigaDongle(standIn);
+        var found = Assert.Single(await new CommsDeviceDiscoverer().SearchForBleDevicesAsync(300, dongle.PortName));
+        var connection = new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(found, dongle.PortName) });
+
+        var stick = await OptiStickLegacy.CreateOptiStick(connection, new LuaServiceFactory().GetNewService(true), CancellationToken.None);
+        Assert.Equal((OptionType.OptistickSmart, LockedStatus.Locked), (stick.OptionType, await stick.GetLockedStatus()));
+        await stick.UnLock();
+
+        Assert.False(standIn.IsLocked);
+        Assert.Equal(LockedStatus.NotLocked, await stick.GetLockedStatus());
     }
 }
