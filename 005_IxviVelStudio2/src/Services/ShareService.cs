@@ -47,20 +47,21 @@ namespace IxviVelStudio2.Services
         }
         
         /// <summary>
-        /// The image (a bitmap) is written to a file in the temp folder, which is then shared.
+        /// The image (a bitmap) is written to a file in the temp folder, which is then shared. The
+        /// file is written on the caller's thread, as the share dialog needs the main window's.
         /// </summary>
-        public async Task ShareImageAsync(Stream image)
+        public Task ShareImageAsync(Stream image)
         {
             var filePath = Path.Combine(Path.GetTempPath(), $"{BrandStrings.AppName}_{DateTime.Now:yyyyMMdd_HHmmss}.bmp");
             if (image.CanSeek)
             {
                 image.Position = 0;
             }
-            await using (var file = File.Create(filePath))
+            using (var file = File.Create(filePath))
             {
-                await image.CopyToAsync(file).ConfigureAwait(false);
+                image.CopyTo(file);
             }
-            await ShareFileAsync(filePath).ConfigureAwait(false);
+            return ShareFileAsync(filePath);
         }
 
         public Task ShareFileAsync(string filePath)
