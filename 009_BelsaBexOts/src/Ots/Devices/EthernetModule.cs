@@ -33,9 +33,7 @@ namespace BelsaBex.Ots.Devices
         public EthernetModule(EthernetDeviceInfo info, string clientIp, IDriveDefinitionRepro repro = null, ILuaService luaService = null)
         {
             Info = info;
-            _repro = repro;
-            _luaService = luaService;
-            ParameterManager = CreateParameterManager(new OptiDriveDefinition());
+            ParameterManager = CreateParameterManager(repro, luaService);
             ConnectionManager.UpdateConnection(new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(clientIp, info.ModuleIpAddress.ToString()) }));
         }
         #endregion
@@ -69,7 +67,6 @@ namespace BelsaBex.Ots.Devices
             {
                 Info = info;
             }
-            await ReadParameterDefinitionAsync().ConfigureAwait(false);
         }
 
         public IParameterMonitor GetParameterMonitor(string name) => new OptidriveManager(ConnectionManager.Connection).GetParameterMonitor(DeviceAddress, name);
