@@ -60,7 +60,15 @@ namespace BelsaBex.Ots.Devices
         #endregion
 
         #region Methods
-        public void UpdateLanguage(string languageCode) => ((ParameterManager)ParameterManager).UpdateLanguage(languageCode);
+        /// <summary>
+        /// The parameters take the language's texts; the drive control then tells its listeners
+        /// (the dashboard reloads its values).
+        /// </summary>
+        public void UpdateLanguage(string languageCode)
+        {
+            ((ParameterManager)ParameterManager).UpdateLanguage(languageCode);
+            (_driveControl as Services.DriveControlService)?.OnCultureChanged();
+        }
 
         /// <summary>
         /// The drive keeps its present values as its user defaults; the parameters take them too.

@@ -101,6 +101,11 @@ namespace BelsaBex.Ots.Devices.Services
         }
 
         public string GetStatusString() => _drive.OnlineMode == OnlineMode.Online ? _drive.StatusText : _drive.OnlineMode.ToString();
+
+        /// <summary>
+        /// Raised by the drive once its parameters have taken a new language.
+        /// </summary>
+        internal void OnCultureChanged() => CultureChanged?.Invoke(this, EventArgs.Empty);
         #endregion
 
         #region Monitoring
