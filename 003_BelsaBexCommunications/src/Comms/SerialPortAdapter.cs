@@ -48,6 +48,12 @@ namespace BelsaBex.Communications.Comms
 
         public Task Close()
         {
+            // Once the device has gone, the stream keeps the writes that timed out queued for good and
+            // SerialPort.Close would wait for them forever; closing the stream first drops them.
+            if (_port.IsOpen)
+            {
+                _port.BaseStream.Dispose();
+            }
             _port.Close();
             return Task.CompletedTask;
         }

@@ -149,4 +149,20 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
 
         Assert.Equal([OnlineMode.ReConnect, OnlineMode.Offline], modes);
     }
+
+    /// <summary>The line goes away (a cable pulled): the port is closed though its device is gone.</summary>
+    [Fact]
+    public async Task DriveWhoseLineGoesAwayIsTakenOffline()
+    {
+        using var lost = new StandIn();
+        var drive = await fixture.OnlineAsync(new ConnectionAddress(lost.Gen2Line.PortName, ConnectionType.Serial), 1);
+        var modes = new List<OnlineMode>();
+        var offline = new TaskCompletionSource();
+        drive.OnlineModeChanged += (_, e) => { modes.Add(e.Status); if (e.Status == OnlineMode.Offline) offline.TrySetResult(); };
+
+        lost.Gen2Line.Dispose();
+        await offline.Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal([OnlineMode.ReConnect, OnlineMode.Offline], modes);
+    }
 }
