@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using BelsaBex.Communications.Parameters;
+using BelsaBex.Ots.Devices;
 
 namespace BelsaBex.Ots.Parameters
 {
@@ -60,6 +61,10 @@ namespace BelsaBex.Ots.Parameters
         /// </summary>
         bool WriteRequired { get; set; }
         IParameterGroup OwnerGroup { get; }
+        /// <summary>
+        /// The drive or option the parameter belongs to.
+        /// </summary>
+        IDevice Device { get; }
         string ColourString { get; set; }
         #endregion
 
