@@ -315,6 +315,9 @@ public partial class DeviceCloningViewModel : ObservableObject, ITabItem
     [RelayCommand]
     private void SelectFileToCloneTo()
     {
+        // With no path the drive view asks for the file in its save dialog, then writes the
+        // source's settings into it.
+        DriveCloningFrom?.SaveParametersToFile(null, null, null, null);
     }
 
     [RelayCommand]
