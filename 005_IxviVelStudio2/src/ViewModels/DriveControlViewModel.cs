@@ -198,6 +198,22 @@ public partial class DriveControlViewModel : ObservableObject, ITool
     }
 
     /// <summary>
+    /// The drive commands ask IsOnline again when the mode changes, on the UI thread where their
+    /// buttons read them (the drive reports its mode from its own threads).
+    /// </summary>
+    partial void OnOnlineModeChanged(OnlineMode value)
+    {
+        System.Windows.Application.Current?.Dispatcher.InvokeAsync(() =>
+        {
+            StartDriveCommand.NotifyCanExecuteChanged();
+            StopDriveCommand.NotifyCanExecuteChanged();
+            SetSpeedRefCommand.NotifyCanExecuteChanged();
+            ResetDriveCommand.NotifyCanExecuteChanged();
+            ToggleFanCommand.NotifyCanExecuteChanged();
+        });
+    }
+
+    /// <summary>
     /// Every drive command is enabled only while IsOnline; IsOnline is recomputed whenever
     /// OnlineMode changes.
     /// </summary>
