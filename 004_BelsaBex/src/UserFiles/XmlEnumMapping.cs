@@ -10,14 +10,16 @@ namespace BelsaBex.UserFiles
     public enum PowerUnitXml
     {
         Kw = 0,
-        Hp = 1
+        Hp = 1,
+        Rfe = 2
     }
 
     public enum VersionDisplay
     {
         Legacy = 0,
         ThreePart = 1,
-        FourPart = 2
+        FourPart = 2,
+        Major = 3
     }
 
 

@@ -61,23 +61,23 @@ namespace IxviVelStudio2.Views
                       Generation = 3,
                       IoVersion = new IdlVersionXml(new IdlVersion("1.0.3.0")
                       {
-                          NumberOfPartsToShow = VersionDisplay.FourPart
+                          NumberOfPartsToShow = VersionDisplay.Major
                       }),
                       PowerVersion = new IdlVersionXml(new IdlVersion("1.0.3.0")
                       {
-                          NumberOfPartsToShow = VersionDisplay.FourPart
+                          NumberOfPartsToShow = VersionDisplay.Major
                       }),
                       DatabaseVersion = new IdlVersionXml(new IdlVersion("25.1.7")
                       {
-                          NumberOfPartsToShow = VersionDisplay.FourPart
+                          NumberOfPartsToShow = VersionDisplay.Major
                       }),
                       DrivesActualDatabaseVersion = new IdlVersionXml(new IdlVersion("25.1.7")
                       {
-                          NumberOfPartsToShow = VersionDisplay.FourPart
+                          NumberOfPartsToShow = VersionDisplay.Major
                       }),
                       IdCode = 0x300B,
                       Address = 1,
-                      PowerUnit = PowerUnitXml.Kw,
+                      PowerUnit = PowerUnitXml.Rfe,
                       RatingCode = 0x2405,
                       SerialNumber = "01",
                       ProductModelCode = "BOB"
