@@ -1,4 +1,3 @@
-using BelsaBex.Ots.Devices.Services;
 using System.Collections.Generic;
 
 namespace BelsaBex.Ots.Devices.Services

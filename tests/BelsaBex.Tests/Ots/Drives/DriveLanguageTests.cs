@@ -22,27 +22,16 @@ namespace BelsaBex.Tests.Ots.Drives
             var accel = drive.ParameterManager.GetParameter("AccelTime");
             var announced = new List<string>();
             accel.PropertyChanged += (_, e) => announced.Add(e.PropertyName);
-
-            drive.UpdateLanguage("de");
-
-            Assert.Equal(("Beschleunigungszeit", "Maximum speed limit"), (accel.Description, drive.ParameterManager.GetParameter("MaxSpeed").Description));
-            Assert.Equal(new[] { string.Empty }, announced);
-            drive.UpdateLanguage("en");
-            Assert.Equal("Acceleration ramp time", accel.Description);
-        }
-
-        [Fact]
-        public void ANewLanguageTellsTheDriveControlsListeners()
-        {
-            var repro = new DriveDefinitionRepro(Path.Combine(AppContext.BaseDirectory, "Databases"));
-            var definition = repro.GetDefinition(0x3000, new IdlVersion("25.1.7"));
-            var drive = DriveFactory.CreateFromVirtualDrive(null, new LuaServiceFactory().GetNewService(true), definition, "P3", repro.GetRating(definition, 0x0101), "Rig");
             int raised = 0;
             drive.DriveControl.CultureChanged += (_, _) => raised++;
 
             drive.UpdateLanguage("de");
 
+            Assert.Equal(("Beschleunigungszeit", "Maximum speed limit"), (accel.Description, drive.ParameterManager.GetParameter("MaxSpeed").Description));
+            Assert.Equal(new[] { string.Empty }, announced);
             Assert.Equal(1, raised);
+            drive.UpdateLanguage("en");
+            Assert.Equal("Acceleration ramp time", accel.Description);
         }
     }
 }

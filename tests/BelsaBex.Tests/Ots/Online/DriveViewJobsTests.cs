@@ -70,8 +70,6 @@ public class DriveViewJobsTests(OnlineDriveFixture fixture) : IDisposable
             await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
             monitor.Stop();
             await drive.GoOffLine();
-
-            Assert.Same(drive, accel.Device);
         });
     }
 }

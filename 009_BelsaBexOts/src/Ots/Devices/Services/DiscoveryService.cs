@@ -14,7 +14,6 @@ using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles;
 using BelsaBex.UserFiles.OTP;
 using Microsoft.Extensions.Logging;
-using BelsaBex.Ots.Devices.Services;
 
 namespace BelsaBex.Ots.Devices.Services
 {
