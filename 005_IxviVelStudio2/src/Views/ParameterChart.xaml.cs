@@ -26,7 +26,7 @@ public partial class ParameterChart : UserControl
 
     private void ExportToPngButton_Click(object sender, RoutedEventArgs e)
     {
-        var fileName = MessageService.ShowSaveDialog(string.Empty, "png", "PNG image");
+        var fileName = MessageService.ShowSaveDialog(filter: "png", product: "PNG image");
         // A null or empty name means the dialog was cancelled, and nothing is written.
         if (!string.IsNullOrEmpty(fileName))
         {

@@ -36,6 +36,11 @@ namespace BelsaBex.Ots.Services
 
         string ShowSaveDialog(string fileName, string extension, string extensionName, string initialDirectory = null);
 
+        /// <summary>
+        /// A save dialog for one kind of file, with no file name offered.
+        /// </summary>
+        string ShowSaveDialog(string filter, string product) => ShowSaveDialog(string.Empty, filter, product);
+
         Task<string> ShowSaveDialogAsync(string fileName, string extension, string extensionName, string initialDirectory = null);
 
         string ShowSaveDialog(string fileName, string[] extensions, string[] extensionNames, string initialDirectory = null);
