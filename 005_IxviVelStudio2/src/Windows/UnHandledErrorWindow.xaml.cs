@@ -73,7 +73,7 @@ namespace IxviVelStudio2.Windows
                     FileInfo newestFile = files.OrderByDescending(f => f.LastWriteTime).First();
                     try
                     {
-                        // The share result is ignored; only a thrown exception counts as failure.
+                        // Only a thrown exception counts as failure.
                         await _shareService.ShareFileAsync(newestFile.FullName);
                     }
                     catch (Exception)

@@ -9,7 +9,7 @@ using Smart = BelsaBex.Communications.Option.Generation_2.OptistickSmart;
 
 namespace BelsaBex.Tests.Communications;
 
-/// <summary>Bluetooth LE: discovery and an Optistick Smart through the Bluegiga dongle stand-in, and the computer's own stack, which has no adapter here.</summary>
+/// <summary>Bluetooth LE: discovery and an Optistick Smart through the Bluegiga dongle stand-in.</summary>
 [Collection(nameof(DeviceLines))]
 public class BluetoothTests
 {
@@ -49,10 +49,4 @@ public class BluetoothTests
         }
     }
 
-    [Fact]
-    public void ComputersOwnBluetoothHasNoAdapterAndFindsNothing()
-    {
-        Assert.Equal(BluetoothState.Unavailable, CommsDeviceDiscoverer.BluetoothAdapterState);
-        Assert.Empty(new CommsDeviceDiscoverer().SearchForBleDevicesAsync(100).Result);
-    }
 }

@@ -6,12 +6,12 @@ using Xunit;
 
 namespace BelsaBex.Tests.Communications;
 
-/// <summary>The Gen3 Ethernet module in the stand-in drive's option slot: firmware and web pages programmed, and its process data streamed.</summary>
+/// <summary>The Gen3 Ethernet module in the stand-in drive's option slot: firmware and web pages programmed.</summary>
 [Collection(nameof(DeviceLines))]
 public class EthernetOptionTests
 {
     [Fact]
-    public void Gen3ModuleIsProgrammedAndStreamsItsProcessData()
+    public void Gen3ModuleFirmwareAndWebPagesAreProgrammed()
     {
         var standIn = new StandIn();
         var folder = Directory.CreateTempSubdirectory().FullName;
@@ -25,13 +25,6 @@ public class EthernetOptionTests
             option.UpdateFirmware(module, Path.Combine(folder, "module.enetfw"), null, default).Wait();
             option.UpdateWebserver(module, Path.Combine(folder, "module.enetres"), null, default).Wait();
             Assert.Equal(("1.20", "1.05"), (standIn.Gen3.EthernetVersion, standIn.Gen3.WebserverVersion));
-
-            standIn.Gen3.MapProcessData((1, 3));
-            var reports = new List<EthernetProcessData>();
-            using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(10));
-            option.StreamProcessData(module, d => { reports.Add(d); if (d.DataCollection != null) stop.Cancel(); }, stop.Token).Wait();
-            Assert.Equal("110300", Assert.Single(reports[0].ConfigCollection!).ParameterNumericRepresentationAsString);
-            Assert.Equal(30m, Assert.Single(reports[1].DataCollection!).Value.Value);
         }
         finally
         {

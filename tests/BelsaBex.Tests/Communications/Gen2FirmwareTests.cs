@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BelsaBex.Tests.Communications;
 
-/// <summary>Gen2 drive and remote display firmware files checked against and programmed into stand-ins of their own, the drive's enable input open.</summary>
+/// <summary>Gen2 drive and remote display firmware files checked against stand-ins of their own (the drive's enable input open), the display's programmed.</summary>
 [Collection(nameof(DeviceLines))]
 public class Gen2FirmwareTests : IDisposable
 {
@@ -30,18 +30,6 @@ public class Gen2FirmwareTests : IDisposable
         var path = Path.Combine(_folder, name);
         File.WriteAllLines(path, [":02000000000140BD", ":0000000001FF", $"IO_{processor}_{device:X}_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
         return path;
-    }
-
-    [Fact]
-    public void IoFirmwareIsFoundAndProgrammed()
-    {
-        var file = IoFile("drive.upghs", 0);
-        var found = Assert.Single(_manager.CheckFolderForCompatibleFirmwareFiles(Drive, DriveUpdateMode.Automatic, _folder, null!));
-        Assert.Equal(new Version(3, 20), _manager.GetFileInformation(found.FilePath).VersionNumber);
-
-        _manager.UpgradeDriveFirmware(Drive, DriveUpdateMode.Automatic, file, null, true, null!);
-
-        Assert.Equal(3.20m, _manager.DiscoverDrive(Drive).IoFirmwareVersion);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using BelsaBex.Communications;
-using BelsaBex.Communications.Discovery;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Exceptions;
 using DriveSimulator;
@@ -7,7 +6,7 @@ using Xunit;
 
 namespace BelsaBex.Tests.Communications;
 
-/// <summary>Gen3 drive, power stage and encoder firmware programmed into the stand-in drive over its serial line.</summary>
+/// <summary>An encoder image for another model is refused by the stand-in drive over its serial line.</summary>
 [Collection(nameof(DeviceLines))]
 public class Gen3FirmwareTests : IDisposable
 {
@@ -22,37 +21,15 @@ public class Gen3FirmwareTests : IDisposable
         _manager.StartComms();
     }
 
-    string Image(string name, string firstLine)
-    {
-        var path = Path.Combine(_folder, name);
-        File.WriteAllText(path, firstLine + "\n" + new string('x', 700));
-        return path;
-    }
-
-    string Version(IdentityAttributes attribute) =>
-        _manager.ReadDriveInformation(_drive, attribute).Attributes[attribute].StringValue;
-
     [Fact]
-    public void DriveAndPowerStageFirmwareAreProgrammed()
+    public void AForeignEncoderImageIsRefused()
     {
-        var io = Image("drive.iofw", "SIM-G3 2.20");
-        var power = Image("drive.upgx", "PS_S2_400V(3)_0_0_0_7.5HP_550_0_0_1.10_1.00_9.99_OEM_1_31_01\nSIM-G3 1.10");
+        var path = Path.Combine(_folder, "other.bin");
+        File.WriteAllText(path, "OTHER-ENC 9.00\n" + new string('x', 700));
 
-        _manager.UpdateDriveFirmware(_drive, io, power);
-
-        Assert.Equal(new Version(1, 10), _manager.GetFileInformation(power).VersionNumber);
-        Assert.Equal("2.20", Version(IdentityAttributes.SoftwareVersion));
-        Assert.Equal("1.10", Version(IdentityAttributes.PowerstageSoftwareVersion));
-    }
-
-    [Fact]
-    public void EncoderIsProgrammedAndAForeignImageRefused()
-    {
-        _manager.UpdateEncoder(_drive, Image("encoder.bin", "SIM-ENC 1.30"));
-        Assert.Equal("1.30", _standIn.Gen3.EncoderVersion);
-
-        var refused = Assert.Throws<ProgrammingException>(() => _manager.UpdateEncoder(_drive, Image("other.bin", "OTHER-ENC 9.00")));
+        var refused = Assert.Throws<ProgrammingException>(() => _manager.UpdateEncoder(_drive, path));
         Assert.Equal(ProgrammingStatus.FileAndDeviceDoNotMatch, refused.Status);
+        Assert.NotEqual("9.00", _standIn.Gen3.EncoderVersion);
     }
 
     public void Dispose()

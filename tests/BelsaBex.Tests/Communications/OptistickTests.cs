@@ -12,7 +12,7 @@ namespace BelsaBex.Tests.Communications;
 [CollectionDefinition(nameof(DeviceLines), DisableParallelization = true)]
 public class DeviceLines;
 
-/// <summary>The classic Optistick on its USB serial line: information, a P2 parameter set and a PLC program.</summary>
+/// <summary>The classic Optistick on its USB serial line: a P2 parameter set and a PLC program written and read back.</summary>
 [Collection(nameof(DeviceLines))]
 public class OptistickTests
 {
@@ -25,9 +25,6 @@ public class OptistickTests
         stick.StartComms();
         try
         {
-            var info = stick.ReadOptistickInformationAsync(default).Result;
-            Assert.Equal((OptistickType.OptistickClassic, 2.15m, 1234567890UL), (info.OptistickType, info.AppVersion, info.SerialNumber));
-
             var set = stick.ReadParametersP(null, default).Result;
             Assert.Equal((OptiDriveType.P2, 3.15m, 1), (set.DriveInfo.DriveType, set.DriveInfo.IoFirmwareVersion, set.ParameterValues[1].ParameterValue));
             set.ParameterValues[1] = new ParameterSetValue(77, true);

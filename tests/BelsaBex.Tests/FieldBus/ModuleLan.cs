@@ -15,7 +15,7 @@ namespace BelsaBex.Tests.FieldBus
 {
     /// <summary>
     /// The LAN the module tests need: the veth pair fbpc0 (this PC's card) and fbmod0 (where the
-    /// module stand-in sits) that .ci/run makes inside its network namespace. Scans are limited to
+    /// module stand-in sits) that tests/run.sh makes inside its network namespace. Scans are limited to
     /// fbpc0, so nothing goes out on any other card.
     /// </summary>
     public sealed class ModuleLan : IDisposable
@@ -26,7 +26,7 @@ namespace BelsaBex.Tests.FieldBus
         public ModuleLan(ModuleSettings settings)
         {
             Card = Module.ScanForNetworkInterfaceControllers().SingleOrDefault(n => n.Name == PcCard);
-            Assert.True(Card != null, $"no card {PcCard}: the module tests run inside the network namespace that .ci/run makes");
+            Assert.True(Card != null, $"no card {PcCard}: the module tests run inside the network namespace that tests/run.sh makes");
             CardAddress = Ipv4(Card);
             var moduleCard = NetworkInterface.GetAllNetworkInterfaces().Single(n => n.Name == ModuleCard);
             StandIn = new ModuleStandIn(Ipv4(moduleCard), settings);

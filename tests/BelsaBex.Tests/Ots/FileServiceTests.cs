@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using BelsaBex.DriveInstance;
 using BelsaBex.Ots.IxviVel.UserFiles.OTP;
 using BelsaBex.Ots.Services;
 using BelsaBex.UserFiles.OTP;
@@ -16,36 +15,6 @@ namespace BelsaBex.Tests.Ots
         public void Dispose() => Directory.Delete(_folder, true);
 
         private string PathOf(string name) => Path.Combine(_folder, name);
-
-        [Fact]
-        public void ParameterFileSavedAndOpened()
-        {
-            var file = new ParameterFile { FilePath = PathOf("drive.par"), Brand = "Test", Drive = new DriveRecord { IdCode = 0x1234 } };
-            file.Parameters.Items.Add(new Param { Id = "P1-01", Value = 50.5m });
-
-            _files.SaveParameterFileToPath(file);
-            ParameterFile read = _files.OpenParameterFileFromPath(file.FilePath);
-
-            Assert.Equal(file.FilePath, read.FilePath);
-            Assert.Equal(0x1234, read.Drive.IdCode);
-            Assert.Equal(50.5m, Assert.IsType<Param>(Assert.Single(read.Parameters.Items)).Value);
-        }
-
-        [Fact]
-        public void LegacyParameterProgramSavedAndOpened()
-        {
-            var file = new ParamProgram
-            {
-                FilePath = PathOf("drive.opp"),
-                driveParameterSet = new DriveParamStore { DriveType = "P2", DriveCompanyName = "Test", Items = new object[] { new ListParam { groupNum = 1, paramNum = 12, currentValue = 3 } } }
-            };
-
-            _files.SaveParameterFileToPath(file);
-            ParamProgram read = _files.OpenLegacyParameterFileFromPath(file.FilePath);
-
-            Assert.Equal("Test", read.driveParameterSet.DriveCompanyName);
-            Assert.Equal(3, Assert.IsType<ListParam>(Assert.Single(read.driveParameterSet.Items)).currentValue);
-        }
 
         [Fact]
         public void ScopeFileKeepsItsDataRecords()

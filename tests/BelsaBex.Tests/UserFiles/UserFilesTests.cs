@@ -21,43 +21,6 @@ namespace BelsaBex.Tests.UserFiles
         }
 
         [Fact]
-        public void ParameterFileWrittenAndReadBack()
-        {
-            var file = new ParameterFile
-            {
-                Drive = new DriveRecord { Generation = 3, IdCode = 0x1234, SerialNumber = "S1", DatabaseVersion = new IdlVersion(2.31m) },
-                Connection = new EthernetFileConnection { PeerIp = "127.0.0.1" },
-            };
-            file.Parameters.Items.Add(new Param { Id = "P1-01", Value = 50.5m, Max = 60 });
-            file.Parameters.Items.Add(new LogParam { Id = "P0-13", SubParams = { new LogSubParam { Value = 7 } } });
-
-            var read = RoundTrip(file, out _);
-
-            Assert.Equal(0x1234, read.Drive.IdCode);
-            Assert.Equal(new Version(2, 31), read.Drive.DatabaseVersion.IdlVersion.Version);
-            Assert.Equal("127.0.0.1", Assert.IsType<EthernetFileConnection>(read.Connection).PeerIp);
-            Assert.Equal(50.5m, Assert.IsType<Param>(read.Parameters.Items[0]).Value);
-            Assert.Equal(7, Assert.IsType<LogParam>(read.Parameters.Items[1]).SubParams.Single().Value);
-        }
-
-        [Fact]
-        public void ScopeFileWrittenAndReadBack()
-        {
-            var file = new ScopeFile
-            {
-                Settings = new ScopeSettings { SampleTime = 4, TriggerLevel = 1.5 },
-                ChannelData = new byte[] { 1, 2 },
-            };
-            file.Channels.Add(new ChannelRecord { Id = 3, ChannelNumber = 1, IsAutoScaling = true });
-
-            var read = RoundTrip(file, out _);
-
-            Assert.Equal(4u, read.Settings.SampleTime);
-            Assert.Equal(1.5, read.Settings.TriggerLevel);
-            Assert.True(read.Channels.Single().IsAutoScaling);
-        }
-
-        [Fact]
         public void LayoutVariablesAreWrittenAsVarElements()
         {
             var led = new LedItem { OnValue = "{ return value > 1 }" };

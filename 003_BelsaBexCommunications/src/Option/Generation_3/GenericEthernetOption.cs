@@ -46,7 +46,7 @@ public class GenericEthernetOption : Option
         using var fileStream = new BinaryWriter(mem);
 
         var status = await _gen3Master.ReadFile(address, "/enet/processDataCfg.bin", fileStream,null,token);
-        // A missing config file (PathNotFound) is accepted and parses as an empty collection, so
+        // A missing config file (DoesNotExist) is accepted and parses as an empty collection, so
         // no streaming starts.
         if (status is not (FileStatus.Ok or FileStatus.DoesNotExist))
             throw new FileReadException(status, "Failed to process data config");

@@ -118,12 +118,12 @@ namespace BelsaBex.Ots.Services
                 Directory.CreateDirectory(localFolder);
 
                 List<ServerFile> changed = serverFiles.Where(f => !IsSame(Path.Combine(localFolder, f.Name), f.Sha256)).ToList();
-                var report = new ProgressModel { Maximum = changed.Count };
-                progress?.Report(report);
+                progress?.Report(new ProgressModel { Maximum = changed.Count });
+                int fetched = 0;
                 foreach (ServerFile file in changed)
                 {
                     await DownloadAsync(new Uri(folderAddress, Uri.EscapeDataString(file.Name)), Path.Combine(localFolder, file.Name), null, cts.Token).ConfigureAwait(false);
-                    progress?.Report(new ProgressModel { Maximum = changed.Count, Current = ++report.Current });
+                    progress?.Report(new ProgressModel { Maximum = changed.Count, Current = ++fetched });
                 }
 
                 if (deleteMissingInUpdate)

@@ -12,12 +12,12 @@ namespace BelsaBex.Tests.Ots.Scope;
 public class DriveScopeTests(OnlineDriveFixture fixture)
 {
     [Fact]
-    public async Task Gen3DriveCapturesThroughItsScopeServiceAndKeepsTheScopeMetaData()
+    public async Task Gen3DriveCapturesThroughItsScopeServiceReadsItsSetUpBackAndKeepsTheScopeMetaData()
     {
         var drive = await fixture.OnlineAsync(fixture.Gen3Address, 2);
         var channels = drive.ScopeService.GetAvailableScopeChannels();
         IScopeChannel[] traces = [channels.Single(c => c.Index == 1), channels.Single(c => c.Index == 3)];
-        var operation = new ScopeOperation { SampleTime = 2, TriggerLevel = 1234, IsRisingEdge = true };
+        var operation = new ScopeOperation { SampleTime = 2, PreTrigger = 20, TriggerLevel = 1234, IsRisingEdge = true };
         drive.ScopeService.UpdateOperationsLists(operation);
         operation.SelectedTriggerOption = operation.TriggerOptions.Single(o => o.OptionValue == TriggerOption.Option.Parameter);
         operation.SelectedParameter = operation.AvailableParameters.Single(p => p.ParameterId == "P1-01");
@@ -25,6 +25,8 @@ public class DriveScopeTests(OnlineDriveFixture fixture)
         var meta = new IxviVelScopeMetaData { Data = [new ChannelMetaData { ChannelIndex = traces[1].Index, Colour = unchecked((int)0xFF00FF00), Scaling = 2, IsVisible = true }] };
 
         await drive.ScopeService.ConfigureScope([.. traces], operation);
+        var readBack = new ScopeOperation();
+        var readChannels = await drive.ScopeService.ReadCurrentScopeConfig(readBack);
         await drive.ScopeService.ArmTrigger();
         ScopeDataStream data = default;
         await drive.ScopeService.ReadTriggerData(null!, CancellationToken.None, s => data = s);
@@ -32,13 +34,16 @@ public class DriveScopeTests(OnlineDriveFixture fixture)
         var readMeta = await drive.ReadFileAsync<IxviVelScopeMetaData>();
         await drive.GoOffLine();
 
+        Assert.Equal(traces, readChannels);
+        Assert.Equal((2, 20, 1234, true), (readBack.SampleTime, readBack.PreTrigger, readBack.TriggerLevel, readBack.IsRisingEdge));
+        Assert.Equal((TriggerOption.Option.Parameter, "P1-01"), (readBack.SelectedTriggerOption.OptionValue, readBack.SelectedParameter.ParameterId));
         Assert.Equal([400m, 540m], data.DataPackets[^1].Values);
         var channel = Assert.Single(readMeta.Data);
         Assert.Equal((traces[1].Index, unchecked((int)0xFF00FF00), 2f, true), (channel.ChannelIndex, channel.Colour, channel.Scaling, channel.IsVisible));
     }
 
     [Fact]
-    public async Task Gen2DriveRunsItsScopeOnlyOnlineAndKeepsNoScopeMetaData()
+    public async Task Gen2DriveRunsItsScopeContinuouslyOnceAndOnlyOnlineAndKeepsNoScopeMetaData()
     {
         var drive = await fixture.OnlineAsync(fixture.Gen2Address, 1);
         drive.ScopeService.ScopePollDelay = 10;
@@ -51,12 +56,14 @@ public class DriveScopeTests(OnlineDriveFixture fixture)
         Assert.Equal(StartScopeStatus.Ok, await drive.ScopeService.CanStartScope());
         drive.ScopeService.StartScope(CancellationToken.None, s => first.TrySetResult(s.DataPackets[0]));
         var packet = await first.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var again = await drive.ScopeService.CanStartScope();
         await drive.ScopeService.StopScope();
-        await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var status = await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
         await Assert.ThrowsAsync<NotSupportedException>(() => drive.ReadFileAsync<IxviVelScopeMetaData>());
         await drive.GoOffLine();
 
         Assert.Equal(540m, Assert.Single(packet.Values));
+        Assert.Equal((StartScopeStatus.AlreadyOnline, ScopeTransferStatus.Complete), (again, status));
         Assert.Equal(StartScopeStatus.InvalidOperation, await drive.ScopeService.CanStartScope());
     }
 }

@@ -60,35 +60,8 @@ public class ScopeServiceTests(DriveStandInFixture fixture)
         Assert.Equal([800.0, 540.0], data.DataPackets[^1].Values.Select((v, i) => traces[i].GetTrueValue((double)v)));
     }
 
-    [Fact]
-    public async Task Gen2ScopeRunsContinuouslyUntilStoppedAndCannotStartTwice()
-    {
-        var service = Gen2Scope();
-        service.ScopePollDelay = 10;
-        var speed = service.GetAvailableScopeChannels().Single(c => c.Index == 1);
-        var first = new TaskCompletionSource<ScopeDataPacket>();
-        var stopped = new TaskCompletionSource<ScopeTransferStatus>();
-        service.ScopeStopped += (_, e) => stopped.TrySetResult(e.TransferStatus);
-        await fixture.Gen2.SetSpeedReferenceAsync(Gen2Drive, 650);
-        await fixture.Gen2.StartDriveAsync(Gen2Drive);
-
-        await service.ConfigureScope([speed], new ScopeOperation { IsContinuousCapture = true });
-        Assert.Equal(StartScopeStatus.Ok, await service.CanStartScope());
-        service.StartScope(CancellationToken.None, s => first.TrySetResult(s.DataPackets[0]));
-        var packet = await first.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        var again = await service.CanStartScope();
-        await service.StopScope();
-        var status = await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        await fixture.Gen2.StopDriveAsync(Gen2Drive);
-
-        Assert.Equal(650m, Assert.Single(packet.Values));
-        Assert.Equal(StartScopeStatus.AlreadyOnline, again);
-        Assert.Equal(ScopeTransferStatus.Complete, status);
-        Assert.False(service.IsScopeRunning);
-    }
-
-    /// <summary>A trigger on a parameter over two channels, configured, read back from the drive, armed and read.</summary>
-    static async Task<(ScopeOperation Operation, IScopeChannel[] Traces, ScopeDataStream Data, ScopeOperation ReadBack, List<IScopeChannel> ReadChannels)> CaptureGen3(Gen3ScopeService service, DriveStandInFixture fixture)
+    /// <summary>A trigger on a parameter over two channels, configured, armed and read.</summary>
+    static async Task<(ScopeOperation Operation, IScopeChannel[] Traces, ScopeDataStream Data)> CaptureGen3(Gen3ScopeService service, DriveStandInFixture fixture)
     {
         var channels = service.GetAvailableScopeChannels();
         IScopeChannel[] traces = [channels.Single(c => c.Index == 1), channels.Single(c => c.Index == 3)];
@@ -99,28 +72,15 @@ public class ScopeServiceTests(DriveStandInFixture fixture)
         await fixture.Gen3.WriteSingleParameterAsync(Gen3Drive, 1, 1, 400);
 
         await service.ConfigureScope([.. traces], operation);
-        var readBack = new ScopeOperation();
-        var readChannels = await service.ReadCurrentScopeConfig(readBack);
         await service.ArmTrigger();
-        return (operation, traces, await ReadTriggerData(service), readBack, readChannels);
-    }
-
-    [Fact]
-    public async Task Gen3TriggerIsConfiguredReadBackArmedAndItsDataRead()
-    {
-        var (_, traces, data, readBack, readChannels) = await CaptureGen3(Gen3Scope(), fixture);
-
-        Assert.Equal(traces, readChannels);
-        Assert.Equal((2, 20, 1234, true), (readBack.SampleTime, readBack.PreTrigger, readBack.TriggerLevel, readBack.IsRisingEdge));
-        Assert.Equal((TriggerOption.Option.Parameter, "P1-01"), (readBack.SelectedTriggerOption.OptionValue, readBack.SelectedParameter.ParameterId));
-        Assert.Equal([400m, 540m], data.DataPackets[^1].Values);
+        return (operation, traces, await ReadTriggerData(service));
     }
 
     [Fact]
     public async Task CaptureIsSavedToAScopeFileAndOpenedWithItsChannelsAndValues()
     {
         var service = Gen3Scope();
-        var (operation, traces, data, _, _) = await CaptureGen3(service, fixture);
+        var (operation, traces, data) = await CaptureGen3(service, fixture);
         var files = new FileService();
         var file = new ScopeFile { FilePath = Path.Combine(Directory.CreateTempSubdirectory("scope").FullName, "capture.scope"), Settings = operation.Create() };
         file.Channels.AddRange(traces.Select((c, i) => new ChannelRecord { Id = c.Index, SubIndex = c.Bit, ChannelNumber = i }));

@@ -599,7 +599,7 @@ public partial class DriveScanningViewModel : ObservableObject
         { 
             // The temporary connection is always stopped, even after a failure, so the port is
             // free for the drive's own connection.
-            await comms.Stop(true);
+            await comms.Stop();
         }
     }
     private async Task AddOptistickSmart(IDrive drive)
