@@ -55,6 +55,8 @@ public partial class App : Application
         var window = AppHost.Instance.GetRequiredService<MainWindow>();
         MainWindow = window;
         window.Show();
+        // the start page in the document area, as File → Home opens it
+        AppHost.Instance.GetRequiredService<MainWindowViewModel>().HomeCommand.Execute(null);
         AppHost.Instance.GetRequiredService<IUserSettingsService>().SetLastLoaded(DateTime.Now);
 
         await Task.Delay(AppHost.Instance.GetRequiredService<IBranding>().MinSplashScreenDelayMs);
