@@ -811,6 +811,15 @@ namespace IxviVelStudio2.Resources.Strings {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Connection option dashboard.
+        /// </summary>
+        public static string ConnectionOptionDashboard {
+            get {
+                return ResourceManager.GetString("ConnectionOptionDashboard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Connection Type.
         /// </summary>
         public static string ConnectionType {
@@ -2539,6 +2548,15 @@ namespace IxviVelStudio2.Resources.Strings {
         public static string NewVersionQuestion {
             get {
                 return ResourceManager.GetString("NewVersionQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to News.
+        /// </summary>
+        public static string News {
+            get {
+                return ResourceManager.GetString("News", resourceCulture);
             }
         }
         
@@ -4818,6 +4836,15 @@ namespace IxviVelStudio2.Resources.Strings {
         public static string TripLogDesc {
             get {
                 return ResourceManager.GetString("TripLogDesc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uid.
+        /// </summary>
+        public static string Uid {
+            get {
+                return ResourceManager.GetString("Uid", resourceCulture);
             }
         }
         
