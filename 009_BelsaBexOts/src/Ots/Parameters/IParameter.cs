@@ -29,6 +29,22 @@ namespace BelsaBex.Ots.Parameters
         string Description { get; }
         string UserDescription { get; set; }
         string ToolTip { get; }
+        /// <summary>
+        /// The parameter's name as the picker shows it: its ParameterId.
+        /// </summary>
+        string Name { get; }
+        /// <summary>
+        /// The definition's help text (its long description); empty where it gives none.
+        /// </summary>
+        string HelpDescription { get; }
+        /// <summary>
+        /// Null: the shipped definitions hold no meta description.
+        /// </summary>
+        string MetaDescription { get; }
+        /// <summary>
+        /// Null: the shipped definitions hold no menu path.
+        /// </summary>
+        string MenuPath { get; }
         string Units { get; set; }
         ParameterDisplayFormat DisplayFormat { get; }
         DataType DataType { get; }
@@ -39,6 +55,10 @@ namespace BelsaBex.Ots.Parameters
         /// Setting a value that does not parse or lies outside the range leaves the value as it was.
         /// </summary>
         string DisplayValue { get; set; }
+        /// <summary>
+        /// The value as the picker shows it: its DisplayValue.
+        /// </summary>
+        string ValueString { get; }
         ValueWithStatus ValueRaw { get; set; }
         /// <summary>
         /// Raised whenever the raw value changes.
@@ -66,6 +86,10 @@ namespace BelsaBex.Ots.Parameters
         /// </summary>
         IDevice Device { get; }
         string ColourString { get; set; }
+        /// <summary>
+        /// Null: the shipped definitions say nothing of the VDD minimum.
+        /// </summary>
+        bool? IsAffectedByVddMinimum { get; }
         #endregion
 
         #region Methods

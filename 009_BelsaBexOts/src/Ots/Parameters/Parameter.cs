@@ -115,6 +115,14 @@ namespace BelsaBex.Ots.Parameters
 
         public string ToolTip => GetText(Definition.LongDescription, Manager.LanguageCode);
 
+        public string Name => ParameterId;
+
+        public string HelpDescription => ToolTip;
+
+        public string MetaDescription => null;
+
+        public string MenuPath => null;
+
         public virtual string Units { get; set; } = string.Empty;
 
         public ParameterDisplayFormat DisplayFormat { get; }
@@ -137,6 +145,8 @@ namespace BelsaBex.Ots.Parameters
         #region Values
         public abstract string DisplayValue { get; set; }
 
+        public string ValueString => DisplayValue;
+
         public ValueWithStatus ValueRaw
         {
             get => _valueRaw;
@@ -144,7 +154,7 @@ namespace BelsaBex.Ots.Parameters
             {
                 var changed = _valueRaw.AsDecimal != value.AsDecimal;
                 _valueRaw = value;
-                Notify(nameof(ValueRaw), nameof(DisplayValue), nameof(IsFactoryDefault), nameof(IsUserDefault));
+                Notify(nameof(ValueRaw), nameof(DisplayValue), nameof(ValueString), nameof(IsFactoryDefault), nameof(IsUserDefault));
                 if (changed)
                 {
                     OnValueChanged?.Invoke(this, EventArgs.Empty);
@@ -257,6 +267,8 @@ namespace BelsaBex.Ots.Parameters
         public IDevice Device => Manager.Device;
 
         public string ColourString { get; set; }
+
+        public bool? IsAffectedByVddMinimum => null;
         #endregion
 
         #region Methods
