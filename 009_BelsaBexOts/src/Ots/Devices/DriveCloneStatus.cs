@@ -2,21 +2,22 @@ namespace BelsaBex.Ots.Devices
 {
     /// <summary>
     /// Whether the parameters of one drive can be taken over by another, and how a transfer went.
+    /// The views name some states differently; those names stand for the same value.
     /// </summary>
     public enum DriveCloneStatus
     {
         Ok,
         OkPartial,
-        PartialFailure,
+        PartialFailure = OkPartial,
         IncompatibleDriveTypes,
-        DriveTypeMismatch,
-        FileAndDriveMisMatch,
-        NotSameDeeType,
+        DriveTypeMismatch = IncompatibleDriveTypes,
+        FileAndDriveMisMatch = IncompatibleDriveTypes,
+        NotSameDeeType = IncompatibleDriveTypes,
         IncompatiableVersions,
-        DatabaseMismatch,
+        DatabaseMismatch = IncompatiableVersions,
         NotSameRating,
-        RatingMismatch,
-        BadRating,
+        RatingMismatch = NotSameRating,
+        BadRating = NotSameRating,
         TransferNotGuaranteed,
         TransferFailed
     }
