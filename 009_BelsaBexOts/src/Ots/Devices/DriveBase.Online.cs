@@ -15,6 +15,7 @@ using BelsaBex.Ots.Parameters;
 using BelsaBex.UserFiles.OTP;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
+using Nito.AsyncEx;
 
 namespace BelsaBex.Ots.Devices
 {
@@ -29,6 +30,8 @@ namespace BelsaBex.Ots.Devices
         #region Fields
         private static readonly ILogger Log = LogFactoryManager.CreateLogger<DriveBase>();
         private CancellationTokenSource _pollCancel;
+        private Task _poll;
+        private readonly AsyncLock _writeLock = new AsyncLock();
         private IDriveControlService _driveControl;
         private IAsyncRelayCommand _winkCommand;
         private Trip _currentTrip;
@@ -121,15 +124,17 @@ namespace BelsaBex.Ots.Devices
 
         public async Task GoOffLine()
         {
-            StopPolling();
+            var poll = StopPolling();
             if (OnlineMode != OnlineMode.Offline && ConnectionManager.IsCommuncationsSetup)
             {
                 await ConnectionManager.Connection.Stop(false).ConfigureAwait(false);
             }
+            // a status read still in flight ends first, so that it cannot leave the drive in ReConnect
+            await (poll ?? Task.CompletedTask).ConfigureAwait(false);
             OnlineMode = OnlineMode.Offline;
         }
 
-        public Task PingAsync() => PingDriveAsync(DeviceAddress, CancellationToken.None);
+        public Task PingAsync() => OnLinkAsync(() => PingDriveAsync(DeviceAddress, CancellationToken.None));
 
         public void ShutDown()
         {
@@ -151,13 +156,31 @@ namespace BelsaBex.Ots.Devices
             StopPolling();
             _pollCancel = new CancellationTokenSource();
             var token = _pollCancel.Token;
-            _ = Task.Run(() => PollAsync(token));
+            _poll = Task.Run(() => PollAsync(token));
         }
 
-        private void StopPolling()
+        private Task StopPolling()
         {
             _pollCancel?.Cancel();
             _pollCancel = null;
+            return Interlocked.Exchange(ref _poll, null);
+        }
+
+        /// <summary>
+        /// Runs a job on the drive's link, started for it; the link counts its users, so an online
+        /// drive keeps its link afterwards.
+        /// </summary>
+        protected async Task OnLinkAsync(Func<Task> job)
+        {
+            await ConnectionManager.Connection.Start().ConfigureAwait(false);
+            try
+            {
+                await job().ConfigureAwait(false);
+            }
+            finally
+            {
+                await ConnectionManager.Connection.Stop(false).ConfigureAwait(false);
+            }
         }
 
         private async Task PollAsync(CancellationToken token)
@@ -179,7 +202,7 @@ namespace BelsaBex.Ots.Devices
                         OnlineMode = OnlineMode.Online;
                     }
                 }
-                catch (OperationCanceledException)
+                catch (Exception) when (token.IsCancellationRequested)
                 {
                     return;
                 }
@@ -189,7 +212,8 @@ namespace BelsaBex.Ots.Devices
                     if (++missed > ReconnectAttempts)
                     {
                         Log.LogError("{Drive} lost, going offline", this);
-                        await GoOffLine().ConfigureAwait(false);
+                        // not awaited: going offline waits for this poll to end
+                        _ = GoOffLine();
                         return;
                     }
                     OnlineMode = OnlineMode.ReConnect;
@@ -232,7 +256,10 @@ namespace BelsaBex.Ots.Devices
 
         public IDriveControlService DriveControl => _driveControl ??= new DriveControlService(this);
 
-        public IAsyncRelayCommand WinkCommand => _winkCommand ??= new AsyncRelayCommand(() => WinkAsync());
+        /// <summary>
+        /// Does nothing while the drive is not online.
+        /// </summary>
+        public IAsyncRelayCommand WinkCommand => _winkCommand ??= new AsyncRelayCommand(() => OnlineMode == OnlineMode.Online ? WinkAsync() : Task.CompletedTask);
 
         protected abstract Task WinkAsync();
 
@@ -274,7 +301,7 @@ namespace BelsaBex.Ots.Devices
 
         public async Task ReadParametersFromDrive(IProgress<ProgressModel> progress = null, CancellationToken token = default)
         {
-            await ReadParameterValuesAsync(progress, token).ConfigureAwait(false);
+            await OnLinkAsync(() => ReadParameterValuesAsync(progress, token)).ConfigureAwait(false);
             foreach (var parameter in ParameterManager.Parameters)
             {
                 parameter.WriteRequired = false;
@@ -292,10 +319,12 @@ namespace BelsaBex.Ots.Devices
 
         /// <summary>
         /// Writes the parameters changed since the last read or write, one by one; a refused write
-        /// is reported by OnParameterWriteFailed and stays marked.
+        /// is reported by OnParameterWriteFailed and stays marked. Online, a parameter is written
+        /// so as soon as it is changed; one write of the changes runs at a time.
         /// </summary>
         public async Task WriteParametersWhichRequireIt()
         {
+            using var writing = await _writeLock.LockAsync().ConfigureAwait(false);
             foreach (var parameter in WritableParameters.Where(p => p.WriteRequired).ToList())
             {
                 try
@@ -331,7 +360,9 @@ namespace BelsaBex.Ots.Devices
         }
 
         /// <summary>
-        /// Takes over the other drive's parameter values and, online, writes them to the drive.
+        /// Takes over the other drive's parameter values and writes them, with the drive's name and
+        /// the PLC program read from the other drive, to the drive on its link; a drive without a
+        /// link (a file's or a virtual drive) only keeps them.
         /// </summary>
         public async Task<DriveCloneStatus> CloneAsync(IProgress<ProgressModel> progress, IDrive source, CancellationToken token = default)
         {
@@ -340,6 +371,8 @@ namespace BelsaBex.Ots.Devices
             {
                 return status;
             }
+            // the changes are written below, not one by one as they are marked
+            using var writing = await _writeLock.LockAsync(token).ConfigureAwait(false);
 
             foreach (var parameter in WritableParameters)
             {
@@ -351,13 +384,20 @@ namespace BelsaBex.Ots.Devices
                 }
             }
 
-            if (OnlineMode == OnlineMode.Offline)
+            if (!ConnectionManager.IsCommuncationsSetup)
             {
                 return DriveCloneStatus.Ok;
             }
             try
             {
-                await WriteParametersToDrive(progress, token).ConfigureAwait(false);
+                await OnLinkAsync(async () =>
+                {
+                    await WriteParametersToDrive(progress, token).ConfigureAwait(false);
+                    if ((source as DriveBase)?.PlcProgram is { } plc)
+                    {
+                        await WritePlcAsync(plc, progress, token).ConfigureAwait(false);
+                    }
+                }).ConfigureAwait(false);
                 return DriveCloneStatus.Ok;
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
@@ -370,6 +410,11 @@ namespace BelsaBex.Ots.Devices
         protected abstract Task ReadParameterValuesAsync(IProgress<ProgressModel> progress, CancellationToken token);
 
         protected abstract Task WriteParameterValuesAsync(IProgress<ProgressModel> progress, CancellationToken token);
+
+        /// <summary>
+        /// Writes a PLC program read from another drive, where the drive keeps one.
+        /// </summary>
+        protected virtual Task WritePlcAsync(byte[] program, IProgress<ProgressModel> progress, CancellationToken token) => Task.CompletedTask;
 
         /// <summary>
         /// Writes one value; the drive's refusal, or null when it took it.

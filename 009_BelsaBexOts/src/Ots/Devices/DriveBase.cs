@@ -127,6 +127,11 @@ namespace BelsaBex.Ots.Devices
             {
                 _favourites?.SaveFavourites(DriveTypeName, ParameterManager.Parameters.Where(p => p.IsUserFavorite).Select(p => p.ParameterId));
             }
+            // a value changed online goes to the drive; offline it stays marked until the drive goes online
+            else if (e.PropertyName == nameof(IParameter.WriteRequired) && ((IParameter)sender).WriteRequired && OnlineMode == OnlineMode.Online)
+            {
+                _ = WriteParametersWhichRequireIt();
+            }
         }
         #endregion
 

@@ -67,6 +67,9 @@ namespace BelsaBex.Ots.Devices
                     parameter.ValueRaw = new ValueWithStatus(value.Value);
                 }
             }
+            // read with the values, since a clone asks it next (only the P2 family keeps a PLC program)
+            HasPlcProgram = DriveType is OptiDriveType.P2 or OptiDriveType.Eco
+                            && (await Manager.ReadPlcInformationAsync(DeviceAddress, token).ConfigureAwait(false)).DownloadCount > 0;
             if (!string.IsNullOrWhiteSpace(set.DriveName))
             {
                 Name = set.DriveName.Trim();
@@ -108,10 +111,11 @@ namespace BelsaBex.Ots.Devices
 
         public override IParameterMonitor GetParameterMonitor(string name) => Manager.GetParameterMonitor(DeviceAddress, name);
 
-        public override async Task ReadPlcFromDrive(IProgress<ProgressModel> progress, CancellationToken token)
-        {
-            PlcProgram = await Manager.ReadPlcProgramInDriveAsync(DeviceAddress, progress, token).ConfigureAwait(false);
-        }
+        public override Task ReadPlcFromDrive(IProgress<ProgressModel> progress, CancellationToken token)
+            => OnLinkAsync(async () => PlcProgram = await Manager.ReadPlcProgramInDriveAsync(DeviceAddress, progress, token).ConfigureAwait(false));
+
+        protected override Task WritePlcAsync(byte[] program, IProgress<ProgressModel> progress, CancellationToken token)
+            => Manager.WritePlcProgramInDriveAsync(DeviceAddress, program, progress, token);
 
         public override Task WriteNameToDrive() => Manager.WriteDriveNameAsync(DeviceAddress, Name ?? string.Empty);
 

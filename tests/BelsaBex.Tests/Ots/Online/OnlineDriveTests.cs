@@ -36,23 +36,27 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
         void Found(object? sender, DriveDiscoveredEventArgs e) => found.Add(e.Drive);
     }
 
+    /// <summary>Read offline as quick connect reads the drives it found, then edited online as in the parameter editor.</summary>
     [Fact]
-    public async Task Gen2DriveGoesOnlineItsParametersAreReadChangedAndWrittenAndItGoesOffline()
+    public async Task Gen2DriveIsReadOfflineAndTakesTheValuesEditedOnline()
     {
         var modes = new List<OnlineMode>();
         var drive = (DriveBase)await fixture.Discovery.GetDriveAsync(CancellationToken.None, fixture.Gen2Address, 1);
         drive.OnlineModeChanged += (_, e) => modes.Add(e.Status);
-        await drive.GoOnLine();
-
         fixture.StandIn.Gen2.Set[1] = 21;
         await drive.ReadParametersFromDrive();
-        var minSpeed = (BelsaBex.Ots.Parameters.Parameter)drive.ParameterManager.GetParameter("MinSpeed");
+        var minSpeed = drive.ParameterManager.GetParameter("MinSpeed");
         Assert.Equal(21, minSpeed.ValueRaw.AsInt);
-        Assert.True(minSpeed.TrySetRaw(37));
-        await drive.WriteParametersToDrive();
+
+        await drive.GoOnLine();
+        var refused = new TaskCompletionSource<ParameterWriteFailedEventArgs>();
+        drive.OnParameterWriteFailed += (_, e) => refused.TrySetResult(e);
+        minSpeed.DisplayValue = "4.4";
+        drive.ParameterManager.GetParameter("MotorSpeed").DisplayValue = "1500";   // more than the drive takes
+        var failed = await refused.Task.WaitAsync(TimeSpan.FromSeconds(30));
         await drive.GoOffLine();
 
-        Assert.Equal(37, fixture.StandIn.Gen2.Set[1]);
+        Assert.Equal((44, "P1-10"), (fixture.StandIn.Gen2.Set[1], failed.Parameter.ParameterId));
         Assert.False(minSpeed.WriteRequired);
         Assert.Equal([OnlineMode.Connecting, OnlineMode.Online, OnlineMode.Offline], modes);
     }
@@ -74,21 +78,28 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
         Assert.False(accel.WriteRequired);
     }
 
+    /// <summary>As the cloning view runs it: both drives as found on their serial ports, offline.</summary>
     [Fact]
-    public async Task OneDrivesParametersAreClonedToAnother()
+    public async Task DriveIsClonedToTheDriveOnASerialPortWithItsNameAndPlcProgram()
     {
         using var other = new StandIn();
-        var source = await fixture.OnlineAsync(fixture.Gen2Address, 1);
-        var target = await fixture.OnlineAsync(new ConnectionAddress(other.Gen2Line.PortName, ConnectionType.Serial), 1);
+        var port = new ConnectionAddress(other.Gen2Line.PortName, ConnectionType.Serial);
+        var source = await fixture.Discovery.GetDriveAsync(CancellationToken.None, fixture.Gen2Address, 1);
+        var target = await fixture.Discovery.GetDriveAsync(CancellationToken.None, port, 1);
         fixture.StandIn.Gen2.Set[50] = 66;   // P2-01
+        fixture.StandIn.Gen2.Plc[5] = 0x77;
+
+        await target.PingAsync();
         await source.ReadParametersFromDrive();
-        await target.ReadParametersFromDrive();
-
+        Assert.True(source.HasPlcProgram);
+        await source.ReadPlcFromDrive(null!, CancellationToken.None);
+        target.Name = "Cloned";
         Assert.Equal(DriveCloneStatus.Ok, await target.CloneAsync(null!, source));
-        await source.GoOffLine();
-        await target.GoOffLine();
+        Assert.Equal((66, "Cloned"), (other.Gen2.Set[50], other.Gen2.Name));
+        Assert.Equal(fixture.StandIn.Gen2.Plc, other.Gen2.Plc);
 
-        Assert.Equal(66, other.Gen2.Set[50]);
+        other.Gen2Line.Dispose();
+        Assert.Equal(DriveCloneStatus.TransferFailed, await target.CloneAsync(null!, source));
     }
 
     [Fact]
