@@ -775,8 +775,8 @@ public sealed class OptidriveManager : IDriveManager
                     }
                     // Header bytes are accumulated until ScopeInfo parses successfully. A header
                     // split over several chunks therefore throws ArgumentException on the early
-                    // attempts and is retried with more bytes. The header chunk yields only
-                    // ScopeInfo, never samples.
+                    // attempts and is retried with more bytes. The samples that follow the
+                    // header in its chunk are handed on after ScopeInfo.
                     if (isFirstData)
                     {
                         scopeInfoBytes.AddRange(bytes);
@@ -786,13 +786,17 @@ public sealed class OptidriveManager : IDriveManager
                         using var reader = new BinaryReader(scopeBytes);
                         try
                         {
-                            // We don't want to use the first packet, but need to read it to determine the file structure.
+                            // The header is read first to determine the file structure.
                             info = new ScopeInfo(reader);
                             dataAction.Invoke(new ScopeDataStream{DataPackets = null, TransferStatus = ScopeTransferStatus.Ok, ScopeInfo = info});
                             // This is cleared only after a successful parse and callback, so a
                             // throw from dataAction leaves the next chunk still treated as header
                             // bytes.
                             isFirstData = false;
+                            if (info.IsValid && scopeBytes.Position < scopeBytes.Length)
+                            {
+                                dataAction.Invoke(new ScopeDataStream { DataPackets = GetDataPackets(reader, info, ref time).ToArray(), TransferStatus = ScopeTransferStatus.Ok });
+                            }
                         }
                         catch (ArgumentException)
                         {

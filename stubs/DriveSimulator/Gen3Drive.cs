@@ -8,7 +8,8 @@ namespace DriveSimulator;
 /// A Gen3 drive. Its parameters (group, parameter, sub-index) answer Optibus binary object reads,
 /// writes, information and traversal; the same table answers Modbus holding registers, register
 /// 100 * group + parameter. Files live in a small file system; /scope/config, /scope/info and
-/// /scope/data belong to the scope, which captures when armed (P14-04) and then disarms.
+/// /scope/data belong to the scope, which captures when armed (P14-04) and then disarms, or in
+/// continuous mode streams a run until it is disarmed.
 /// </summary>
 public sealed partial class Gen3Drive
 {
@@ -365,12 +366,15 @@ public sealed partial class Gen3Drive
         if (!_handles.TryGetValue(handle, out var file) || file.Write) return [Wire.FileInvalidHandle];
         // The process data is a stream: every read gives its present values.
         if (file.Path == ProcessDataPath) { var snapshot = ProcessDataSnapshot(); file.Data.AddRange(snapshot); return [Wire.FileOk, .. Be16(snapshot.Length), .. snapshot]; }
+        // A continuous run's file gains a sample at each read and ends only once the scope is disarmed.
+        var run = file.Path == "/scope/data" && Parameters[(14, 3, 0)].Value == 1;
+        if (run) AddRunSample();
         var content = Files[file.Path];
         var n = Math.Min(Math.Min(wanted, maxResponse - 64), content.Length - file.Position);
         var chunk = content.AsSpan(file.Position, n).ToArray();
         file.Position += n;
         file.Data.AddRange(chunk);
-        return [file.Position >= content.Length ? Wire.FileOkEof : Wire.FileOk, .. Be16(n), .. chunk];
+        return [file.Position >= content.Length && !(run && Parameters[(14, 4, 0)].Value == 1) ? Wire.FileOkEof : Wire.FileOk, .. Be16(n), .. chunk];
     }
 
     byte FileWrite(BeReader r)
@@ -408,11 +412,13 @@ public sealed partial class Gen3Drive
         return Enumerable.Range(0, config[28]).Select(i => (int)BitConverter.ToUInt16(config, 32 + 2 * i)).ToArray();
     }
 
-    /// <summary>Arming triggers at once: the buffer fills as the channel values rise to their present values, then the scope disarms.</summary>
+    /// <summary>Arming triggers at once: the buffer fills as the channel values rise to their present values, then the scope disarms.
+    /// In continuous capture mode (P14-03) arming starts a run instead: /scope/data holds the header, then gains a sample at each read.</summary>
     void Capture()
     {
         UpdateLiveValues();
         var channels = ScopeChannels();
+        if (Parameters[(14, 3, 0)].Value == 1) { Files["/scope/data"] = ScopeHeader(0); _runSamples = 0; return; }
         var data = new List<byte>(ScopeHeader(ScopeSamples));
         for (var k = 0; k < ScopeSamples; k++)
             foreach (var c in channels)
@@ -422,6 +428,17 @@ public sealed partial class Gen3Drive
             }
         Files["/scope/data"] = [.. data];
         Parameters[(14, 4, 0)].Value = 0;
+    }
+
+    int _runSamples;
+
+    /// <summary>One sample of a continuous run: the drive's time in ms at the configured sample period, then each channel's present value.</summary>
+    void AddRunSample()
+    {
+        var period = BitConverter.ToUInt32(Files.GetValueOrDefault("/scope/config") ?? new byte[32], 8);
+        var sample = new List<byte>(BitConverter.GetBytes((uint)(_runSamples++ * period / 1000)));
+        foreach (var c in ScopeChannels()) sample.AddRange(BitConverter.GetBytes(Parameters.TryGetValue((c / 100, c % 100, 0), out var p) ? p.Value : 0));
+        Files["/scope/data"] = [.. Files["/scope/data"], .. sample];
     }
 
     /// <summary>Scheme 0 scope header, little-endian: 17 words, then 8 bytes for each channel.</summary>
@@ -438,7 +455,7 @@ public sealed partial class Gen3Drive
         w.Write(0u);
         w.Write(0x12345678u); w.Write(0u);
         w.Write((byte)0); w.Write((byte)channels.Length); w.Write((byte)channels.Length); w.Write((byte)4);
-        w.Write((byte)0); w.Write((byte)0); w.Write((ushort)0);
+        w.Write(config[12]); w.Write((byte)0); w.Write((ushort)0);
         w.Write(BitConverter.ToUInt32(config, 8));
         w.Write((uint)ScopeSamples); w.Write((uint)samples); w.Write(0u);
         w.Write(BitConverter.ToUInt16(config, 14)); w.Write(config[16]); w.Write(config[17]);

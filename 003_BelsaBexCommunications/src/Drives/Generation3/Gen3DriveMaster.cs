@@ -940,7 +940,8 @@ namespace BelsaBex.Communications.Drives.Generation3
                     // of missing replies counts toward loseCommsTimeout.
                     firstErrorDateTime = null;
 
-                    if (fileStatus == FileStatus.Ok)
+                    // Data carried with OkEof is handed on too, as ReadFile keeps it; the loop then ends.
+                    if (fileStatus is FileStatus.Ok or FileStatus.OkEof)
                     {
                         if (val?.Data?.Length > 0)
                         {
@@ -951,10 +952,6 @@ namespace BelsaBex.Communications.Drives.Generation3
                         {
                             await Task.Delay(10, token).ConfigureAwait(false);
                         }
-                    }
-                    else if (fileStatus == FileStatus.OkEof)
-                    {
-                        break;
                     }
                     else
                     {

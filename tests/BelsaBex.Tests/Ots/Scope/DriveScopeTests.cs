@@ -43,6 +43,33 @@ public class DriveScopeTests(OnlineDriveFixture fixture)
     }
 
     [Fact]
+    public async Task Gen3DriveRunsItsScopeContinuouslyWithTheDrivesValuesFromTheHeadersChunkToTheRunsEnd()
+    {
+        var drive = await fixture.OnlineAsync(fixture.Gen3Address, 2);
+        var gen3 = fixture.StandIn.Gen3;
+        drive.ScopeService.ScopePollDelay = 10;
+        var speed = drive.ScopeService.GetAvailableScopeChannels().Single(c => c.Index == 1);
+        var packets = new List<ScopeDataPacket>();
+        var stopped = new TaskCompletionSource<ScopeTransferStatus>();
+        drive.ScopeService.ScopeStopped += (_, e) => stopped.TrySetResult(e.TransferStatus);
+        gen3.Parameters[(1, 1, 0)].Value = 300;
+
+        await drive.ScopeService.ConfigureScope([speed], new ScopeOperation { IsContinuousCapture = true, SampleTime = 2 });
+        drive.ScopeService.StartScope(CancellationToken.None, s =>
+        {
+            packets.AddRange(s.DataPackets ?? []);
+            // After the third sample the speed changes and the drive's scope is disarmed at the drive: the run ends with one more sample.
+            if (packets.Count == 3) lock (gen3) (gen3.Parameters[(1, 1, 0)].Value, gen3.Parameters[(14, 4, 0)].Value) = (700, 0);
+        });
+        var status = await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await drive.GoOffLine();
+
+        Assert.Equal(ScopeTransferStatus.Complete, status);
+        Assert.Equal([0.0, 2, 4, 6], packets.Select(p => p.TimeStamp.TotalMilliseconds));
+        Assert.Equal([300m, 300, 300, 700], packets.Select(p => Assert.Single(p.Values)));
+    }
+
+    [Fact]
     public async Task Gen2DriveRunsItsScopeContinuouslyOnceAndOnlyOnlineAndKeepsNoScopeMetaData()
     {
         var drive = await fixture.OnlineAsync(fixture.Gen2Address, 1);
