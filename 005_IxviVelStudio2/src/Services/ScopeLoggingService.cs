@@ -43,8 +43,8 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
     public ScopeLoggingService(IThreadSafeCircularBuffer<ScopeDataRecord> records)
     {
         _records = records;
-        // Every record added to the buffer is sent to AppendDataToLog in any state. The checks
-        // there decide whether a row is written.
+        // Every record added to the buffer reaches Records_DataAdded, which writes it only while
+        // streaming.
         _records.DataAdded += Records_DataAdded;
 
         _logIntervalTimer.Elapsed += LogIntervalTimer_Elapsed;
@@ -158,7 +158,9 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
 
     private void Records_DataAdded(object? sender, ScopeDataRecord e)
     {
-        AppendDataToLog(_filePath, e);
+        // An interval log takes its rows from the timer, and nothing is written once stopped.
+        if (State == LoggingState.Streaming)
+            AppendDataToLog(_filePath, e);
     }
 
     private void LogIntervalTimer_Elapsed(object? sender, ElapsedEventArgs e)
