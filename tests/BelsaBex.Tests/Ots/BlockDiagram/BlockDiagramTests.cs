@@ -113,6 +113,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             var net = Assert.Single(diagram.NetViews);
             Assert.True(Pin(not, "A").IsConnected);
 
+            ((DecimalPropertyView)input.Properties[0]).Value = 1;
             Drag(diagram, not, 40, 20);
             Assert.Equal((340.0, 120.0), (not.Position.X, not.Position.Y));
             Assert.Equal(MoveManagerStatus.Idle, diagram.MoveManager.ManagerStatus);
@@ -127,7 +128,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             Assert.Single(diagram.NetViews);
             Assert.Equal(340, diagram.BlockViews[1].Position.X);
             system.Undo();
-            Assert.Equal(300, diagram.BlockViews[1].Position.X);
+            Assert.Equal((300.0, 1m), (diagram.BlockViews[1].Position.X, ((DecimalPropertyView)diagram.BlockViews[0].Properties[0]).Value));
             system.Redo();
             system.Redo();
             Assert.Single(diagram.BlockViews);

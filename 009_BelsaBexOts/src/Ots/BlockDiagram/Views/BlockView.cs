@@ -34,7 +34,11 @@ namespace BelsaBex.Ots.BlockDiagram.Views
             Properties = block.Properties.Select(PropertyViewFor).ToList();
             foreach (var property in Properties.OfType<PropertyView>())
             {
-                property.Property.ValueChanged += (_, _) => PropertyValueChanged?.Invoke(this, property);
+                property.Property.ValueChanged += (_, _) =>
+                {
+                    PropertyValueChanged?.Invoke(this, property);
+                    Diagram?.OnChanged();
+                };
             }
         }
 
