@@ -210,7 +210,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
         }
 
         [Fact]
-        public void InternalConnectorsOfOneNamePassTheirValueInTheSimulationAndTheProgram()
+        public void InternalConnectorsOfOneNamePassTheirValueInTheSimulation()
         {
             using var system = NewSystem();
             var diagram = system.SelectedDiagram;
@@ -223,7 +223,6 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             Connect(diagram, diagram.InternalConnectorViews[1].ConnectionPoint, Pin(led, "A"));
             Assert.Equal(2, diagram.NetViews.Count);
             Assert.Equal(IConnectionPointView.BlockSide.Right, diagram.InternalConnectorViews[1].ConnectionPoint.Side);
-            Assert.Contains($"B;{led.Block.Id};LED;;A={input.Block.Id}.Q", Encoding.ASCII.GetString(BlockDiagramProgram.Compile(system.DiagramSystem)));
 
             var lit = new ManualResetEventSlim();
             Pin(led, "A").ValueChanged += (_, e) => { if (e.NewValue.AsBool) lit.Set(); };

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using BelsaBex.Communications;
 using BelsaBex.Logging;
 using BelsaBex.Ots.BlockDiagram.Events;
 using BelsaBex.Ots.BlockDiagram.Storage;
@@ -16,8 +14,7 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 {
     /// <summary>
     /// A layout of block diagrams: its main diagram and state-machine diagrams, the selected one,
-    /// undo and redo of every change, the simulation, and the program's transfer to and from a
-    /// drive's PLC.
+    /// undo and redo of every change, and the simulation.
     /// </summary>
     public class BlockDiagramSystemView : IDisposable
     {
@@ -335,27 +332,6 @@ namespace BelsaBex.Ots.BlockDiagram.Views
 
         internal static IEnumerable<BlockInstantiation> EvaluationOrder(Structure.BlockDiagram diagram) =>
             diagram.Blocks.OrderBy(b => b.Definition.HasSequenceNumber ? b.SequenceNumber : int.MaxValue).ThenBy(b => b.Id);
-        #endregion
-
-        #region PLC
-        /// <summary>
-        /// Writes the compiled program to a Gen2 drive's PLC.
-        /// </summary>
-        public Task DownloadToDriveAsync(LegacyOptidriveManager manager, DeviceAddress address, IProgress<ProgressModel> progress,
-            CancellationToken token = default)
-        {
-            return manager.WritePlcProgramInDriveAsync(address, BlockDiagramProgram.Compile(DiagramSystem), progress, token);
-        }
-
-        /// <summary>
-        /// Reads the program in a Gen2 drive's PLC and shows it as this system's diagrams.
-        /// </summary>
-        public async Task UploadFromDriveAsync(LegacyOptidriveManager manager, DeviceAddress address, IProgress<ProgressModel> progress,
-            CancellationToken token = default)
-        {
-            var fileBytes = await manager.ReadPlcProgramInDriveAsync(address, progress, token).ConfigureAwait(false);
-            Load(BlockDiagramProgram.Decompile(fileBytes, FindSimpleBlock, LuaService));
-        }
         #endregion
 
         public void Dispose() => StopSimulation();
