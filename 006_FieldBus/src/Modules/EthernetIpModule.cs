@@ -271,9 +271,9 @@ namespace FieldBus.Modules
             // GATEWAY
             var gatewayIpAddress = IPAddress.Parse(newEthernetIpModule.Gateway);
 
-            //IP - four cases
+            //IP - four cases, for the new address; the TCP target below stays the current one
             var eipIpAddress = IpAddressHelper.ValidateIpSettings(
-                newEthernetIpModule.NetworkCardAddress, moduleIpAddress, gatewayIpAddress, subnetMask);
+                newEthernetIpModule.NetworkCardAddress, IPAddress.Parse(newEthernetIpModule.IpAddress), gatewayIpAddress, subnetMask);
             if (eipIpAddress != IpAddressValidationEnum.Valid)
             {
                 switch (eipIpAddress)

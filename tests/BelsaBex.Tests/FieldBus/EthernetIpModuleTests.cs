@@ -47,6 +47,11 @@ namespace BelsaBex.Tests.FieldBus
             Assert.Equal(lan.Host(1), rescanned.Gateway);
             Assert.Equal("plant", rescanned.DomainName);
             Assert.True(rescanned.IsDhcpEnabled);
+
+            // A new address is checked against the card's subnet and written through the current one.
+            Assert.Equal(FieldBusStatus.ModuleAndNetworkCardDifferentSubnet, await ModuleLan.ApplyAsync((EthernetIPModule)rescanned.Clone(), m => m.IpAddress = "192.0.2.9"));
+            Assert.Equal(FieldBusStatus.Success, await ModuleLan.ApplyAsync(rescanned, m => m.IpAddress = lan.Host(20)));
+            Assert.Equal(lan.Host(20), lan.StandIn.Settings.IpAddress.ToString());
         }
 
         [Fact]
