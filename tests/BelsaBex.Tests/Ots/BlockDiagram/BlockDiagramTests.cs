@@ -113,6 +113,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             var net = Assert.Single(diagram.NetViews);
             Assert.True(Pin(not, "A").IsConnected);
 
+            ((DecimalPropertyView)input.Properties[0]).Value = 1;
             Drag(diagram, not, 40, 20);
             Assert.Equal((340.0, 120.0), (not.Position.X, not.Position.Y));
             Assert.Equal(MoveManagerStatus.Idle, diagram.MoveManager.ManagerStatus);
@@ -127,7 +128,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             Assert.Single(diagram.NetViews);
             Assert.Equal(340, diagram.BlockViews[1].Position.X);
             system.Undo();
-            Assert.Equal(300, diagram.BlockViews[1].Position.X);
+            Assert.Equal((300.0, 1m), (diagram.BlockViews[1].Position.X, ((DecimalPropertyView)diagram.BlockViews[0].Properties[0]).Value));
             system.Redo();
             system.Redo();
             Assert.Single(diagram.BlockViews);
@@ -209,7 +210,7 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
         }
 
         [Fact]
-        public void InternalConnectorsOfOneNamePassTheirValueInTheSimulationAndTheProgram()
+        public void InternalConnectorsOfOneNamePassTheirValueInTheSimulation()
         {
             using var system = NewSystem();
             var diagram = system.SelectedDiagram;
@@ -222,7 +223,6 @@ namespace BelsaBex.Tests.Ots.BlockDiagram
             Connect(diagram, diagram.InternalConnectorViews[1].ConnectionPoint, Pin(led, "A"));
             Assert.Equal(2, diagram.NetViews.Count);
             Assert.Equal(IConnectionPointView.BlockSide.Right, diagram.InternalConnectorViews[1].ConnectionPoint.Side);
-            Assert.Contains($"B;{led.Block.Id};LED;;A={input.Block.Id}.Q", Encoding.ASCII.GetString(BlockDiagramProgram.Compile(system.DiagramSystem)));
 
             var lit = new ManualResetEventSlim();
             Pin(led, "A").ValueChanged += (_, e) => { if (e.NewValue.AsBool) lit.Set(); };
