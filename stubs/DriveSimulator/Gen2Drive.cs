@@ -172,7 +172,7 @@ public sealed partial class Gen2Drive
             case 0x0F: // control 1 asks whether the read-only values are ready; control 0 reads 8 of them
                 return d[0] == 1 ? [0, d[1], .. new byte[16]] : [0, d[1], .. Enumerable.Range(d[1] * 8, 8).SelectMany(i => Word(ReadOnly[i % 256]))];
             case 0x20:
-                return [.. Word(0x0304), .. Word(DriveCode), .. Word(IoVersion), .. Word(0x1234), .. Word(305), .. Word(0x4321), 1, .. Word(75)];
+                return [.. Word(0x0203), .. Word(DriveCode), .. Word(IoVersion), .. Word(0x1234), .. Word(305), .. Word(0x4321), 1, .. Word(75)];
             case 0x21:
                 return [(byte)Status, (byte)TripCode, 0x05, .. Word(Running ? 1 : 0), 0, 0, .. Word(Set[0]), .. Word(50), .. Word(0), .. Word(MotorSpeed), 0];
             case 0x23:

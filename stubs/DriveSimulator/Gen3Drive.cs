@@ -48,7 +48,7 @@ public sealed partial class Gen3Drive
         w.Write((byte)2); w.Write((byte)0x33); w.Write((byte)0); w.Write((byte)20);
         w.Write((ushort)400); w.Write((ushort)480); w.Write((ushort)95); w.Write((ushort)140); w.Write((ushort)400); w.Write((ushort)50);
         w.Write((byte)50); w.Write((byte)1); w.Write((byte)2); w.Write((byte)0);
-        w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0304u); w.Write(0u); w.Write(0u);
+        w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0101u); w.Write(0u); w.Write(0u);
         w.Write((ushort)800); w.Write((ushort)40);
         return ms.ToArray();
     }
