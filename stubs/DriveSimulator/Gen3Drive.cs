@@ -27,7 +27,7 @@ public sealed partial class Gen3Drive
         Parameters[(0, 1, 0)] = new Parameter(0, 0, 65535, readOnly: true);   // motor speed
         Parameters[(0, 2, 0)] = new Parameter(0, 0, 65535, 1, readOnly: true); // motor current
         Parameters[(0, 3, 0)] = new Parameter(540, 0, 1000, readOnly: true);  // DC bus voltage
-        Parameters[(0, 4, 0)] = new Parameter(0, 0, 255, readOnly: true);     // trip code
+        Parameters[(0, 10, 0)] = new Parameter(0, 0, 255, readOnly: true);    // trip code
         Parameters[(0, 5, 0)] = new Parameter(0, 0, 65535, readOnly: true);   // id of the option fitted (12547: lift encoder)
         Parameters[(14, 3, 0)] = new Parameter(0, 0, 1);                      // scope capture mode
         Parameters[(14, 4, 0)] = new Parameter(0, 0, 1);                      // scope arm
@@ -56,7 +56,7 @@ public sealed partial class Gen3Drive
     public byte Address { get; }
     public SortedDictionary<(int Group, int Parameter, int Sub), Parameter> Parameters { get; } = new();
     public Dictionary<string, byte[]> Files { get; } = new();
-    public int TripCode { get => Parameters[(0, 4, 0)].Value; set => Parameters[(0, 4, 0)].Value = value; }
+    public int TripCode { get => Parameters[(0, 10, 0)].Value; set => Parameters[(0, 10, 0)].Value = value; }
     public bool Winked { get; private set; }
     public int Resets { get; private set; }
     /// <summary>Line noise: while set, every Modbus answer goes out with a wrong CRC.</summary>

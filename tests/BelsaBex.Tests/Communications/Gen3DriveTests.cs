@@ -73,7 +73,7 @@ public class Gen3DriveTests(DriveStandInFixture fixture)
 
         _drive.TripCode = 3;
         Assert.True(_manager.Reset(Drive));
-        Assert.Equal(0, (int)_manager.ReadSingleParameter(Drive, 0, 4));
+        Assert.Equal(0, (int)_manager.ReadSingleParameter(Drive, 0, 10));
         Assert.True(_manager.Wink(Drive));
     }
 
