@@ -86,7 +86,15 @@ namespace BelsaBex.Ots.Parameters
         #endregion
 
         #region Conversion
-        private decimal ScaleToDisplay(decimal raw) => raw * Multiplier / Divisor + _range.Offset;
+        /// <summary>
+        /// A signed parameter's 16 bit word above short.MaxValue is negative.
+        /// </summary>
+        private decimal ScaleToDisplay(decimal raw)
+        {
+            if (_range.IsSigned && raw > short.MaxValue && raw <= ushort.MaxValue)
+                raw -= ushort.MaxValue + 1;
+            return raw * Multiplier / Divisor + _range.Offset;
+        }
 
         private string ToDisplay(decimal raw)
         {

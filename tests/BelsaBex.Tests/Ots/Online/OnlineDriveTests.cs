@@ -122,10 +122,10 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
         var drive = await fixture.OnlineAsync(fixture.Gen2Address, 1);
         var frequency = drive.DriveControl.MonitorValuesCollection.First();
         var followed = new TaskCompletionSource();
-        frequency.PropertyChanged += (_, _) => { if (frequency.Value == "25.5") followed.TrySetResult(); };
+        frequency.PropertyChanged += (_, _) => { if (frequency.Value == "-10.0") followed.TrySetResult(); };
 
         drive.DriveControl.StartMonitoring(CancellationToken.None);
-        fixture.StandIn.Gen2.ReadOnly[1] = 255;   // P0-01, output frequency
+        fixture.StandIn.Gen2.ReadOnly[1] = 0xFF9C;   // P0-01, output frequency, signed: -100
         await followed.Task.WaitAsync(TimeSpan.FromSeconds(10));
         drive.DriveControl.StopMonitoring();
         await drive.GoOffLine();
