@@ -62,7 +62,9 @@ public sealed class BootLoader(int processor, int deviceId, int version)
     public static byte[]? TakeRecord(List<byte> buffer)
     {
         if (buffer.Count < 3) return null;
-        var length = 13 + 2 * Convert.ToInt32(Encoding.ASCII.GetString([buffer[1], buffer[2]]), 16);
+        // A ':' that no byte count follows is not a record (e.g. a Modbus frame to address 58).
+        if (!int.TryParse(Encoding.ASCII.GetString([buffer[1], buffer[2]]), System.Globalization.NumberStyles.HexNumber, null, out var count)) { buffer.RemoveAt(0); return null; }
+        var length = 13 + 2 * count;
         if (buffer.Count < length) return null;
         var record = buffer.GetRange(0, length).ToArray();
         buffer.RemoveRange(0, length);

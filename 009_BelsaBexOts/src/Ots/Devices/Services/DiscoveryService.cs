@@ -73,7 +73,8 @@ namespace BelsaBex.Ots.Devices.Services
         }
 
         /// <summary>
-        /// Asks each address from first to last; stops at the first drive when told to.
+        /// Asks each address from first to last, none above the highest that the link's drive
+        /// generations allow; stops at the first drive when told to.
         /// </summary>
         private async Task<List<IDrive>> SearchLinkAsync(CancellationToken token, ConnectionAddress address, int first, int last, bool firstOnly)
         {
@@ -91,6 +92,7 @@ namespace BelsaBex.Ots.Devices.Services
                 return found;
             }
 
+            last = Math.Min(last, generations.HasFlag(Generation.Three) ? OptidriveManager.MaxDriveAddress : LegacyOptidriveManager.MaxDriveAddress);
             try
             {
                 for (var slave = first; slave <= last && !token.IsCancellationRequested; slave++)
@@ -121,7 +123,7 @@ namespace BelsaBex.Ots.Devices.Services
 
         private async Task<IDrive> FindDriveAsync(CommsConnection connection, Generation generations, DeviceAddress slave, CancellationToken token)
         {
-            if (generations.HasFlag(Generation.Two) || generations.HasFlag(Generation.One))
+            if ((generations.HasFlag(Generation.Two) || generations.HasFlag(Generation.One)) && slave.SlaveId <= LegacyOptidriveManager.MaxDriveAddress)
             {
                 try
                 {
