@@ -35,13 +35,13 @@ public sealed partial class Gen3Drive
     }
 
     /// <summary>Scheme 0 model information, little-endian: versions, checksums, id, serial number and ratings.</summary>
-    static byte[] ModelInfo()
+    byte[] ModelInfo()
     {
         using var ms = new MemoryStream();
         using var w = new BinaryWriter(ms);
         w.Write("DRF\0"u8);
         w.Write((ushort)80);
-        w.Write(0x020A0000u); w.Write(0x01050000u); w.Write(0x19010700u);   // IO 2.10, power stage 1.5, database 25.1.7
+        w.Write(Packed(SoftwareVersion)); w.Write(Packed(PowerstageSoftwareVersion)); w.Write(0x19010700u);   // IO and power stage as installed, database 25.1.7
         w.Write((ushort)0x1234); w.Write((ushort)0x4321); w.Write((ushort)0);
         w.Write((ushort)0x3000); w.Write((ushort)1); w.Write(123456789UL);
         w.Write((ushort)1); w.Write((ushort)1);
@@ -51,6 +51,13 @@ public sealed partial class Gen3Drive
         w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0101u); w.Write(0u); w.Write(0u);
         w.Write((ushort)800); w.Write((ushort)40);
         return ms.ToArray();
+    }
+
+    /// <summary>"major.minor" as the model information holds a version: one byte each, most significant first.</summary>
+    static uint Packed(string version)
+    {
+        var v = Version.Parse(version);
+        return (uint)(v.Major << 24 | v.Minor << 16);
     }
 
     public byte Address { get; }
@@ -352,6 +359,7 @@ public sealed partial class Gen3Drive
         r.U16();
         var path = Encoding.UTF8.GetString(r.Bytes(r.U16()));
         if (operation == 0 && path == "/scope/info") Files[path] = ScopeHeader(0);
+        if (operation == 0 && path == "/model/info") Files[path] = ModelInfo();
         if (operation == 0 && !Files.ContainsKey(path)) return [Wire.FileDoesNotExist, 0, 0];
         var handle = _nextHandle++;
         _handles[handle] = new OpenFile(path, operation != 0);

@@ -397,10 +397,12 @@ namespace BelsaBex.Ots.Devices
         public abstract Task<FirmwareFileInformation[]> GetUpdateCandidatesAsync(string folderPath, IProgress<ProgressModel> progress, CancellationToken token);
 
         /// <summary>
-        /// Programs the drive; the state is not polled meanwhile.
+        /// Programs the drive over its link, started for the update (the drive is offline then);
+        /// the state is not polled meanwhile.
         /// </summary>
         public async Task Update(IDriveDefinitionRepro repro, string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
         {
+            await ConnectionManager.Connection.Start().ConfigureAwait(false);
             IsFirmwareUpdating = true;
             try
             {
@@ -408,11 +410,15 @@ namespace BelsaBex.Ots.Devices
             }
             finally
             {
+                await ConnectionManager.Connection.Stop(false).ConfigureAwait(false);
                 IsFirmwareUpdating = false;
             }
             FirmwareUpdated?.Invoke(this, new FirmwareUpdatedEventArgs(ioFirmwarePath, powerFirmwarePath));
         }
 
+        /// <summary>
+        /// Programs the drive, then reads the versions it now has.
+        /// </summary>
         protected abstract Task UpdateFirmwareAsync(string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token);
         #endregion
     }

@@ -7,6 +7,8 @@ using BelsaBex.Communications.DataContainers;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Ots.Parameters;
+using BelsaBex.UserFiles;
+using BelsaBex.UserFiles.OTP;
 
 namespace BelsaBex.Ots.Devices
 {
@@ -117,8 +119,13 @@ namespace BelsaBex.Ots.Devices
         public override Task<FirmwareFileInformation[]> GetUpdateCandidatesAsync(string folderPath, IProgress<ProgressModel> progress, CancellationToken token)
             => Manager.CheckFolderForCompatibleFirmwareFilesAsync(DeviceAddress, folderPath, progress, token);
 
-        protected override Task UpdateFirmwareAsync(string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
-            => Manager.UpdateDriveFirmwareAsync(DeviceAddress, ioFirmwarePath, powerFirmwarePath, progress, token);
+        protected override async Task UpdateFirmwareAsync(string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
+        {
+            await Manager.UpdateDriveFirmwareAsync(DeviceAddress, ioFirmwarePath, powerFirmwarePath, progress, token).ConfigureAwait(false);
+            var info = await Manager.ReadDriveModelInfoAsync(DeviceAddress).ConfigureAwait(false);
+            IoVersion = new IdlVersionXml(new IdlVersion(info.IoVersion, string.Empty));
+            PowerVersion = new IdlVersionXml(new IdlVersion(info.PsVersion, string.Empty));
+        }
         #endregion
     }
 }

@@ -8,6 +8,8 @@ using BelsaBex.Communications.DataContainers.StatusData;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Communications.Parameters;
 using BelsaBex.Ots.Parameters;
+using BelsaBex.UserFiles;
+using BelsaBex.UserFiles.OTP;
 
 namespace BelsaBex.Ots.Devices
 {
@@ -140,8 +142,13 @@ namespace BelsaBex.Ots.Devices
         public override Task<FirmwareFileInformation[]> GetUpdateCandidatesAsync(string folderPath, IProgress<ProgressModel> progress, CancellationToken token)
             => Manager.CheckFolderForCompatibleFirmwareFilesAsync(DeviceAddress, DriveUpdateMode.Automatic, folderPath, progress, token);
 
-        protected override Task UpdateFirmwareAsync(string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
-            => Manager.UpgradeDriveFirmwareAsync(DeviceAddress, DriveUpdateMode.Automatic, ioFirmwarePath, powerFirmwarePath, true, progress, token);
+        protected override async Task UpdateFirmwareAsync(string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
+        {
+            await Manager.UpgradeDriveFirmwareAsync(DeviceAddress, DriveUpdateMode.Automatic, ioFirmwarePath, powerFirmwarePath, true, progress, token).ConfigureAwait(false);
+            var info = await Manager.DiscoverDriveAsync(DeviceAddress, token).ConfigureAwait(false);
+            IoVersion = new IdlVersionXml(new IdlVersion(info.IoFirmwareVersion));
+            PowerVersion = new IdlVersionXml(new IdlVersion(info.PsFirmwareVersion));
+        }
         #endregion
     }
 }

@@ -32,10 +32,10 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         File.WriteAllLines(Path.Combine(_folder, "drive.upghs"), [":02000000000140BD", ":0000000001FF", "IO_5_0_0_0_3.20_0.00_9.99_OEM_0_10_0"]);
 
         var found = Assert.Single(await drive.GetUpdateCandidatesAsync(_folder, null!, CancellationToken.None));
-        await drive.Update(fixture.Repro, found.FilePath, null!, null!, CancellationToken.None);
         await drive.GoOffLine();
+        await drive.Update(fixture.Repro, found.FilePath, null!, null!, CancellationToken.None);
 
-        Assert.Equal(320, standIn.Gen2.IoVersion);
+        Assert.Equal(new Version(3, 20), drive.IoVersion.IdlVersion.Version);
     }
 
     [Fact]
@@ -48,12 +48,12 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         drive.FirmwareUpdated += (_, _) => updated = true;
 
         Assert.Equal(new Version(1, 10), drive.GetFileinformation(power).VersionNumber);
-        await drive.Update(fixture.Repro, io, power, null!, CancellationToken.None);
         await drive.GoOffLine();
+        await drive.Update(fixture.Repro, io, power, null!, CancellationToken.None);
 
         Assert.True(updated);
         Assert.False(drive.IsFirmwareUpdating);
-        Assert.Equal(("2.20", "1.10"), (fixture.StandIn.Gen3.SoftwareVersion, fixture.StandIn.Gen3.PowerstageSoftwareVersion));
+        Assert.Equal((new Version(2, 20, 0, 0), new Version(1, 10, 0, 0)), (drive.IoVersion.IdlVersion.Version, drive.PowerVersion.IdlVersion.Version));
     }
 
     [Fact]
