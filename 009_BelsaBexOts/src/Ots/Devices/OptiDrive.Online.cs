@@ -87,7 +87,7 @@ namespace BelsaBex.Ots.Devices
 
         protected override Task<bool> FactoryDefaultAsync() => Manager.FactoryDefaultAsync(DeviceAddress);
 
-        public override IParameterMonitor GetParameterMonitor(string name) => Manager.GetParameterMonitor(DeviceAddress, name);
+        public override IParameterMonitor GetParameterMonitor(string name) => new DriveParameterMonitor(Manager.GetParameterMonitor(DeviceAddress, name));
 
         public override Task ReadPlcFromDrive(IProgress<ProgressModel> progress, CancellationToken token)
             => throw new NotSupportedException("A generation 3 drive keeps no PLC program");

@@ -108,7 +108,7 @@ namespace BelsaBex.Ots.Devices
             return true;
         }
 
-        public override IParameterMonitor GetParameterMonitor(string name) => Manager.GetParameterMonitor(DeviceAddress, name);
+        public override IParameterMonitor GetParameterMonitor(string name) => new DriveParameterMonitor(Manager.GetParameterMonitor(DeviceAddress, name));
 
         public override async Task ReadPlcFromDrive(IProgress<ProgressModel> progress, CancellationToken token)
         {

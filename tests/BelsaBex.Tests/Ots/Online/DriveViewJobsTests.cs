@@ -53,23 +53,30 @@ public class DriveViewJobsTests(OnlineDriveFixture fixture) : IDisposable
     }
 
     [Fact]
-    public void WatchedParameterTakesTheValuesTheMonitorReads()
+    public void WatchedParameterAndTripFollowTheDrive()
     {
-        // A monitor hands its values to the thread that started it, as the program's views do.
+        // A monitor hands its values to the thread that started it, as the program's views do; the
+        // firmware file page adds its parameters before the Start.
         AsyncContext.Run(async () =>
         {
             var drive = await fixture.OnlineAsync(fixture.Gen3Address, 2);
             var accel = drive.ParameterManager.GetParameter("AccelTime");
             var read = new TaskCompletionSource();
             accel.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IParameter.ValueRaw) && accel.ValueRaw.AsInt == 77) read.TrySetResult(); };
+            var tripped = new TaskCompletionSource();
+            drive.TripChanged += (_, _) => { if (drive.CurrentTrip?.Display == "Over current") tripped.TrySetResult(); };
 
-            var monitor = drive.GetParameterMonitor("Parameter watch monitor");
-            monitor.Start();
+            var monitor = drive.GetParameterMonitor("File selection");
             monitor.AddParameter(accel);
+            monitor.Start();
             fixture.StandIn.Gen3.Parameters[(1, 3, 0)].Value = 77;
-            await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            fixture.StandIn.Gen3.TripCode = 3;
+            await Task.WhenAll(read.Task, tripped.Task).WaitAsync(TimeSpan.FromSeconds(20));
             monitor.Stop();
+            await drive.DriveControl.ResetDriveAsync();
             await drive.GoOffLine();
+
+            Assert.Equal(0, fixture.StandIn.Gen3.TripCode);
         });
     }
 }
