@@ -28,7 +28,7 @@ public sealed partial class Gen3Drive
         Parameters[(0, 1, 0)] = new Parameter(0, 0, 65535, readOnly: true);   // motor speed
         Parameters[(0, 2, 0)] = new Parameter(0, 0, 65535, 1, readOnly: true); // motor current
         Parameters[(0, 3, 0)] = new Parameter(540, 0, 1000, readOnly: true);  // DC bus voltage
-        Parameters[(0, 4, 0)] = new Parameter(0, 0, 255, readOnly: true);     // trip code
+        Parameters[(0, 10, 0)] = new Parameter(0, 0, 255, readOnly: true);    // trip code
         Parameters[(0, 5, 0)] = new Parameter(0, 0, 65535, readOnly: true);   // id of the option fitted (12547: lift encoder)
         Parameters[(14, 3, 0)] = new Parameter(0, 0, 1);                      // scope capture mode
         Parameters[(14, 4, 0)] = new Parameter(0, 0, 1);                      // scope arm
@@ -36,28 +36,35 @@ public sealed partial class Gen3Drive
     }
 
     /// <summary>Scheme 0 model information, little-endian: versions, checksums, id, serial number and ratings.</summary>
-    static byte[] ModelInfo()
+    byte[] ModelInfo()
     {
         using var ms = new MemoryStream();
         using var w = new BinaryWriter(ms);
         w.Write("DRF\0"u8);
         w.Write((ushort)80);
-        w.Write(0x020A0000u); w.Write(0x01050000u); w.Write(0x19010700u);   // IO 2.10, power stage 1.5, database 25.1.7
+        w.Write(Packed(SoftwareVersion)); w.Write(Packed(PowerstageSoftwareVersion)); w.Write(0x19010700u);   // IO and power stage as installed, database 25.1.7
         w.Write((ushort)0x1234); w.Write((ushort)0x4321); w.Write((ushort)0);
         w.Write((ushort)0x3000); w.Write((ushort)1); w.Write(123456789UL);
         w.Write((ushort)1); w.Write((ushort)1);
         w.Write((byte)2); w.Write((byte)0x33); w.Write((byte)0); w.Write((byte)20);
         w.Write((ushort)400); w.Write((ushort)480); w.Write((ushort)95); w.Write((ushort)140); w.Write((ushort)400); w.Write((ushort)50);
         w.Write((byte)50); w.Write((byte)1); w.Write((byte)2); w.Write((byte)0);
-        w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0304u); w.Write(0u); w.Write(0u);
+        w.Write((ushort)0); w.Write((ushort)0); w.Write(0x0101u); w.Write(0u); w.Write(0u);
         w.Write((ushort)800); w.Write((ushort)40);
         return ms.ToArray();
+    }
+
+    /// <summary>"major.minor" as the model information holds a version: one byte each, most significant first.</summary>
+    static uint Packed(string version)
+    {
+        var v = Version.Parse(version);
+        return (uint)(v.Major << 24 | v.Minor << 16);
     }
 
     public byte Address { get; }
     public SortedDictionary<(int Group, int Parameter, int Sub), Parameter> Parameters { get; } = new();
     public Dictionary<string, byte[]> Files { get; } = new();
-    public int TripCode { get => Parameters[(0, 4, 0)].Value; set => Parameters[(0, 4, 0)].Value = value; }
+    public int TripCode { get => Parameters[(0, 10, 0)].Value; set => Parameters[(0, 10, 0)].Value = value; }
     public bool Winked { get; private set; }
     public int Resets { get; private set; }
     /// <summary>Line noise: while set, every Modbus answer goes out with a wrong CRC.</summary>
@@ -353,6 +360,7 @@ public sealed partial class Gen3Drive
         r.U16();
         var path = Encoding.UTF8.GetString(r.Bytes(r.U16()));
         if (operation == 0 && path == "/scope/info") Files[path] = ScopeHeader(0);
+        if (operation == 0 && path == "/model/info") Files[path] = ModelInfo();
         if (operation == 0 && !Files.ContainsKey(path)) return [Wire.FileDoesNotExist, 0, 0];
         var handle = _nextHandle++;
         _handles[handle] = new OpenFile(path, operation != 0);
