@@ -447,15 +447,13 @@ namespace BelsaBex.Ots.Devices
         /// </summary>
         public async Task Update(IDriveDefinitionRepro repro, string ioFirmwarePath, string powerFirmwarePath, IProgress<ProgressModel> progress, CancellationToken token)
         {
-            await ConnectionManager.Connection.Start().ConfigureAwait(false);
             IsFirmwareUpdating = true;
             try
             {
-                await UpdateFirmwareAsync(ioFirmwarePath, powerFirmwarePath, progress, token).ConfigureAwait(false);
+                await OnLinkAsync(() => UpdateFirmwareAsync(ioFirmwarePath, powerFirmwarePath, progress, token)).ConfigureAwait(false);
             }
             finally
             {
-                await ConnectionManager.Connection.Stop(false).ConfigureAwait(false);
                 IsFirmwareUpdating = false;
             }
             FirmwareUpdated?.Invoke(this, new FirmwareUpdatedEventArgs(ioFirmwarePath, powerFirmwarePath));
