@@ -33,8 +33,13 @@ public class Optistick
     /// <summary>Takes one request from the line, as a drive does.</summary>
     public static byte[]? TakeFrame(List<byte> buffer) => Gen2Drive.TakeFrame(buffer);
 
-    /// <summary>The stick's answer to one request frame, or null when it is not for the stick.</summary>
-    public byte[]? Answer(byte[] frame)
+    /// <summary>The drive behind the stick, on its drive link: it answers the requests that are not for the stick.</summary>
+    public Func<byte[], byte[]?>? Drive { get; init; }
+
+    /// <summary>The stick's answer to one request frame, or the answer of the drive behind it when the request is not for the stick.</summary>
+    public byte[]? Answer(byte[] frame) => AnswerStick(frame) ?? Drive?.Invoke(frame);
+
+    byte[]? AnswerStick(byte[] frame)
     {
         lock (this)
         {

@@ -11,8 +11,8 @@ namespace BelsaBex.Communications.Enums
         BluetoothLowEnergy,
         BluetoothLowEnergyDongle,
         Ethernet,
-        /// <summary>A Bluetooth link whose kind is chosen later.</summary>
-        Bluetooth,
+        /// <summary>Classic Bluetooth as the connection settings name it beside Bluetooth; no link is made of this kind.</summary>
+        ClassicBluetooth,
         /// <summary>A link through an FTDI USB adapter.</summary>
         Ftdi,
         /// <summary>An analogue link of an Optistick.</summary>
@@ -22,7 +22,7 @@ namespace BelsaBex.Communications.Enums
         SerialConnection = Serial,
         Wired = Serial,
         Bt = BluetoothClassic,
-        ClassicBluetooth = BluetoothClassic,
+        Bluetooth = BluetoothClassic,
         BLE = BluetoothLowEnergy,
         BluetoothLe = BluetoothLowEnergy,
         BluetoothLE = BluetoothLowEnergy,

@@ -158,8 +158,7 @@ namespace IxviVelStudio2.ViewModels
             ConnectionType typeToSelect;
             switch (connectionAddress.Type)
             {
-                // A stored Wired address is shown as the Usb choice with a UsbSerial port; a
-                // stored Usb address also maps to Usb but with a Bluetooth port type.
+                // A stored Wired or Usb address is shown as the Usb choice with a UsbSerial port.
                 case ConnectionType.Wired:
                     typeToSelect = ConnectionType.Usb;
                     SelectedSerialPort = new SerialPortInformation(
@@ -172,7 +171,7 @@ namespace IxviVelStudio2.ViewModels
                     SelectedSerialPort = new SerialPortInformation(
                         connectionAddress.SerialPort,
                         connectionAddress.FriendlyName,
-                        SerialPortType.Bluetooth);
+                        SerialPortType.UsbSerial);
                     break;
                 case ConnectionType.Bluetooth:
                 case ConnectionType.BleBluetooth:

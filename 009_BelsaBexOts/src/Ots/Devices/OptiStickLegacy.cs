@@ -62,7 +62,7 @@ namespace BelsaBex.Ots.Devices
         public OptionType OptionType => ConnectionAddress?.Type switch
         {
             ConnectionType.BluetoothLowEnergy or ConnectionType.BluetoothLowEnergyDongle => OptionType.OptistickSmart,
-            ConnectionType.BluetoothClassic or ConnectionType.Bluetooth => OptionType.BluetoothClassic,
+            ConnectionType.BluetoothClassic => OptionType.BluetoothClassic,
             _ => OptionType.Analog
         };
 
@@ -114,12 +114,7 @@ namespace BelsaBex.Ots.Devices
         /// </summary>
         public async Task<IDrive> ReadSingleStoredDriveInfo(IProgress<ProgressModel> progress, IDriveDefinitionRepro repro, IParameterFavouritesService favourites, ILuaService luaService, OptiDriveType type)
         {
-            var stored = await Run(() => type switch
-            {
-                OptiDriveType.E2 or OptiDriveType.E3 => _stick.ReadParametersE(progress, CancellationToken.None),
-                OptiDriveType.Eco => _stick.ReadParametersEco(progress, CancellationToken.None),
-                _ => _stick.ReadParametersP(progress, CancellationToken.None)
-            }).ConfigureAwait(false);
+            var stored = await ReadStoredAsync(progress, type).ConfigureAwait(false);
             var definition = stored?.DriveInfo == null ? null : repro.GetDefinition((ushort)stored.DriveInfo.IdCode, new IdlVersion(stored.DriveInfo.IoFirmwareVersion));
             if (definition == null)
             {
@@ -151,11 +146,13 @@ namespace BelsaBex.Ots.Devices
         }
 
         /// <summary>
-        /// Stores a P family drive's parameter values in the stick, over the set it holds.
+        /// Stores a drive's parameter values in the stick's slot for its family (E, P or Eco), over
+        /// the set that slot holds.
         /// </summary>
         public async Task WriteSingleDriveToStorage(IProgress<ProgressModel> progress, OptiDriveLegacy drive)
         {
-            var stored = await Run(() => _stick.ReadParametersP(null, CancellationToken.None)).ConfigureAwait(false);
+            var type = drive.DriveType;
+            var stored = await ReadStoredAsync(null, type).ConfigureAwait(false);
             foreach (var parameter in drive.ParameterManager.Parameters.OfType<Parameter>().Where(p => p.GroupNumber > 0 && OptiDriveLegacy.SetIndex(p) < stored.ParameterValues.Length))
             {
                 var index = OptiDriveLegacy.SetIndex(parameter);
@@ -164,8 +161,26 @@ namespace BelsaBex.Ots.Devices
             stored.DriveInfo.IdCode = drive.IdCode;
             stored.DriveInfo.RatingCode = drive.Rating?.Code ?? stored.DriveInfo.RatingCode;
             stored.DriveInfo.DriveName = drive.Name ?? string.Empty;
-            await Run(() => _stick.WriteParametersP(stored, progress, CancellationToken.None)).ConfigureAwait(false);
+            stored.DriveInfo.DriveType = type;
+            // A drive with no firmware version known (a virtual drive) is stored at its database's version, so it reads back.
+            stored.DriveInfo.IoFirmwareVersion = Math.Max(drive.IoVersion.IdlVersion.GetLegacyVersionNumber(), drive.DatabaseVersion.IdlVersion.GetLegacyVersionNumber());
+            await Run(() => type switch
+            {
+                OptiDriveType.E2 or OptiDriveType.E3 => _stick.WriteParametersE(stored, progress, CancellationToken.None),
+                OptiDriveType.Eco => _stick.WriteParametersEco(stored, progress, CancellationToken.None),
+                _ => _stick.WriteParametersP(stored, progress, CancellationToken.None)
+            }).ConfigureAwait(false);
         }
+
+        /// <summary>
+        /// The set the stick holds in the slot of a drive family.
+        /// </summary>
+        private Task<OptistickDriveInfo> ReadStoredAsync(IProgress<ProgressModel> progress, OptiDriveType type) => Run(() => type switch
+        {
+            OptiDriveType.E2 or OptiDriveType.E3 => _stick.ReadParametersE(progress, CancellationToken.None),
+            OptiDriveType.Eco => _stick.ReadParametersEco(progress, CancellationToken.None),
+            _ => _stick.ReadParametersP(progress, CancellationToken.None)
+        });
 
         /// <summary>
         /// Each job holds the link open for its length.

@@ -2,13 +2,16 @@ using BelsaBex.Communications;
 using BelsaBex.Communications.Comms;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
+using BelsaBex.Ots.Devices.Services;
+using BelsaBex.Ots.Parameters;
 using BelsaBex.Ots.Services;
+using BelsaBex.UserFiles;
 using DriveSimulator;
 using Xunit;
 
 namespace BelsaBex.Tests.Ots.Online;
 
-/// <summary>Firmware programmed through the drive; an Optistick's information and stored drive.</summary>
+/// <summary>Firmware programmed through the drive; an Optistick found by the scan, its information and the drives it stores.</summary>
 [Collection("Online drives")]
 public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
 {
@@ -57,19 +60,41 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
     }
 
     [Fact]
-    public async Task OptistickTellsItsInformationAndGivesTheDriveItHolds()
+    public async Task ClassicOptistickOnABluetoothPortIsAttachedByTheScanAndKeepsEachDriveInItsSlot()
     {
-        var standIn = new Optistick();
+        var standIn = new Optistick { Drive = new Gen2Drive().Answer };
         using var line = new SerialLine(Optistick.TakeFrame, standIn.Answer);
-        var lua = new LuaServiceFactory().GetNewService(true);
-        var connection = new CommsConnection(new ConnectionSettings { Address = new ConnectionAddress(line.PortName, ConnectionType.Usb) });
+        var lua = new LuaServiceFactory();
+        IDrive found = null!;
+        fixture.Discovery.DriveDiscovered += Found;
+        try
+        {
+            // As the scan does: the Bluetooth port's drives, then the stick on a drive found on a Bluetooth link.
+            await fixture.Discovery.DiscoverDrivesAsync(CancellationToken.None, [new ConnectionAddress(new SerialPortInformation(line.PortName, "BT", SerialPortType.Bluetooth))], 1);
+        }
+        finally
+        {
+            fixture.Discovery.DriveDiscovered -= Found;
+        }
+        Assert.Equal(ConnectionType.Bluetooth, found.ConnectionAddress!.Value.Type);
+        var stick = await OptiStickLegacy.CreateOptiStick(new CommsConnection(new ConnectionSettings { Address = found.ConnectionAddress.Value }), lua.GetNewService(true), CancellationToken.None);
+        Assert.Equal(("2.15", OptionType.BluetoothClassic), (stick.Version, stick.OptionType));
 
-        var stick = await OptiStickLegacy.CreateOptiStick(connection, lua, CancellationToken.None);
-        var drive = await stick.ReadSingleStoredDriveInfo(null!, fixture.Repro, fixture.Favourites, lua, OptiDriveType.P2);
+        // The dashboard's writes: the P drive it holds, changed, and an E3 drive (the P2's definition under an E3 drive code).
+        var p2 = File.ReadAllText(Path.Combine(fixture.Repro.DatabasePath, "P2_2.31.xml"));
+        File.WriteAllText(Path.Combine(_folder, "P2.xml"), p2);
+        File.WriteAllText(Path.Combine(_folder, "E3.xml"), p2.Replace("\"0x1000\"", "\"0x0003\"").Replace("\"P2\"", "\"E3\""));
+        var repro = new DriveDefinitionRepro(_folder);
+        var e3 = repro.GetDefinition(0x0003, new IdlVersion(2.31m));
+        var pDrive = await stick.ReadSingleStoredDriveInfo(null!, repro, fixture.Favourites, lua.GetNewService(true), OptiDriveType.P2);
+        Assert.True(((Parameter)pDrive.ParameterManager.GetParameter("MaxSpeed")).TrySetRaw(321));
+        await stick.WriteSingleDriveToStorage(null!, (OptiDriveLegacy)pDrive);
+        await stick.WriteSingleDriveToStorage(null!, (OptiDriveLegacy)DriveFactory.CreateFromVirtualDrive(fixture.Favourites, lua.GetNewService(true), e3, "E3", repro.GetRating(e3, 0x0203), "E"));
 
-        Assert.Equal(("2.15", OptionType.Analog), (stick.Version, stick.OptionType));
-        Assert.Equal(("P2", 0x1000), (drive.DriveTypeName, (int)drive.IdCode));
-        Assert.Equal(1, drive.ParameterManager.GetParameter("MinSpeed").ValueRaw.AsInt);
+        var e = await stick.ReadSingleStoredDriveInfo(null!, repro, fixture.Favourites, lua.GetNewService(true), OptiDriveType.E3);
+        var p = await stick.ReadSingleStoredDriveInfo(null!, repro, fixture.Favourites, lua.GetNewService(true), OptiDriveType.P2);
+        Assert.Equal(("E3", "P2", 321), (e.DriveTypeName, p.DriveTypeName, p.ParameterManager.GetParameter("MaxSpeed").ValueRaw.AsInt));
+        void Found(object? sender, DriveDiscoveredEventArgs args) => found = args.Drive;
     }
 
     [Fact]
