@@ -1,4 +1,5 @@
 // Stand-in for a drive: the drive's Ethernet option on loopback (UDP discovery and open session, TCP session on port 47850).
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,6 +10,8 @@ namespace DriveSimulator;
 /// The Ethernet option in front of the drives. Messages are the protocol id (8 bytes), session
 /// handle, type, identifier, then a length-prefixed body. Drive packets (0x0102) carry Optibus
 /// ASCII for the Gen2 drive, Modbus packets (0x0104) carry Modbus RTU frames for the Gen3 drive.
+/// Its discovery is answered to its own address and to the broadcast a scan sends; its own settings
+/// are parameters of the Gen3 drive (unique ids 51011 to 52024), its firmware versions the drive's.
 /// </summary>
 public sealed class EthernetModule : IDisposable
 {
@@ -17,7 +20,7 @@ public sealed class EthernetModule : IDisposable
 
     readonly Gen2Drive _gen2;
     readonly Gen3Drive _gen3;
-    readonly UdpClient _udp;
+    readonly UdpClient _udp, _broadcast = new();
     readonly TcpListener _tcp;
     readonly CancellationTokenSource _stop = new();
     uint _session;
@@ -29,9 +32,18 @@ public sealed class EthernetModule : IDisposable
         _gen3 = gen3;
         var endPoint = new IPEndPoint(IPAddress.Parse(ipAddress), Port);
         _udp = new UdpClient(endPoint);
+        _broadcast.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        _broadcast.Client.Bind(new IPEndPoint(IPAddress.Broadcast, Port));
         _tcp = new TcpListener(endPoint);
         _tcp.Start();
-        _ = Task.Run(UdpLoop);
+        gen3.Parameters[(510, 11, 0)] = new(0, 0, 1);       // Ethernet protocol: Modbus TCP
+        gen3.Parameters[(510, 38, 0)] = new(1, 0, 255, readOnly: true); // module type
+        gen3.Parameters[(520, 12, 0)] = new(0, 0, 10);      // module 2 selection
+        gen3.Parameters[(520, 22, 0)] = new(1, 0, 2);       // selected output assemblies
+        gen3.Parameters[(520, 23, 0)] = new(100, 0, 65535); // module 1: assembly 1
+        gen3.Parameters[(520, 24, 0)] = new(150, 0, 65535); // module 1: assembly 2
+        _ = Task.Run(() => UdpLoop(_udp));
+        _ = Task.Run(() => UdpLoop(_broadcast));
         _ = Task.Run(TcpLoop);
     }
 
@@ -63,20 +75,22 @@ public sealed class EthernetModule : IDisposable
     static uint SessionOf(byte[] m) => (uint)((m[8] << 24) | (m[9] << 16) | (m[10] << 8) | m[11]);
     #endregion
 
-    async Task UdpLoop()
+    /// <summary>Takes the requests that reach one socket; the answers go out from the module's own address.</summary>
+    async Task UdpLoop(UdpClient socket)
     {
         while (!_stop.IsCancellationRequested)
         {
             UdpReceiveResult received;
-            try { received = await _udp.ReceiveAsync(_stop.Token); }
+            try { received = await socket.ReceiveAsync(_stop.Token); }
             catch { return; }
             var m = received.Buffer;
             if (!IsMessage(m)) continue;
             byte[]? reply = IdOf(m) switch
             {
                 Wire.IdDiscovery => Message(0, Wire.TypeResponse, Wire.IdDiscovery, WithLength(
-                    [1, .. Text("SIM"), .. Text("ETH-SIM"), .. Text("Stand-in"), 150, 2, .. Text(SerialNumber),
-                     .. WithLength([0x02, 0, 0, 0, 0, 1]), .. Text("stand-in build"), .. Text(IpAddress)])),
+                    [2, .. Text("SIM"), .. Text("ETH-SIM"), .. Text("Stand-in"), .. Hundredths(_gen3.EthernetVersion), 0, 0, 0, 0, 0, 1, .. Text(SerialNumber),
+                     .. WithLength([0x02, 0, 0, 0, 0, 1]), .. Text("web server " + _gen3.WebserverVersion), .. Text(IpAddress),
+                     .. Text(""), .. Hundredths(_gen3.ProtocolVersion), 0, 0])),
                 Wire.IdOpenSession => OpenSession(),
                 _ => null
             };
@@ -92,6 +106,7 @@ public sealed class EthernetModule : IDisposable
     }
 
     static byte[] BigEndian(int v) => [(byte)(v >> 8), (byte)v];
+    static byte[] Hundredths(string version) => BigEndian((int)(decimal.Parse(version, CultureInfo.InvariantCulture) * 100));
 
     async Task TcpLoop()
     {
@@ -181,6 +196,7 @@ public sealed class EthernetModule : IDisposable
     {
         _stop.Cancel();
         _udp.Dispose();
+        _broadcast.Dispose();
         _tcp.Stop();
     }
 }

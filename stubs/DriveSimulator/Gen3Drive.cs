@@ -300,19 +300,17 @@ public sealed partial class Gen3Drive
         var objectId = r.U8();
         r.U8(); // requested item
         var key = ReadId(r, objectId);
-        if (!Parameters.TryGetValue(key, out var p)) return [Wire.ValueDoesNotExist];
-        return [Wire.ValueOk, .. Be16(key.Item1 * 100 + key.Item2), .. Be16(p.ReadOnly ? 1 : 0), (byte)p.Precision, 0, (byte)p.Units, 0,
-            Wire.Int32, .. Be32(p.Min), .. Be32(p.Max), .. Be32(p.FactoryDefault), .. Be32(p.UserDefault), .. Be32(p.Value)];
+        return Parameters.ContainsKey(key) ? Info(key) : [Wire.ValueDoesNotExist];
     }
 
-    /// <summary>Next/previous parameter or group, first/last in a group; the ends wrap round.</summary>
+    /// <summary>Next/previous parameter or group, first/last in a group; the ends wrap round. Only the menus (groups up to 255) are walked: an option's settings are reached by unique id.</summary>
     byte[] Traverse(BeReader r)
     {
         var objectId = r.U8();
         var mode = r.U8();
         r.U8(); // option
         var (group, parameter, _) = ReadId(r, objectId);
-        var keys = Parameters.Keys.ToList();
+        var keys = Parameters.Keys.Where(k => k.Group <= 255).ToList();
         var groups = keys.Select(k => k.Group).Distinct().ToList();
         (int, int, int)? found = mode switch
         {

@@ -5,18 +5,19 @@ namespace DriveSimulator;
 
 /// <summary>
 /// Programming: after an image is written to /fw/app (I/O or encoder), /ps/fw (power stage) or
-/// /enet/fw.enetfw and /enet/fw.enetres (the Ethernet module's firmware and web pages),
+/// /enet/fw.enetfw, /enet/fw.enetres and /protocol/fw.hiff (the Ethernet module's firmware, web pages and fieldbus protocol),
 /// the program action checks the image's first line, "model version", against what the drive
 /// takes and installs it; the power stage then reports its progress in steps until completed.
 /// </summary>
 public sealed partial class Gen3Drive
 {
-    public const string Model = "SIM-G3", EncoderModel = "SIM-ENC", EthernetModel = "SIM-ENET", WebModel = "SIM-WEB";
+    public const string Model = "SIM-G3", EncoderModel = "SIM-ENC", EthernetModel = "SIM-ENET", WebModel = "SIM-WEB", ProtocolModel = "SIM-HIFF";
     public string SoftwareVersion { get; private set; } = "2.10";
     public string PowerstageSoftwareVersion { get; private set; } = "1.00";
     public string EncoderVersion { get; private set; } = "1.00";
     public string EthernetVersion { get; private set; } = "1.00";
     public string WebserverVersion { get; private set; } = "1.00";
+    public string ProtocolVersion { get; private set; } = "1.00";
 
     const byte UpdateOk = 0, UpdateCompleted = 1;
     const sbyte Rebooting = 2, ErrorIncompatible = -2, ErrorNoValidImage = -3;
@@ -24,10 +25,10 @@ public sealed partial class Gen3Drive
     int _powerStageDone = -1;
     string? _powerStageImage;
 
-    /// <summary>The program action for device 0 (I/O, encoder, or the Ethernet module's firmware or web pages) or 1 (power stage); an installed image is used up.</summary>
+    /// <summary>The program action for device 0 (I/O, encoder, or the Ethernet module's firmware, web pages or protocol) or 1 (power stage); an installed image is used up.</summary>
     sbyte Program(byte device)
     {
-        var path = device == 0 ? new[] { "/fw/app", "/enet/fw.enetfw", "/enet/fw.enetres" }.FirstOrDefault(Files.ContainsKey) : "/ps/fw";
+        var path = device == 0 ? new[] { "/fw/app", "/enet/fw.enetfw", "/enet/fw.enetres", "/protocol/fw.hiff" }.FirstOrDefault(Files.ContainsKey) : "/ps/fw";
         if (path == null || !Files.Remove(path, out var image)) return ErrorNoValidImage;
         var header = Encoding.ASCII.GetString(image, 0, Math.Max(0, Array.IndexOf(image, (byte)'\n'))).Split(' ');
         if (header.Length != 2) return ErrorNoValidImage;
@@ -37,6 +38,7 @@ public sealed partial class Gen3Drive
             case ("/fw/app", EncoderModel): EncoderVersion = header[1]; return 0;
             case ("/enet/fw.enetfw", EthernetModel): EthernetVersion = header[1]; return Rebooting;
             case ("/enet/fw.enetres", WebModel): WebserverVersion = header[1]; return Rebooting;
+            case ("/protocol/fw.hiff", ProtocolModel): ProtocolVersion = header[1]; return Rebooting;
             case ("/ps/fw", Model): _powerStageImage = header[1]; _powerStageDone = 0; return 0;
             default: return ErrorIncompatible;
         }

@@ -40,7 +40,7 @@ public class Gen3DriveTests(DriveStandInFixture fixture)
 
         var info = _manager.ReadSingleParameterInfo(Drive, 1, 3);
         Assert.Equal((0, 1000, 123), ((int)info.Minimum, (int)info.Maximum, (int)info.Current));
-        Assert.Equal(_drive.Parameters.Count, _manager.ReadParameterSet(Drive).Length);
+        Assert.Equal(_drive.Parameters.Keys.Count(k => k.Group <= 255), _manager.ReadParameterSet(Drive).Length);
     }
 
     [Fact]
