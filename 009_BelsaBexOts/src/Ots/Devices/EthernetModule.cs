@@ -72,6 +72,16 @@ namespace BelsaBex.Ots.Devices
         public IParameterMonitor GetParameterMonitor(string name) => new OptidriveManager(ConnectionManager.Connection).GetParameterMonitor(DeviceAddress, name);
 
         /// <summary>
+        /// The module fitted to a drive addresses that drive and is online while the drive is.
+        /// </summary>
+        internal void FitTo(DriveBase drive)
+        {
+            DeviceAddress = drive.DeviceAddress;
+            OnlineMode = drive.OnlineMode;
+            drive.OnlineModeChanged += (_, e) => OnlineMode = e.Status;
+        }
+
+        /// <summary>
         /// Streams the process data in the background until stopped, cancelled or the link fails;
         /// ProcessDataStreamCompleted tells which.
         /// </summary>
