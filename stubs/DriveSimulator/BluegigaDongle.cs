@@ -22,19 +22,25 @@ public sealed class BluegigaDongle : IDisposable
     volatile bool _stop;
     bool _discovering, _connected;
 
-    public BluegigaDongle(OptistickSmart stick, string name = "Optistick Smart")
+    public BluegigaDongle(OptistickSmart stick)
     {
         _stick = stick;
-        // The advertised name ends with the product id 00 and a checksum: the sum of the hex text of what comes before.
-        var body = name + " 00";
-        var sum = Convert.ToHexString(Encoding.ASCII.GetBytes(body)).Aggregate((byte)0, (s, c) => (byte)(s + c));
-        AdvertisedName = body + sum.ToString("X2");
         _thread = new Thread(Run) { IsBackground = true, Name = "dongle " + _pty.PortName };
         _thread.Start();
     }
 
     public string PortName => _pty.PortName;
-    public string AdvertisedName { get; }
+
+    /// <summary>The stick's name as it advertises it, ending with the product id 00 and a checksum: the sum of the hex text of what comes before.</summary>
+    public string AdvertisedName
+    {
+        get
+        {
+            var body = _stick.Name + " 00";
+            var sum = Convert.ToHexString(Encoding.ASCII.GetBytes(body)).Aggregate((byte)0, (s, c) => (byte)(s + c));
+            return body + sum.ToString("X2");
+        }
+    }
 
     void Run()
     {
