@@ -27,11 +27,13 @@ internal static class CommsLoopManager
     /// <returns>New drive loop node</returns>
     internal static CommsLoopNode GetLoopNodeForAddress(DriveConnectionSettings settings, OptiDriveType generation = OptiDriveType.P3)
     {
-        // Restarts the loop when it has never run or has already finished after finding no nodes.
-        if (!_isLoopTaskInitialised || _loopTask!.Status == TaskStatus.RanToCompletion) InitialiseLoop();
-
         lock (Nodes)
         {
+            // Restarts the loop when it has never run or has already finished after finding no nodes.
+            // Under the lock, as the loop looks for its nodes under it, so a loop started here finds
+            // the node added below instead of ending at once.
+            if (!_isLoopTaskInitialised || _loopTask!.Status == TaskStatus.RanToCompletion) InitialiseLoop();
+
             if (Nodes.TryGetValue(settings, out var node))
                 return node;
 
