@@ -320,7 +320,8 @@ namespace BelsaBex.Ots.Devices
         /// <summary>
         /// Writes the parameters changed since the last read or write, one by one; a refused write
         /// is reported by OnParameterWriteFailed and stays marked. Online, a parameter is written
-        /// so as soon as it is changed; one write of the changes runs at a time.
+        /// so as soon as it is changed; one write of the changes runs at a time, and a value changed
+        /// again while it was written stays marked for the write that change queued.
         /// </summary>
         public async Task WriteParametersWhichRequireIt()
         {
@@ -329,10 +330,14 @@ namespace BelsaBex.Ots.Devices
             {
                 try
                 {
+                    var written = parameter.ValueRaw.AsDecimal;
                     var refusal = await WriteParameterValueAsync(parameter).ConfigureAwait(false);
                     if (refusal == null)
                     {
-                        parameter.WriteRequired = false;
+                        if (parameter.ValueRaw.AsDecimal == written)
+                        {
+                            parameter.WriteRequired = false;
+                        }
                         continue;
                     }
                     OnParameterWriteFailed?.Invoke(this, new ParameterWriteFailedEventArgs(parameter, parameter.DisplayValue, refusal));

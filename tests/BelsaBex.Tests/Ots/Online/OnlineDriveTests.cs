@@ -61,6 +61,7 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
         Assert.Equal([OnlineMode.Connecting, OnlineMode.Online, OnlineMode.Offline], modes);
     }
 
+    /// <summary>Edited online twice in quick succession: the drive ends with the last value.</summary>
     [Fact]
     public async Task Gen3DriveTakesTheParametersThatNeedWriting()
     {
@@ -71,10 +72,11 @@ public class OnlineDriveTests(OnlineDriveFixture fixture)
         Assert.Equal(44, accel.ValueRaw.AsInt);
 
         Assert.True(accel.TrySetRaw(55));
+        Assert.True(accel.TrySetRaw(56));
         await drive.WriteParametersWhichRequireIt();
         await drive.GoOffLine();
 
-        Assert.Equal(55, fixture.StandIn.Gen3.Parameters[(1, 3, 0)].Value);
+        Assert.Equal(56, fixture.StandIn.Gen3.Parameters[(1, 3, 0)].Value);
         Assert.False(accel.WriteRequired);
     }
 
