@@ -37,7 +37,8 @@ namespace BelsaBex.Ots.Devices
 
         protected override async Task OnGoingOnlineAsync(CancellationToken token)
         {
-            HasPlcProgram = (await Manager.ReadPlcInformationAsync(DeviceAddress, token).ConfigureAwait(false)).DownloadCount > 0;
+            HasPlcProgram = DriveType is OptiDriveType.P2 or OptiDriveType.Eco
+                            && (await Manager.ReadPlcInformationAsync(DeviceAddress, token).ConfigureAwait(false)).DownloadCount > 0;
         }
 
         protected override async Task ReadStatusAsync(CancellationToken token)
@@ -58,7 +59,10 @@ namespace BelsaBex.Ots.Devices
         protected override async Task ReadParameterValuesAsync(IProgress<ProgressModel> progress, CancellationToken token)
         {
             var set = await Manager.ReadParameterSetAsync(DeviceAddress, progress, token).ConfigureAwait(false);
-            var readOnly = await Manager.ReadReadOnlyParametersAsync(DeviceAddress, null, token).ConfigureAwait(false);
+            // 003 reads the read-only parameters of the E3 and the P2 family only
+            var readOnly = DriveType is OptiDriveType.E3 or OptiDriveType.P2 or OptiDriveType.Eco
+                ? await Manager.ReadReadOnlyParametersAsync(DeviceAddress, null, token).ConfigureAwait(false)
+                : [];
             foreach (var parameter in ParameterManager.Parameters.OfType<Parameter>())
             {
                 int? value = parameter.GroupNumber == 0
