@@ -127,6 +127,7 @@ namespace BelsaBex.Tests.Ots.Drives
         public void VirtualDriveFromTheSetUpChoices()
         {
             var model = new VirtualDriveSetupModel(Repro);
+            Assert.Equal(["P2", "P3"], model.DriveTypes(OrderBy.DateOfCreation).Select(t => t.TypeName).Order());   // not the Ethernet option's
             var type = model.DriveTypes(OrderBy.DateOfCreation).Single(t => t.TypeName == "P3");
             var version = Assert.Single(model.GetAvailableVersions(type));
             var voltage = model.GetVoltages(type, version, true).Single(v => v.Voltage == 230);

@@ -21,13 +21,14 @@ namespace BelsaBex.Ots.Devices.Services
         }
 
         /// <summary>
-        /// Each drive type once, in the order the orderBy names.
+        /// Each drive type that has an available rating once, in the order the orderBy names.
         /// </summary>
         public IEnumerable<DriveTypeInformation> DriveTypes(OrderBy orderBy)
         {
             return _repro.Definitions
                 .OrderBy(d => File.GetCreationTimeUtc(d.FilePath))
                 .SelectMany(d => d.DriveInformationDefinition.DriveInfos)
+                .Where(i => i.DriveRatingInformation.Any(r => r.IsAvailable))
                 .Select(i => i.DriveTypeName)
                 .Distinct()
                 .Select(name => new DriveTypeInformation { TypeName = name })
