@@ -200,9 +200,14 @@ namespace BelsaBex.Communications.Drives.Generation3
             {
                 token.ThrowIfCancellationRequested();
 
-                // Each file is opened only to check that it parses. Nothing is added to
-                // compatibleFiles, so the result is always empty.
-                _ = FileHelper.OpenPowerFile(file).Item1 as PowerFileContents;
+                // A file that does not open as a power stage image is skipped.
+                try
+                {
+                    compatibleFiles.Add(GetFileInformation(file));
+                }
+                catch (FileReadException)
+                {
+                }
             }
 
             return compatibleFiles.ToArray();

@@ -1,5 +1,6 @@
 using BelsaBex.Communications;
 using BelsaBex.Communications.Comms;
+using BelsaBex.Communications.DataContainers;
 using BelsaBex.Communications.Enums;
 using BelsaBex.Ots.Devices;
 using BelsaBex.Ots.Devices.Services;
@@ -50,7 +51,8 @@ public class FirmwareAndOptistickTests(OnlineDriveFixture fixture) : IDisposable
         var updated = false;
         drive.FirmwareUpdated += (_, _) => updated = true;
 
-        Assert.Equal(new Version(1, 10), drive.GetFileinformation(power).VersionNumber);
+        var found = Assert.Single(await drive.GetUpdateCandidatesAsync(_folder, null!, CancellationToken.None));   // the IO image does not open as a power stage one
+        Assert.Equal((power, FirmwareFileType.Power, new Version(1, 10)), (found.FilePath, found.FileType, found.VersionNumber));
         await drive.GoOffLine();
         await drive.Update(fixture.Repro, io, power, null!, CancellationToken.None);
 
