@@ -35,11 +35,14 @@ namespace BelsaBex.Collections
             {
                 throw new ArgumentException("Capacity must be greater than zero.", nameof(capacity));
             }
-            Capacity = capacity;
-            _buffer = new T[Capacity];
-            _start = 0;
-            _end = 0;
-            _count = 0;
+            lock (_lock)
+            {
+                Capacity = capacity;
+                _buffer = new T[Capacity];
+                _start = 0;
+                _end = 0;
+                _count = 0;
+            }
         }
 
         public int Count
