@@ -93,7 +93,7 @@ namespace BelsaBex.FileUtilities.BinaryFile
         
         public static SignedDataTransfer Decode(string filePath)
         {
-            using (FileStream fs = new FileStream(filePath, FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 using (var reader = new BinaryReader(fs))
                 {
