@@ -76,7 +76,7 @@ namespace BelsaBex.FileUtilities
                     throw new SignatureException();
                 }
             }
-            return CompressionUtilities.Decompress(signedData);
+            return CompressionUtilities.Decompress(signedData.Take(signedData.Length - RsaSignatureByteSize).ToArray());
         }
         static byte[] MergeArrays(int additionalCapacity, params byte[][] arrays)
         {
