@@ -241,7 +241,7 @@ namespace BelsaBex.Communications.Comms
             {
                 // Duplicate scan responses from the same sender with the same data are ignored, so
                 // DeviceDiscovered fires once per advertisement content.
-                if (!_gapScanResponses.Where(def => def.data.ToString() == scanResult.data.ToString() && def.sender.ToString() == scanResult.sender.ToString()).Any())
+                if (!_gapScanResponses.Where(def => def.data.SequenceEqual(scanResult.data) && def.sender.ToString() == scanResult.sender.ToString()).Any())
                 {
                     _gapScanResponses.Add(scanResult);
 
