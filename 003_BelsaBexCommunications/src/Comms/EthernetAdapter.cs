@@ -347,6 +347,7 @@ internal class EthernetAdapter
     {
         // The TCP connect happens in this constructor and throws straight out of
         // SetupCommunications, so DestroyTcpClient does not run on that path.
+        DestroyTcpClient();
         _tcpClient = new TcpClient(PeerIp, ProtocolPortNumber)
         {
             Client = { SendTimeout = SocketSendTimeout, ReceiveTimeout = SocketReceiveTimeout }
@@ -445,6 +446,7 @@ internal class EthernetAdapter
 
         // A good exchange counts as a liveness check, which delays the next poll by up to 2 s.
         _ethernetLastChecked = DateTime.UtcNow;
+        _isEthernetConnected = true;
         // A reply may carry several packets; only the one with our sequence number is decoded, and
         // null is returned when none matches.
         foreach (DriveDataPacket data in msgResponse.PackData)
