@@ -137,13 +137,21 @@ namespace BelsaBex.Communications.Comms
 
             var responseValues = responseBytes.ToList();
             // Searches for the first carriage return, which is the ASCII terminator. The status is
-            // only parsed when one is present.
+            // parsed when one is present, or when the device ends its replies with the status block.
             var index = responseValues.IndexOf(0x0d);
-            if(index != -1)
+            if(index != -1 || _device == BelsaBex.Communications.Enums.BluetoothLowEnergyDeviceType.OptistickSmart)
             {
-                // The status block is cut out of responseValues in place, so the terminator search
-                // above ran on the bytes before the cut.
+                // The status block is cut out of responseValues in place, so the terminator is
+                // searched for again on the bytes after the cut.
+                var countBeforeCut = responseValues.Count;
                 GetOptistickStatus(responseValues);
+                index = responseValues.IndexOf(0x0d);
+                if (index == -1 && responseValues.Count < countBeforeCut)
+                {
+                    // The status block ended the reply, so the terminator is put back after the message.
+                    responseValues.Add(0x0d);
+                    index = responseValues.Count - 1;
+                }
             }
             // If there is no '\r', index is -1 and Take(0) gives an empty array to the factory.
             // Otherwise the reply is cut just after the first '\r', which also drops anything
@@ -328,7 +336,13 @@ namespace BelsaBex.Communications.Comms
                 //   as well as AccessDeniedException.
                 //
                 // Also, this sometimes gets thrown if dashboard is made to leave the native connect page before it is finished.
-                catch (DeviceConnectionException) { }
+                catch (DeviceConnectionException)
+                {
+                    if (tryCount == 1)
+                    {
+                        throw;
+                    }
+                }
 
                 // Happens when BLE is turned off whilst attempting to connect.
                 // Also when the app is backgrounded on android (dashboard_frontscreen).
@@ -339,9 +353,9 @@ namespace BelsaBex.Communications.Comms
 
                 catch (Exception e)
                 {
-                    // Case-insensitive match on the message text. An "unreachable" error is never
-                    // rethrown, even on the last attempt, and only delays 500 ms.
-                    if (e.Message.ToLower().Contains("unreachable".ToLower()))
+                    // Case-insensitive match on the message text. An "unreachable" error before the
+                    // last attempt is not rethrown, and only delays 500 ms.
+                    if (tryCount > 1 && e.Message.ToLower().Contains("unreachable".ToLower()))
                     {
                         await Task.Delay(500).ConfigureAwait(false);
                     }
@@ -535,11 +549,17 @@ namespace BelsaBex.Communications.Comms
                     if (!_isSendingMessage)
                     {
                         _isUpdatingRssi = true;
-                        if (await _bleDevice.UpdateRssiAsync().ConfigureAwait(false))
+                        try
                         {
-                            RssiChanged?.Invoke(this, new RssiChangedEventArgs { Rssi = _bleDevice.Rssi });
+                            if (await _bleDevice.UpdateRssiAsync().ConfigureAwait(false))
+                            {
+                                RssiChanged?.Invoke(this, new RssiChangedEventArgs { Rssi = _bleDevice.Rssi });
+                            }
                         }
-                        _isUpdatingRssi = false;
+                        finally
+                        {
+                            _isUpdatingRssi = false;
+                        }
                     }
 
                     await Task.Delay(TimeSpan.FromMilliseconds(500)).ConfigureAwait(false);
