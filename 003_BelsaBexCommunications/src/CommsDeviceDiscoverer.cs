@@ -14,8 +14,7 @@ namespace BelsaBex.Communications
     public class CommsDeviceDiscoverer
     {
         /// <summary>
-        /// Static, and replaced on every search, so concurrent searches from any instance overwrite
-        /// each other's results.
+        /// Static and not used by searches; each search collects its own results.
         /// </summary>
         static List<EthernetDeviceInfo> DISCOVERED_DEVICES = new List<EthernetDeviceInfo>();
 
@@ -29,14 +28,27 @@ namespace BelsaBex.Communications
         // Add IP address referer for fast search
         public async Task<IEnumerable<EthernetDeviceInfo>> SearchForEthernetDevices(string clientIpAddress, CancellationToken token, string ipAddressToFind = "")
         {
-            DISCOVERED_DEVICES = new List<EthernetDeviceInfo>();
+            List<EthernetDeviceInfo> discoveredDevices = new List<EthernetDeviceInfo>();
+            EventHandler<EthernetDeviceDiscoveredEventArgs> onDeviceDiscovered = (sender, args) =>
+            {
+                lock (discoveredDevices)
+                {
+                    discoveredDevices.Add(args.DeviceDiscovered);
+                }
+                DeviceDiscovered?.Invoke(this, args);
+            };
             IEthernetStream discoveryEnetHelper = new EthernetAdapter()
             {
                 ClientIp = clientIpAddress
             };
-            discoveryEnetHelper.DeviceDiscovered += EthernetConnection_DeviceDiscovered;
+            discoveryEnetHelper.DeviceDiscovered += onDeviceDiscovered;
             await discoveryEnetHelper.DiscoverEthernetDevicesAsync(token, ipAddressToFind).ConfigureAwait(false);
-            if (DISCOVERED_DEVICES.Count <= 0)
+            int foundCount;
+            lock (discoveredDevices)
+            {
+                foundCount = discoveredDevices.Count;
+            }
+            if (foundCount <= 0)
             {
                 try
                 {
@@ -47,7 +59,10 @@ namespace BelsaBex.Communications
                         EthernetDeviceInfo deviceFound = await DiscoverOldModules(IPAddress.Parse(clientIpAddress), ipAddressToFind).ConfigureAwait(false);
                         if (deviceFound != null)
                         {
-                            DISCOVERED_DEVICES.Add(deviceFound);
+                            lock (discoveredDevices)
+                            {
+                                discoveredDevices.Add(deviceFound);
+                            }
                         }
                     }
                 }
@@ -58,8 +73,11 @@ namespace BelsaBex.Communications
             }
             // Unsubscribing is skipped if discovery throws, so the handler stays attached to that
             // adapter.
-            discoveryEnetHelper.DeviceDiscovered -= EthernetConnection_DeviceDiscovered;
-            return DISCOVERED_DEVICES;
+            discoveryEnetHelper.DeviceDiscovered -= onDeviceDiscovered;
+            lock (discoveredDevices)
+            {
+                return new List<EthernetDeviceInfo>(discoveredDevices);
+            }
         }
 
         /// <summary>
