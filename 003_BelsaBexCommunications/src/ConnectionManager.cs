@@ -66,7 +66,15 @@ internal static class ConnectionManager
                 selectedConnection.UsageCount = selectedConnection.UsageCount + 1;
                 // Connect is called again for an existing connection so a link that dropped is
                 // reopened; it returns early when still active.
-                await selectedConnection.Connect().ConfigureAwait(continueOnCapturedContext: false);
+                try
+                {
+                    await selectedConnection.Connect().ConfigureAwait(continueOnCapturedContext: false);
+                }
+                catch
+                {
+                    selectedConnection.UsageCount = selectedConnection.UsageCount - 1;
+                    throw;
+                }
             }
             return selectedConnection;
         }
