@@ -159,7 +159,7 @@ public class ModelInfo : IModelInfo
 
         var holder = reader.ReadByte();
 
-        this.OutputPhases = (byte)(holder & 0xF0);
+        this.OutputPhases = (byte)((holder & 0xF0) >> 4);
         this.InputPhases = (byte)(holder & 0x0F);
 
         // A zero nibble is taken to mean three phases.
@@ -201,7 +201,7 @@ public class ModelInfo : IModelInfo
         var ratingCode = reader.ReadUInt32();
 
         this.RatingCode = (ushort)(ratingCode & 0x0000FFFF);
-        this.ExtendedRatingCode = (ushort)(ratingCode & 0xFFFF0000);
+        this.ExtendedRatingCode = (ushort)((ratingCode & 0xFFFF0000) >> 16);
 
         // reserved
         reader.ReadUInt32();

@@ -25,7 +25,7 @@ public class Gen3DriveTests(DriveStandInFixture fixture)
         Assert.Equal(DeviceType.Drive, info.Type);
         Assert.Equal("SIM-G3-0075", (string)info.Attributes[IdentityAttributes.ModelName]);
         var model = _manager.ReadDriveModelInfo(Drive);
-        Assert.Equal((0x3000, 123456789UL, 4.00m), (model.IdCode, model.SerialNumber, model.RatedPowerKw));
+        Assert.Equal((0x3000, 123456789UL, 4.00m, (byte)3), (model.IdCode, model.SerialNumber, model.RatedPowerKw, model.OutputPhases));
         _manager.Ping(Drive);
     }
 
