@@ -389,6 +389,17 @@ namespace BelsaBex.Communications.Drives.Generation2
                 {
                     if (retriesLeft == 1)
                     {
+                        try
+                        {
+                            await Task.Delay(WaitTime, CancellationToken.None).ConfigureAwait(false);
+                            await SendOptibusMessage<BleChipReceive>(new BleChipSend(_setDriveToNormalOperation,
+                                _setDriveToNormalOperationResponse.Length), CancellationToken.None).ConfigureAwait(false);
+                        }
+                        catch
+                        {
+                            BelsaBexCommunicationsLogger.LogError("Could not set BLE chip to normal operation");
+                        }
+
                         throw;
                     }
 
