@@ -120,8 +120,8 @@ internal class Gen2DriveP2 : Gen2DriveMaster
             MaximumSpeed = q.MaxSpeed,
             ConfigurationRegister = q.ConfigurationRegister,
             ScalingSourceRegister = q.ScalingSourceRegister,
-            SupportKeypadSpeed = q.ConfigurationRegister ==
-                                    ConfigurationRegisterFlags.DigitalPotSettable,
+            SupportKeypadSpeed = q.ConfigurationRegister.HasFlag(
+                                    ConfigurationRegisterFlags.DigitalPotSettable),
             DigitalPot = q.DigitalPotValue
         };
     }
