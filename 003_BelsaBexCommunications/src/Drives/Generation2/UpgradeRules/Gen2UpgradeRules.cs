@@ -172,7 +172,7 @@ namespace BelsaBex.Communications.Drives.Generation2.UpgradeRules
             decimal maxFileVersion = fileMaxVersion;
             if (IsDowngradeAllowed)
             {
-                maxFileVersion += 0.99M;
+                maxFileVersion = Math.Truncate(fileMaxVersion) + 0.99M;
             }
 
             return maxFileVersion;
