@@ -417,8 +417,8 @@ namespace BelsaBex.Communications.Drives.Generation3
         public async Task<ObjectIdentifier?> ReadFirstParameter(DeviceAddress address, CancellationToken token)
         {
             // Groups are probed from 0 to 99 until one answers with a first parameter.
-            // TraverseParameter throws instead of returning null, so an empty group 0 raises an
-            // exception before any later group is tried.
+            // TraverseParameter throws when a group yields no parameter, which is treated here as
+            // an empty group so that later groups are still tried.
             int groupNumber = 0, maxGroup = 100;
             ObjectIdentifier? startParameter;
             do
@@ -427,7 +427,14 @@ namespace BelsaBex.Communications.Drives.Generation3
                 var idlParameter = new IdlParameterObject(groupNumber, 0, 0);
 
                 //Now we call a method to get the first param of the group selected above,
-                startParameter = await TraverseParameter(address, idlParameter, token, TraverseMode.FirstParameterInGroup).ConfigureAwait(false);
+                try
+                {
+                    startParameter = await TraverseParameter(address, idlParameter, token, TraverseMode.FirstParameterInGroup).ConfigureAwait(false);
+                }
+                catch (InvalidOperationException)
+                {
+                    startParameter = null;
+                }
 
                 //Now we'll increment to the next group
                 groupNumber++;
@@ -886,7 +893,8 @@ namespace BelsaBex.Communications.Drives.Generation3
 
                 if (triesLeft == 0)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                     throw new ProgrammingException(ProgrammingStatus.CannotFindDevice);
                 }
             }
@@ -1003,7 +1011,7 @@ namespace BelsaBex.Communications.Drives.Generation3
                 }
 
 
-            } while (fileStatus == FileStatus.Ok && token.IsCancellationRequested == false);
+            } while ((fileStatus == FileStatus.Ok || firstErrorDateTime != null) && token.IsCancellationRequested == false);
 
             
 
@@ -1093,6 +1101,14 @@ namespace BelsaBex.Communications.Drives.Generation3
             catch (Exception e)
             {
                 BelsaBexCommunicationsLogger.LogError(e, "Failed to read file");
+                try
+                {
+                    await CloseFile(address, crc, fileHandle).ConfigureAwait(false);
+                }
+                catch
+                {
+                    // ignored
+                }
                 throw;
             }
 
