@@ -73,6 +73,7 @@ internal class EthernetConnection : Connection
     //Disconnect from the device
     public sealed override Task Disconnect()
     {
+        _connectionActive = false;
         return _enetHelper.Disconnect();
     }
 
@@ -103,9 +104,8 @@ internal class EthernetConnection : Connection
         }
         catch (GenerationMisMatchException)
         {
-            // Subtracting 2 removes Generation.Two from the flags; repeated mismatches keep
-            // subtracting and can leave a value outside the defined flags.
-            SupportedGeneration = (Generation)(SupportedGeneration - 2);
+            // Clearing the bit with value 2 removes only Generation.Two from the flags.
+            SupportedGeneration = SupportedGeneration & ~(Generation)2;
             throw;
         }
         catch (LostConnectionException)
@@ -143,8 +143,8 @@ internal class EthernetConnection : Connection
         }
         catch (GenerationMisMatchException)
         {
-            // Subtracting 4 removes the flag with value 4 from SupportedGeneration.
-            SupportedGeneration = (Generation)(SupportedGeneration - 4);
+            // Clearing the bit with value 4 removes only that flag from SupportedGeneration.
+            SupportedGeneration = SupportedGeneration & ~(Generation)4;
             throw;
         }
         catch (LostConnectionException)
