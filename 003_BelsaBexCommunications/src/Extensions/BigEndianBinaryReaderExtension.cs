@@ -169,8 +169,7 @@ internal static class BigEndianBinaryReaderExtension
     /// <returns>zero in exception scenarios</returns>
     public static BigInteger GetIntValue(this BigEndianBinaryReader reader, DataType dataType)
     {
-        // Float and Double return the raw IEEE bits read as an integer of the same width, not a
-        // rounded number.
+        // Float and Double are truncated toward zero; NaN and infinity return zero.
         try
         {
             // Unsupported types read nothing and return zero, which looks the same as a real zero
@@ -188,12 +187,12 @@ internal static class BigEndianBinaryReaderExtension
                 DataType.UInt64 => reader.ReadUInt64(),
                 DataType.Int128 => reader.ReadInt128(),
                 DataType.UInt128 => reader.ReadUInt128(),
-                DataType.Float => reader.ReadInt32(),
-                DataType.Double => reader.ReadInt64(),
+                DataType.Float => new BigInteger(reader.ReadSingle()),
+                DataType.Double => new BigInteger(reader.ReadDouble()),
                 _ => BigInteger.Zero
             };
         }
-        catch (EndOfStreamException)
+        catch (Exception e) when (e is EndOfStreamException or OverflowException)
         {
             // Zero is also returned when the stream ends early, so a failed read cannot be told
             // apart from a zero.
