@@ -328,9 +328,8 @@ namespace BelsaBex.Communications.Helpers
             {
                 case SyncInformation.Slot0:
                     gen2.MessageBytes[0] = OptibusMessageGen2.StartFlag0Send;
-                    // Slot 0 returns the show-address send flag as the expected receive flag, not
-                    // StartFlag0Receive.
-                    return OptibusMessageGen2.StartFlag0ShowAddressSend;
+                    // Slot 0 returns StartFlag0Receive as the expected receive flag.
+                    return OptibusMessageGen2.StartFlag0Receive;
                 case SyncInformation.Slot1:
                     gen2.MessageBytes[0] = OptibusMessageGen2.StartFlag1Send;
                     return OptibusMessageGen2.StartFlag1Receive;
