@@ -64,16 +64,15 @@ namespace BelsaBex.Communications
 		/// <exception cref="ArgumentException">Thrown when units are RPM and polePairs is 0</exception>
 		public static int ConvertActualSpeedToInternal(decimal actualSpeed, int polePairs, int speedRangeScaling, SpeedUnit units)
 		{
-			short internalSpeed;
+			int internalSpeed;
 
 			if (units == SpeedUnit.Rpm)
 			{
 				if (IsRpmValueAvailable(polePairs))
 				{
 					// The fraction is cut off before multiplying. For example 1500.9 RPM with 2
-					// pole pairs gives 1500 * 2 = 3000. A product above 32767 wraps when cast to
-					// short.
-					internalSpeed = (short)((int)actualSpeed * polePairs);
+					// pole pairs gives 1500 * 2 = 3000.
+					internalSpeed = (int)actualSpeed * polePairs;
 				}
 				else
 				{
@@ -82,9 +81,9 @@ namespace BelsaBex.Communications
 			}
 			else
 			{
-				// The whole product is truncated to short. 51.2 Hz * 60 = 3072, while 600 Hz * 60
-				// = 36000 wraps to a negative value.
-				internalSpeed = (short)(actualSpeed * 60);
+				// The whole product is truncated. 51.2 Hz * 60 = 3072, and 600 Hz * 60 = 36000 is
+				// shifted down below without wrapping to a negative value.
+				internalSpeed = (int)(actualSpeed * 60);
 			}
 
 			// bit shift down (to accommodate higher speeds)
