@@ -719,7 +719,7 @@ internal class CommsLoopNode
         }
         catch (Exception e)
         {
-            if (e is LostConnectionException or InvalidOperationException or NoResponseException)
+            if (e is LostConnectionException or InvalidOperationException or NoResponseException or IOException)
             {
                 BelsaBexCommunicationsLogger.LogError("Lost connection or no response for {client}", Settings);
                 ConnectionLost?.Invoke(this, EventArgs.Empty);
