@@ -38,7 +38,7 @@ namespace BelsaBex.Communications.Messages.EthernetWrapper.Commands
         {
             using var writer = new BigEndianBinaryWriter();
             writer.WriteStringWithVariableLength(ipAddress);
-            writer.Write(replyPort);
+            writer.Write((ushort)replyPort);
             var messageBytes = writer.Serialise();
             Writer.WriteVariableLength(messageBytes.Length);
             Writer.Write(messageBytes);
