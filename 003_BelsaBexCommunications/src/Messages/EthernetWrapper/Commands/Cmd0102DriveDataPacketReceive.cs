@@ -47,7 +47,7 @@ internal sealed class Cmd0102DriveDataPacketReceive : OptibusEthernetReceive
             var packetBytes = Reader.ReadBytes(payloadLength);
             var dataPacket = new DriveDataPacket(packetBytes, sequenceNumber);
             dataPackets.Add(dataPacket);
-        } while (Reader.PeekChar() != -1);
+        } while (Reader.Position < PayLoad.Count);
 
         PackData = dataPackets.ToArray();
     }
