@@ -29,7 +29,10 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
             // debugger before throwing.
             if (messageBytes.Length < 9)
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                {
+                    System.Diagnostics.Debugger.Break();
+                }
                 throw new OptibusLengthException(9, messageBytes.Length, 9);
             }
 
@@ -81,7 +84,7 @@ namespace BelsaBex.Communications.Messages.OptibusBinary
                 metaDataLen = Id00TerminatorReceive.ExpectedDataLength;
             }
 
-            byte[] metaDataBytes = new byte[metaDataLen + 1];
+            byte[] metaDataBytes = new byte[Math.Max(metaDataLen, 0) + 1];
             metaDataBytes[0] = metaDataId;
 
             if (metaDataLen > 0)
