@@ -840,28 +840,27 @@ public sealed class OptidriveManager : IDriveManager
         var packetList = new List<ScopeDataPacket>();
         while (reader.BaseStream.Position < reader.BaseStream.Length)
         {
-            uint timeStamp;
+            TimeSpan timeStamp;
             // A capture mode below 1 means the data carries no timestamps, so times are generated
             // from SampleTime. The ref counter lets successive streamed chunks continue one
             // timeline instead of restarting at zero.
             if (info.CaptureMode < 1)
             {
-                timeStamp = time;
-                // SampleTime is divided by 1000 in integer arithmetic, so 2500 gives a step of 2
-                // ms and anything under 1000 gives a step of 0, leaving every sample at the same
-                // time.
-                time += info.SampleTime / 1000;
+                // The ref counter holds the sample index, and the time is computed in ticks from
+                // SampleTime so that sub-millisecond steps are not lost.
+                timeStamp = TimeSpan.FromTicks((long)time * (long)info.SampleTime * TimeSpan.TicksPerMillisecond / 1000);
+                time++;
             }
             else
             {
                 // In timestamped modes the drive's own value is taken as milliseconds, and the ref
                 // counter is left untouched.
-                timeStamp = reader.ReadUInt32();
+                timeStamp = TimeSpan.FromMilliseconds(reader.ReadUInt32());
             }
             var channelCount = info.DataList.Count;
             var packet = new ScopeDataPacket
             {
-                TimeStamp = TimeSpan.FromMilliseconds(timeStamp),
+                TimeStamp = timeStamp,
                 Values = new decimal[channelCount],
                 Units = new int[channelCount]
             };
