@@ -98,8 +98,8 @@ public abstract class OptistickStorageGen2 : Option
     }
     
     /// <summary>
-    /// Reads the identity words from only the first two slots (16 values), without reading the
-    /// whole parameter set.
+    /// Reads the identity words from the first two slots (16 values) and, when the map has a name,
+    /// the slots holding the name, without reading the whole parameter set.
     /// </summary>
     private async Task<DriveInformation> PeakDrive(OptiDriveType driveType)
     {
@@ -143,8 +143,28 @@ public abstract class OptistickStorageGen2 : Option
         parameterData.AddRange(msg1Response.ParameterValues);
         parameterData.AddRange(msg2Response.ParameterValues);
         
-        // Only 16 values are passed here, so the name read at index 101 or 290 is out of range
-        // unless the old map skips it.
+        // The name slots are read and placed at their layout positions, with zeros for the
+        // slots in between, so the name at index 101 or 290 is in range.
+        if (!isOldMemoryMap)
+        {
+            int nameStartIndex = isEDrive ? EDriveNameStartIndex : PDriveNameStartIndex;
+            int firstNameSlot = nameStartIndex / NumberOfValuesInOptibusMessage;
+            int lastNameSlot = (nameStartIndex + DriveNameCount - 1) / NumberOfValuesInOptibusMessage;
+            parameterData.AddRange(new int[firstNameSlot * NumberOfValuesInOptibusMessage - parameterData.Count]);
+            for (int slot = firstNameSlot; slot <= lastNameSlot; slot++)
+            {
+                OptibusMessageGen2Send nameMsg = driveType switch
+                {
+                    OptiDriveType.P2 => OptibusMessageFactory.CmdF3P2ParametersReadSend(slot),
+                    OptiDriveType.Eco => OptibusMessageFactory.CmdF9EcoParametersReadSend(slot),
+                    _ => OptibusMessageFactory.CmdF1EParametersReadSend(slot),
+                };
+                OptibusMessageGen2BulkReceive nameResponse = await SendOptibusMessage<OptibusMessageGen2BulkReceive>(nameMsg, CancellationToken.None).ConfigureAwait(false);
+                if (nameResponse == null)
+                    throw new NoResponseException();
+                parameterData.AddRange(nameResponse.ParameterValues);
+            }
+        }
         return ExtractDriveInformation(isEDrive, parameterData.ToArray(), isOldMemoryMap);
     }
 
@@ -446,6 +466,9 @@ public abstract class OptistickStorageGen2 : Option
             
             var response = await SendOptibusMessage<Gen2CmdF6PlcWriteReceive>(plcWriteMessage, token);
 
+            if (response == null)
+                throw new NoResponseException();
+
             progressModel.Current = GetProgressPercent(i, plcData.OptibusMessagePayloadBytes.Count);
             progress?.Report(progressModel);
         }
@@ -469,6 +492,9 @@ public abstract class OptistickStorageGen2 : Option
             var plcWriteMessage = OptibusMessageFactory.CmdF6PlcWriteSend(i, plcData.OptibusMessagePayloadBytes[i]);
             
             var response = await SendOptibusMessage<Gen2CmdF6PlcWriteReceive>(plcWriteMessage, token);
+
+            if (response == null)
+                throw new NoResponseException();
 
             progressModel.Current = GetProgressPercent(i, plcData.OptibusMessagePayloadBytes.Count);
             progress?.Report(progressModel);
