@@ -175,7 +175,8 @@ public class GenericEthernetOption : Option
             // Reaching zero means no ping ever succeeded.
             if (triesLeft == 0)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 throw new ProgrammingException(ProgrammingStatus.CannotFindDevice);
             }
         }
