@@ -383,7 +383,7 @@ namespace BelsaBex.Communications.Parameters
 
         public override int GetHashCode()
         {
-            return Hasher.Combine(Value, StringValue, ByteArrayValue, (int)Status, Precision, UnitsId);
+            return Hasher.Combine(Value, StringValue, ByteArrayValue, (int)Status);
         }
 
         /// <summary>
