@@ -77,6 +77,9 @@ internal class ValueWithStatusTypeConverter : TypeConverter
             bool boolValue => new ValueWithStatus(boolValue),
             byte byteValue => new ValueWithStatus(byteValue),
             sbyte sbyteValue => new ValueWithStatus(sbyteValue),
+            string stringValue => decimal.TryParse(stringValue, NumberStyles.Number, culture ?? CultureInfo.CurrentCulture, out var number)
+                ? new ValueWithStatus(number)
+                : new ValueWithStatus(stringValue),
             float floatValue => HandleFloat(floatValue),
             double doubleValue => HandleDouble(doubleValue),
             _ => throw new ArgumentException("Cannot convert value to ValueWithStatus type.")
