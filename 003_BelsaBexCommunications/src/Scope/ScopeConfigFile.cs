@@ -1,6 +1,7 @@
 using BelsaBex.Communications.Parameters;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace BelsaBex.Communications.Scope;
 
@@ -40,10 +41,10 @@ public class ScopeConfigFile
     }
 
     /// <summary>
-    /// Number of channels used. This is calculated from the size of the
+    /// Number of channels used. This is calculated from the IdlParameterObject entries in the
     /// <see cref="ChannelSources"/>array.
     /// </summary>
-    private byte NumberOfChannels => ChannelSources == null ? (byte)0 : (byte)(ChannelSources.Length & 0xFF);
+    private byte NumberOfChannels => ChannelSources == null ? (byte)0 : (byte)(ChannelSources.Count(c => c is IdlParameterObject) & 0xFF);
 
     /// <summary>
     /// A list of parameters added to the scope
@@ -114,8 +115,8 @@ public class ScopeConfigFile
         writer.Write(NumberOfChannels);
         writer.Write((byte)0x00);
         writer.Write((ushort)0x00);
-        // Only IdlParameterObject entries are written. Any other entry is skipped, yet it still
-        // counts in NumberOfChannels, so the count can exceed the entries written.
+        // Only IdlParameterObject entries are written and counted in NumberOfChannels. Any other
+        // entry is skipped.
         foreach (var channel in ChannelSources)
         {
             if (channel is IdlParameterObject idlParameter)
