@@ -107,7 +107,17 @@ namespace BelsaBex.UserFiles
         /// <summary>
         /// A 4 part version
         /// </summary>
+        [XmlIgnore]
         public Version Version { get; set; }
+        /// <summary>
+        /// The version as text, used by XML serialization under the Version element
+        /// </summary>
+        [XmlElement("Version")]
+        public string VersionText
+        {
+            get => Version?.ToString();
+            set { if (System.Version.TryParse(value, out var v)) { Version = v; } }
+        }
         /// <summary>
         /// Returns the legacy 2.2 equivalent of this version eg. 2.31
         /// </summary>
