@@ -174,10 +174,11 @@ namespace IxviVelStudio2.BlockDiagram.Views {
         }
 
         private void OnNameChanged(BlockDiagramView diagramView, string name) {
-            // An empty map means no tabs exist yet, so the rename is ignored; a non-empty map
-            // still throws for an unknown diagram.
+            // An empty map means no tabs exist yet, so the rename is ignored; a rename for a
+            // diagram without a tab is ignored as well.
             if (this.diagramTabMap.Count > 0) {
-                if (this.diagramTabMap[diagramView].Header is Grid headerPanel) {
+                if (this.diagramTabMap.TryGetValue(diagramView, out TabItem? tabItem) &&
+                    tabItem.Header is Grid headerPanel) {
                     if (headerPanel.Children[1] is TextBlock textBlock) {
                         textBlock.Text = name;
                     }
