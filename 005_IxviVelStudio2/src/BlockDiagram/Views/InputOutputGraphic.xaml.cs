@@ -172,7 +172,7 @@ namespace IxviVelStudio2.BlockDiagram.Views
             }
 
             // Output ParameterId.
-            IPropertyView parameterProperty = blockView.Properties[0];
+            IPropertyView? parameterProperty = (blockView.Properties.Count > 0) ? blockView.Properties[0] : null;
             if (parameterProperty is ParameterIdPropertyView parameterIdProperty)
             {
                 leftValueTextBlock.Text = parameterIdProperty.StringValue;
