@@ -72,7 +72,8 @@ namespace IxviVelStudio2.BlockDiagram.Views
 
         /// <summary>
         /// While a simulation runs, hides the sequence badge and the unconnected points that may be
-        /// marked as intentionally unconnected; both come back when it stops.
+        /// marked as intentionally unconnected; both come back when it stops, the badge only when the
+        /// block has a sequence number.
         /// </summary>
         private void BlockViewOnSimulationStateChanged(object sender, SimulationStateChangedEventArgs e)
         {
@@ -85,7 +86,7 @@ namespace IxviVelStudio2.BlockDiagram.Views
 
             connections.ForEach(connection => connection.Visibility = visibility);
             
-            sequenceCanvas.Visibility = visibility;
+            sequenceCanvas.Visibility = blockView.HasSequenceNumber ? visibility : Visibility.Hidden;
         }
 
         /// <summary>
