@@ -87,6 +87,7 @@ namespace IxviVelStudio2.BlockDiagram.Views
             }
 
             titleTextBlock.Text = blockView.Name;
+            SetLabelText(blockView.Name);
 
             selectionRectangle.Opacity = (blockView.IsSelected ? SelectionOpacity : 0.0);
             errorRectangle.Visibility = (blockView.IsShowingError ? Visibility.Visible : Visibility.Hidden);
