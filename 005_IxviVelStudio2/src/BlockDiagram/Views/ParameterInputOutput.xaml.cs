@@ -244,7 +244,7 @@ public partial class ParameterInputOutput : UserControl
         IParameter selectedParameter = null;
         // Only the first property is checked for a parameter id; if it is another kind, no
         // parameter is selected and the name text and control are left as they are.
-        if (blockView.Properties.First() is ParameterIdPropertyView parameterIdPropertyView)
+        if (blockView.Properties.FirstOrDefault() is ParameterIdPropertyView parameterIdPropertyView)
         {
             selectedParameter = parameterIdPropertyView.Parameter;
         }
