@@ -172,7 +172,8 @@ namespace IxviVelStudio2.CustomLayout.Controls
                 return;
 
             // get the tool tip text for the language
-            string value = _luaService.GetStringFromLuaCode(objType.ToolTip.FirstOrDefault(t => t.LanguageCode == CurrentLanguageCode)?.Value ?? "");
+            string rawToolTip = objType.ToolTip.FirstOrDefault(t => t.LanguageCode == CurrentLanguageCode)?.Value ?? "";
+            string value = _luaService.GetStringFromLuaCode(rawToolTip);
 
             if (!string.IsNullOrEmpty(value))
             {
@@ -187,6 +188,7 @@ namespace IxviVelStudio2.CustomLayout.Controls
                         {
                             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
                             VerticalScrollBarVisibility = ScrollBarVisibility.Disabled,
+                            Markdown = value,
                         }
                     }
                 };
@@ -194,9 +196,9 @@ namespace IxviVelStudio2.CustomLayout.Controls
                 control.ToolTip = toolTip;
             }
 
-            // The already evaluated text is passed in again, so the markdown is only set when
-            // TryGetValue evaluates it once more.
-            if (TryGetValue(value, objType.IsToolTipLua, objType.Vars.Count == 0, out string updatedToolTip))
+            // The source text is evaluated again when TryGetValue allows it, replacing the markdown
+            // set above.
+            if (TryGetValue(rawToolTip, objType.IsToolTipLua, objType.Vars.Count == 0, out string updatedToolTip))
             {
                 if (control.ToolTip is ToolTip toolTip)
                 {
