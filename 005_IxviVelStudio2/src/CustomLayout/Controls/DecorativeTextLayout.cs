@@ -28,9 +28,12 @@ namespace IxviVelStudio2.CustomLayout.Controls
 
             // Filled before InitialiseFromItem runs, because that method looks up the current
             // language here.
-            foreach (var text in _item.Text)
+            if (_item.Text != null)
             {
-                _texts.TryAdd(text.LanguageCode, text.Value);
+                foreach (var text in _item.Text)
+                {
+                    _texts.TryAdd(text.LanguageCode, text.Value);
+                }
             }
 
             this.LuaService = luaService;
@@ -185,23 +188,26 @@ namespace IxviVelStudio2.CustomLayout.Controls
 			if (_item.IsFontSizeLua)
 			{
 				var fontSize = this.LuaService.GetDoubleFromLuaCode(_item.FontSize);
-				this.FontSize = fontSize;
+				if (fontSize > 0)
+				{
+					this.FontSize = fontSize;
+				}
 			}
 
 			//set foreground
 			if (_item.IsForegroundLua)
 			{
 				var foreground = this.LuaService.GetStringFromLuaCode(_item.Foreground);
-				// Colours from Lua must be strings ColorConverter can read; any other value throws
-				// here.
-				this.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(foreground));
+				// Colours from Lua are resolved through the helper's brush lookup, as at
+				// initialisation.
+				this.Foreground = (Brush)this.ViewHelper.GetBrush(foreground);
 			}
 
 			//set background
 			if (_item.IsBackgroundLua)
 			{
 				var background = this.LuaService.GetStringFromLuaCode(_item.Background);
-				this.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(background));
+				this.Background = (Brush)this.ViewHelper.GetBrush(background);
 			}
 
 			//set bold
