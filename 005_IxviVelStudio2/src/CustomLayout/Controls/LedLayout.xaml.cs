@@ -106,16 +106,16 @@ namespace IxviVelStudio2.CustomLayout.Controls
             if (_item.IsOnColourLua)
             {
                 var colour = this.LuaService.GetStringFromLuaCode(_item.OnColour);
-                // Both colours from Lua must be strings ColorConverter can read, or the call
-                // throws.
-                this.LedControl.LedColor = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colour));
+                // Both colours from Lua are resolved through the helper's brush lookup, as at
+                // initialisation.
+                this.LedControl.LedColor = this.ViewHelper?.GetBrush(colour) ?? this.LedControl.LedColor;
             }
 
             //Update OFF state colour
             if (_item.IsOffColourLua)
             {
                 var colour = this.LuaService.GetStringFromLuaCode(_item.OffColour);
-                this.LedControl.LedOffColor = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colour));
+                this.LedControl.LedOffColor = this.ViewHelper?.GetBrush(colour) ?? this.LedControl.LedOffColor;
             }
         }
 
