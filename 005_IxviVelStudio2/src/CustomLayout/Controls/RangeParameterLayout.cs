@@ -72,7 +72,7 @@ namespace IxviVelStudio2.CustomLayout.Controls
 
         public ILuaService LuaService { get; }
 
-        public BaseItem Item { get; }
+        public BaseItem Item => _item;
 
         public ViewHelper ViewHelper { get; set; }
 
