@@ -33,8 +33,9 @@ public class LayoutInitializer : ILayoutUpdateStrategy
         {
             var orientation = GetOrientation(location);
             // If no panel of the matching orientation exists, the new pane is not attached to the
-            // layout, although the tool is still added to it.
+            // layout, and the tool is left to AvalonDock's default placement.
             existingPane = CreateAnchorablePane(layout, orientation, paneName);
+            if (existingPane.Parent == null) return false;
         }
 
         existingPane.Children.Add(anchorableToShow);
