@@ -157,7 +157,14 @@ namespace IxviVelStudio2.Models
     /// </summary>
     protected double IncrementValue(double value, int step)
     {
-      value = (Math.Floor(value / Increment) + step) * Increment;
+      // A value within rounding error of a multiple counts as that multiple, so Floor cannot drop a step.
+      var quotient = Math.Round(value / Increment);
+      if (Math.Abs(quotient * Increment - value) > Math.Abs(Increment) * 1e-9)
+      {
+        quotient = Math.Floor(value / Increment);
+      }
+
+      value = (quotient + step) * Increment;
       return value;
     }
 
