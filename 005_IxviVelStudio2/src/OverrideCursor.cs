@@ -17,6 +17,10 @@ namespace IxviVelStudio2
         /// </summary>
         private static readonly Dictionary<Guid, Cursor?> CursorHistory = new();
         private static readonly ReaderWriterLockSlim Locker = new();
+        /// <summary>
+        /// Keys in insertion order; kept in step with CursorHistory under Locker.
+        /// </summary>
+        private static readonly List<Guid> KeyOrder = new();
 
         public OverrideCursor(Cursor newCursor)
         {
@@ -26,6 +30,7 @@ namespace IxviVelStudio2
                 //Put the new cursor into History
                 _key = Guid.NewGuid();
                 CursorHistory.Add(_key, newCursor);
+                KeyOrder.Add(_key);
             }
             finally
             {
@@ -50,6 +55,7 @@ namespace IxviVelStudio2
                 {
                     //Remove this cursor from the history
                     CursorHistory.Remove(_key);
+                    KeyOrder.Remove(_key);
                 }
                 finally
                 {
@@ -58,29 +64,36 @@ namespace IxviVelStudio2
             }
 
             //Set the cursor to the previous one unless there are no held cursors
+            bool apply = false;
+            Cursor? target = null;
             Locker.EnterReadLock();
             try
             {
                 if (CursorHistory.Count > 0)
                 {
-                    // Last() follows the dictionary's enumeration order, which the code relies on
-                    // to reflect insertion order.
-                    var lastValue = CursorHistory.Last().Value;
+                    // KeyOrder keeps insertion order, so its last key is the newest remaining entry.
+                    var lastValue = CursorHistory[KeyOrder[KeyOrder.Count - 1]];
                     if (Mouse.OverrideCursor != lastValue)
                     {
-                        SetCursor(lastValue);
+                        target = lastValue;
+                        apply = true;
                     }
                     
                 }
                 else
                 {
                     // Clear overridden cursor.
-                    SetCursor(null);
+                    apply = true;
                 }
             }
             finally
             {
                 Locker.ExitReadLock();
+            }
+
+            if (apply)
+            {
+                SetCursor(target);
             }
         }
 
@@ -88,8 +101,8 @@ namespace IxviVelStudio2
         {
             if (Application.Current != null)
             {
-                // Invoke blocks until the UI thread has applied the cursor, and it runs while the
-                // read lock is held.
+                // Invoke blocks until the UI thread has applied the cursor; it runs with no lock
+                // held.
                 Application.Current.Dispatcher.Invoke(() => { Mouse.OverrideCursor = newCursor; });
             }
             else
