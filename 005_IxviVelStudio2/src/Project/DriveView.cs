@@ -66,15 +66,22 @@ namespace IxviVelStudio2.Project
 
         /// <summary>
         /// async void because it is an event handler; an exception from any option's
-        /// InitialiseValues is not observed by the caller. Options are initialised one after
-        /// another, each awaited before the next starts.
+        /// InitialiseValues is logged here. Options are initialised one after another, each
+        /// awaited before the next starts.
         /// </summary>
         private async void Drive_FirmwareUpdated(object? sender, FirmwareUpdatedEventArgs e)
         {
-            foreach (IOption option in Drive.ConnectedOptions)
+            try
             {
+                foreach (IOption option in Drive.ConnectedOptions)
+                {
 
-                await option.InitialiseValues();
+                    await option.InitialiseValues();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.LogError(ex, "Failed to initialise option values after firmware update");
             }
         }
 
@@ -91,7 +98,7 @@ namespace IxviVelStudio2.Project
                 _dispatcherService.Invoke(() =>
                 {
                     // This will trigger a clean up of data
-                    _associatedProject.Remove(this);
+                    _associatedProject?.Remove(this);
                 });
             }
         }
@@ -381,9 +388,9 @@ namespace IxviVelStudio2.Project
                 savePath = _messageService.ShowSaveDialog(fileName, extensions, extenstionNames);
             }
 
-            // A cancelled dialog or a path that still does not exist returns false. A path
+            // A cancelled dialog returns false. A path
             // matching neither extension also returns false.
-            if (!IsProblemWithFilePath(savePath))
+            if (!string.IsNullOrWhiteSpace(savePath))
             {
                 if (savePath.EndsWith(FileExtensionStrings.ParameterExtension))
                 {
