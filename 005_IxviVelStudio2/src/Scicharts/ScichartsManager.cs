@@ -547,9 +547,9 @@ public partial class ScichartsManager : ObservableObject
 
         if (showOnOneYAxis)
         {
-            // In one-axis mode, only the first channel creates the shared axis. This check relies
-            // on the collection being empty, but after Reset the fixed grid axis is already in it.
-            if (YAxisViewModels.Count < 1)
+            // In one-axis mode, only the first channel creates the shared axis, so it is created
+            // only while no axis with this id exists yet.
+            if (YAxisViewModels.All(y => y.Id != channel.YId))
             {
                 CreateSingleYAxisForAll(channel);
             }
@@ -675,7 +675,9 @@ public partial class ScichartsManager : ObservableObject
             return;
         }
 
-        var series = GetSeries(info.YId);
+        var series = RenderableSeriesViewModels
+                     .OfType<LineRenderableSeriesViewModel>()
+                     .FirstOrDefault(s => s.Tag is ChannelTag tag && ReferenceEquals(tag.Model, info));
 
         if (series == null)
         {
