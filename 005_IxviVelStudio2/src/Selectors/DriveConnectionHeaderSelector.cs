@@ -105,7 +105,7 @@ namespace IxviVelStudio2.Selectors
                     switch (driveViewItem.Drive.DriveSource)
                     {
                         case DriveSource.OfflineUsb:
-                            Debugger.Break();
+                            if (Debugger.IsAttached) Debugger.Break();
                             break;
                         case DriveSource.Virtual:
                             return Virtual;
@@ -139,7 +139,7 @@ namespace IxviVelStudio2.Selectors
                     {
                         return OptiStickLegacy;
                     }
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     return Bluetooth;
 
                 case ConnectionType.BluetoothLe:
@@ -147,7 +147,7 @@ namespace IxviVelStudio2.Selectors
                     {
                         return OptiStickLegacy;
                     }
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     return BluetoothLe;
 
                 case ConnectionType.Ftdi:
