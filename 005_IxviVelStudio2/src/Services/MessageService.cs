@@ -146,14 +146,14 @@ public class MessageService : IMessageService
     }
 
     /// <summary>
-    /// Blocks the caller until the dialog closes: AsyncContext.Run pumps the async dialog to
-    /// completion inside the dispatcher call.
+    /// Blocks the caller until the dialog closes: the system MessageBox is shown modally inside the
+    /// dispatcher call.
     /// </summary>
     public void ShowInformation(string message, string caption)
     {
         _dispatcherService.Invoke(() =>
         {
-            AsyncContext.Run(() => ShowInformationAsync(message, caption));
+            MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         });
     }
 
@@ -161,7 +161,7 @@ public class MessageService : IMessageService
     {
         _dispatcherService.Invoke(() =>
         {
-            AsyncContext.Run(() => ShowWarningAsync(message, caption));
+            MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
         });
     }
 
@@ -169,7 +169,7 @@ public class MessageService : IMessageService
     {
         _dispatcherService.Invoke(() =>
         {
-            AsyncContext.Run(() => ShowErrorAsync(message, caption));
+            MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Error);
         });
     }
 
