@@ -64,6 +64,7 @@ public class ParameterExporterRtf :IParameterExporter
         catch (Exception exception)
         {
             Log.LogError(exception, "Could not save parameter file as RTF");
+            throw;
         }
         
     }
