@@ -174,7 +174,11 @@ namespace IxviVelStudio2.UserControls {
         }
 
         private async void ReconnectButton_Click(object sender, RoutedEventArgs e) {
-            await DriveView.GoOnline().ConfigureAwait(false);
+            try {
+                await DriveView.GoOnline().ConfigureAwait(false);
+            } catch (Exception eee) {
+                Console.WriteLine(eee);
+            }
         }
 
         /// <summary>
