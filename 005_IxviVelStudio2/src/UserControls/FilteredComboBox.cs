@@ -20,6 +20,8 @@ namespace IxviVelStudio2.UserControls
         private readonly DispatcherTimer _KeyUpThrottle;
         private string _currentFilter = string.Empty;
         private string _oldFilter = string.Empty;
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<System.ComponentModel.ICollectionView, List<Predicate<object>>> _viewFilters =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<System.ComponentModel.ICollectionView, List<Predicate<object>>>();
 
         #endregion
 
@@ -95,14 +97,21 @@ namespace IxviVelStudio2.UserControls
                 var view = CollectionViewSource.GetDefaultView(newValue);
                 // The filter is attached to the shared default view, so every control bound to the
                 // same collection sees this filter; it is detached from the old source below.
-                view.Filter += FilterItem;
+                var filters = _viewFilters.GetValue(view, v =>
+                {
+                    var list = new List<Predicate<object>>();
+                    if (v.Filter != null) list.Add(v.Filter);
+                    v.Filter = item => list.TrueForAll(f => f(item));
+                    return list;
+                });
+                filters.Add(FilterItem);
             }
             if (oldValue != null)
             {
                 var view = CollectionViewSource.GetDefaultView(oldValue);
-                if (view != null)
+                if (view != null && _viewFilters.TryGetValue(view, out var filters))
                 {
-                    view.Filter -= FilterItem;
+                    filters.Remove(FilterItem);
                 }
             }
             base.OnItemsSourceChanged(oldValue, newValue);
