@@ -69,9 +69,13 @@ public partial class Led : IDisposable
 
         LedEllipse.Fill = SquareLed.Fill = LedOffColor;
 
-        // Each instance hooks the shared timer here and unhooks only in Dispose; an undisposed Led
-        // keeps receiving ticks and stays referenced by the static timer.
-        Timer.Tick += OnTimerTick;
+        // Each instance hooks the shared timer while loaded and unhooks when unloaded or disposed.
+        Loaded += (_, _) =>
+        {
+            Timer.Tick -= OnTimerTick;
+            Timer.Tick += OnTimerTick;
+        };
+        Unloaded += (_, _) => Timer.Tick -= OnTimerTick;
 
         // The timer is started once for the process and never stopped.
         if (_timerRunning) return;
