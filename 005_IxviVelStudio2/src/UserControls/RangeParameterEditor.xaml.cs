@@ -73,6 +73,19 @@ public class RangeParameterEditor : TextBox
         GotFocus += RangeParameterEditor_GotFocus;
         LostFocus += RangeParameterEditor_LostFocus;
         PreviewTextInput += RangeParameterEditor_PreviewTextInput;
+        Loaded += RangeParameterEditor_Loaded;
+        Unloaded += RangeParameterEditor_Unloaded;
+    }
+
+    private void RangeParameterEditor_Loaded(object sender, RoutedEventArgs e)
+    {
+        UnsubscribeFromOldRangeParameter(RangeParameter);
+        SubscribeToNewRangeParameter(RangeParameter);
+    }
+
+    private void RangeParameterEditor_Unloaded(object sender, RoutedEventArgs e)
+    {
+        UnsubscribeFromOldRangeParameter(RangeParameter);
     }
 
     private static void RangeParameterPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
