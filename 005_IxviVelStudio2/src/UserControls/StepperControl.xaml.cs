@@ -211,6 +211,9 @@ namespace IxviVelStudio2.UserControls
             }
 
             if (newValue != null) {
+                if (oldValue != null) {
+                    oldValue.ValueChanged -= control.OnStepperModelValueChanged;
+                }
                 control.StepperModel = newValue;
                 control.ValueTextBox.IsEnabled = true;
                 control.LeftHandButton.IsEnabled = true;
