@@ -443,7 +443,13 @@ public partial class DriveValueSelector
 
     private static void DrivePropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        if (d is DriveValueSelector ctl) ctl.UpdateChannelSelector();
+        if (d is DriveValueSelector ctl)
+        {
+            if (e.Property == DriveProperty && e.OldValue is IDrive oldDrive && oldDrive.ParameterManager != null)
+                oldDrive.ParameterManager.VisibilityParameterValueChanged -=
+                    ctl.ParameterManager_VisibilityParameterValueChanged;
+            ctl.UpdateChannelSelector();
+        }
     }
 
     private void UpdateChannelSelector()
@@ -463,6 +469,8 @@ public partial class DriveValueSelector
                         PopulateChannelSelection();
                         break;
                     case OptiDrive optiDrive:
+                        optiDrive.ParameterManager.VisibilityParameterValueChanged -=
+                            ParameterManager_VisibilityParameterValueChanged;
                         optiDrive.ParameterManager.VisibilityParameterValueChanged +=
                             ParameterManager_VisibilityParameterValueChanged;
                         PopulateParameterSelection();
@@ -472,6 +480,8 @@ public partial class DriveValueSelector
                 break;
             // Parameter mode reads Drive without a null check, so a null Drive throws here.
             case SelectorMode.Parameter:
+                Drive.ParameterManager.VisibilityParameterValueChanged -=
+                    ParameterManager_VisibilityParameterValueChanged;
                 Drive.ParameterManager.VisibilityParameterValueChanged +=
                     ParameterManager_VisibilityParameterValueChanged;
                 PopulateParameterSelection();
