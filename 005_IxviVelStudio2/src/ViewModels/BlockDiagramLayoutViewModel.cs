@@ -113,7 +113,11 @@ public partial class BlockDiagramLayoutViewModel : ObservableObject, ITabItem
     public string ToolTip => "";
     public Task<SaveResult> SaveWorkAsync() => Task.FromResult(SaveResult.NothingToSave);
 
-    public void TidyUp() => SystemView.Dispose();
+    public void TidyUp()
+    {
+        ApplicationThemeManager.Changed -= ApplicationThemeManagerOnChanged;
+        SystemView.Dispose();
+    }
     
     /// <summary>
     /// The command is created on first access and reused after that.
@@ -143,8 +147,8 @@ public partial class BlockDiagramLayoutViewModel : ObservableObject, ITabItem
     private void ApplicationThemeManagerOnChanged(ApplicationTheme applicationTheme, Color accent)
     {
     }
-    [RelayCommand] private void ZoomIn() => SystemView.SelectedDiagram.ZoomIn();
-    [RelayCommand] private void ZoomOut() => SystemView.SelectedDiagram.ZoomOut();
+    [RelayCommand] private void ZoomIn() => SystemView.SelectedDiagram?.ZoomIn();
+    [RelayCommand] private void ZoomOut() => SystemView.SelectedDiagram?.ZoomOut();
     /// <summary>
     /// _zoomHandler is never assigned in this class, so these fit commands are no-ops while it is
     /// null.
@@ -163,8 +167,8 @@ public partial class BlockDiagramLayoutViewModel : ObservableObject, ITabItem
                 return;
         }
 
-        // The SystemView is disposed before the view closer removes the tab. The
-        // ApplicationThemeManager subscription made in the constructor is not removed here.
+        // TidyUp removes the ApplicationThemeManager subscription and disposes the SystemView
+        // before the view closer removes the tab.
         TidyUp();
         _viewCloser.Close(this);
     }
@@ -209,22 +213,22 @@ public partial class BlockDiagramLayoutViewModel : ObservableObject, ITabItem
 
     public void OpenFrom(string filePath)
     {
-        // The path is recorded before the file is read, so a later Save writes back to it even if
-        // this load throws part way.
-        CurrentFilePath = filePath;
-
+        // The path is recorded only after the layout has loaded, so a failed load does not
+        // redirect a later Save to this file.
         using MemoryStream memoryStream = new(File.ReadAllBytes(filePath));
 
         // Deserialize does not return null for a well-formed document; a non-matching root or
         // malformed XML throws instead, and OpenFile catches and reports that.
         if (new XmlSerializer(typeof(StorableBlockDiagramLayout)).Deserialize(memoryStream) is not StorableBlockDiagramLayout loaded)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached)
+                Debugger.Break();
             return;
         }
 
         var system = loaded.Create(Library.FindSimpleBlock, LuaService);
         SystemView.Load(system);
+        CurrentFilePath = filePath;
     }
     
     [RelayCommand]
@@ -315,7 +319,7 @@ public partial class BlockDiagramLayoutViewModel : ObservableObject, ITabItem
     {
         // Only state-machine diagrams can be removed, so this command does nothing for any other
         // diagram type.
-        if (SystemView.SelectedDiagram.DiagramType == DiagramType.StateMachine)
+        if (SystemView.SelectedDiagram?.DiagramType == DiagramType.StateMachine)
         {
             SystemView.RemoveDiagram(SystemView.SelectedDiagram);
         }
