@@ -346,6 +346,7 @@ public partial class DeviceCloningViewModel : ObservableObject, ITabItem
     [RelayCommand]
     private void SetDriveToCloneFrom()
     {
+        if (SelectedDrive == null) return;
         DriveCloningFrom = SelectedDrive;
         // A newly chosen source has not been read yet, so a transfer or save will read it first.
         _hasDriveCloningFromBeenRead = false;
@@ -609,6 +610,14 @@ public partial class DeviceCloningViewModel : ObservableObject, ITabItem
                 updatingUiCanceled = true;
                 await _messageService.ShowErrorAsync(ErrorMessageStrings.CannotFindDestinationDrive, AppStrings.ErrorCaption);
                 throw;
+            }
+            finally
+            {
+                if (!TakeDriveAddress && addressParameter != null)
+                {
+                    addressParameter.DisplayValue = newAddressString;
+                    addressParameter.WriteRequired = false;
+                }
             }
         }
         catch (NoResponseException ex)
