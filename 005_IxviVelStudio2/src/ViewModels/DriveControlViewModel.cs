@@ -69,15 +69,8 @@ public partial class DriveControlViewModel : ObservableObject, ITool
                 (double)ControlService.MaxSpeed
             );
 
-            ControlService.MinimumSpeedChanged += (_, e) =>
-            {
-                SpeedRefStepperModel.MinValue = (double)e;
-            };
-
-            ControlService.MaximumSpeedChanged += (_, e) =>
-            {
-                SpeedRefStepperModel.MaxValue = (double)e;
-            };
+            ControlService.MinimumSpeedChanged += ControlService_MinimumSpeedChanged;
+            ControlService.MaximumSpeedChanged += ControlService_MaximumSpeedChanged;
         }
 
         // The two handlers form a loop: a drive-side speed change sets the stepper, which raises
@@ -96,6 +89,16 @@ public partial class DriveControlViewModel : ObservableObject, ITool
         _drive.OnlineModeChanged += Drive_OnlineModeChanged;
         _drive.TripChanged += Drive_TripChanged;
         _drive.StatusChanged += Drive_StatusChanged;
+    }
+
+    private void ControlService_MinimumSpeedChanged(object? sender, decimal e)
+    {
+        SpeedRefStepperModel.MinValue = (double)e;
+    }
+
+    private void ControlService_MaximumSpeedChanged(object? sender, decimal e)
+    {
+        SpeedRefStepperModel.MaxValue = (double)e;
     }
 
     private void ControlService_SpeedReferenceChanged(object? sender, decimal e)
@@ -147,6 +150,12 @@ public partial class DriveControlViewModel : ObservableObject, ITool
     }
     public void TidyUp()
     {
+        _drive.OnlineModeChanged -= Drive_OnlineModeChanged;
+        _drive.TripChanged -= Drive_TripChanged;
+        _drive.StatusChanged -= Drive_StatusChanged;
+        ControlService.SpeedReferenceChanged -= ControlService_SpeedReferenceChanged;
+        ControlService.MinimumSpeedChanged -= ControlService_MinimumSpeedChanged;
+        ControlService.MaximumSpeedChanged -= ControlService_MaximumSpeedChanged;
         ControlService.StopMonitoring();
     }
 
@@ -235,6 +244,10 @@ public partial class DriveControlViewModel : ObservableObject, ITool
             {
                 HandleErrorResponse(deviceException);
             }
+            else
+            {
+                Log.LogError(e, "Failed to start the drive");
+            }
         }
     }
 
@@ -253,6 +266,10 @@ public partial class DriveControlViewModel : ObservableObject, ITool
             if (e is IDeviceException deviceException)
             {
                 HandleErrorResponse(deviceException);
+            }
+            else
+            {
+                Log.LogError(e, "Failed to stop the drive");
             }
         }
     }
@@ -273,6 +290,10 @@ public partial class DriveControlViewModel : ObservableObject, ITool
             {
                 HandleErrorResponse(deviceException);
             }
+            else
+            {
+                Log.LogError(e, "Failed to set the speed reference");
+            }
         }
     }
 
@@ -291,6 +312,10 @@ public partial class DriveControlViewModel : ObservableObject, ITool
             if (e is IDeviceException deviceException)
             {
                 HandleErrorResponse(deviceException);
+            }
+            else
+            {
+                Log.LogError(e, "Failed to reset the drive");
             }
         }
     }
@@ -317,6 +342,10 @@ public partial class DriveControlViewModel : ObservableObject, ITool
             if (e is IDeviceException deviceException)
             {
                 HandleErrorResponse(deviceException);
+            }
+            else
+            {
+                Log.LogError(e, "Failed to switch the fan");
             }
         }
     }
