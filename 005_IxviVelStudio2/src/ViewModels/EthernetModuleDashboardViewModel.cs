@@ -158,6 +158,12 @@ namespace IxviVelStudio2.ViewModels
             // collection while online.
             _checkForProcessData = false;
             EthernetModule.OnlineModeChanged -= EthernetModule_OnlineModeChanged;
+            if (_watchMonitor?.IsRunning is true)
+            {
+                // Running on the UI thread because the parameter monitor is not thread safe.
+                _dispatcherService.Invoke(() => { _watchMonitor.Stop(); });
+                _watchMonitor = null;
+            }
         }
 
         #endregion
