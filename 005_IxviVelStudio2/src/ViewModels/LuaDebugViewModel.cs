@@ -136,6 +136,10 @@ public partial class LuaDebugViewModel : ObservableObject, ITabItem
 
     public void TidyUp()
     {
+        if (_drive != null)
+        {
+            _drive.OnlineModeChanged -= Drive_OnlineModeChanged;
+        }
         StopUpdatingParameters();
         // Closes the globals tool that the constructor added to the dock layout.
         _dockLayoutManager.Close(_luaGlobalsTool);
@@ -371,7 +375,7 @@ public partial class LuaDebugViewModel : ObservableObject, ITabItem
     private async Task Close()
     {
         var result = await SaveWorkAsync();
-        if (result is SaveResult.AllFilesSaved or SaveResult.NothingToSave) return;
+        if (result is not (SaveResult.AllFilesSaved or SaveResult.NothingToSave)) return;
         TidyUp();
         _viewCloser.Close(this);
     }
