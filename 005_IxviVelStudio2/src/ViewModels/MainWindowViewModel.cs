@@ -259,19 +259,24 @@ namespace IxviVelStudio2.ViewModels
             // start a competing online/offline switch.
             CanToggleOnline = false;
 
-            if (ProjectManager.ActiveProject.OnlineMode == OnlineMode.Online)
+            try
             {
-                await ProjectManager.ActiveProject.GoOffline("").ConfigureAwait(false);
+                if (ProjectManager.ActiveProject.OnlineMode == OnlineMode.Online)
+                {
+                    await ProjectManager.ActiveProject.GoOffline("").ConfigureAwait(false);
+                }
+                else
+                {
+                    await ProjectManager.ActiveProject.GoOnline("").ConfigureAwait(false);
+                }
             }
-            else
+            finally
             {
-                await ProjectManager.ActiveProject.GoOnline("").ConfigureAwait(false);
+                // After ConfigureAwait(false) this resumes off the UI thread, so CanToggleOnline is
+                // set from a pool thread.
+                await Task.Delay(_keyGestureSpamDelay).ConfigureAwait(false);
+                CanToggleOnline = true;
             }
-
-            // After ConfigureAwait(false) this resumes off the UI thread, so CanToggleOnline is
-            // set from a pool thread.
-            await Task.Delay(_keyGestureSpamDelay).ConfigureAwait(false);
-            CanToggleOnline = true;
         }
 
         [RelayCommand]
@@ -351,7 +356,7 @@ namespace IxviVelStudio2.ViewModels
 
             // The debugger is given the first drive of the open project, or null when there is no
             // project.
-            var luaDebug = new LuaDebugViewModel(_services, ProjectManager?.ActiveProject?.Drives[0]?.Drive);
+            var luaDebug = new LuaDebugViewModel(_services, ProjectManager?.ActiveProject?.Drives?.FirstOrDefault()?.Drive);
             if (DockLayout.CanAddTool(luaDebug.Id))
             {
                 DockLayout.AddTab(luaDebug);
