@@ -319,7 +319,9 @@ namespace IxviVelStudio2.ViewModels
                 nameof(MaxPasswordLength),
                 nameof(ModuleVersion),
                 nameof(ProtocolVersion),
-                nameof(WinkVisibility)
+                nameof(WinkVisibility),
+                nameof(Password),
+                nameof(PasswordVisibility)
             };
             foreach (var property in linkedProperties)
                 OnPropertyChanged(property);
@@ -445,8 +447,16 @@ namespace IxviVelStudio2.ViewModels
             Ping ping = new Ping();
             // The ping times out after 250 ms, so a slow device can be treated as absent; the call
             // blocks the UI thread for up to that long.
-            var result = ping.Send(ipAddress, 250);
-            return result is {Status: IPStatus.Success};
+            try
+            {
+                var result = ping.Send(ipAddress, 250);
+                return result is {Status: IPStatus.Success};
+            }
+            catch (Exception ex) when (ex is PingException or ArgumentException)
+            {
+                // An address that cannot be pinged is left for the reconfigure call to report.
+                return false;
+            }
         }
         
         private void ShowFieldbusStatusMessage(FieldBusStatus status)
