@@ -374,13 +374,17 @@ public partial class OptistickLegacyDashboardViewModel : ObservableObject, ITabI
         {
             try
             {
-                // Errors from pausing and reading are swallowed without a message. The finally
+                // Errors from pausing and reading are logged and shown to the user. The finally
                 // block still resumes communication and resets progress.
                 await PauseDriveCommsViaOptistick().ConfigureAwait(false);
                 await ReadDrive(_progress, OptiDriveType.E2).ConfigureAwait(false);
             }
-            catch
+            catch (Exception ex)
             {
+                Log.LogError(ex, "Failed to read E drive from optistick");
+                await _messageService
+                    .ShowErrorAsync(ErrorMessageStrings.Caption_FailedToReadParameters, AppStrings.ErrorCaption)
+                    .ConfigureAwait(false);
             }
         }
         finally
@@ -406,8 +410,12 @@ public partial class OptistickLegacyDashboardViewModel : ObservableObject, ITabI
                 await PauseDriveCommsViaOptistick().ConfigureAwait(false);
                 await ReadDrive(_progress, OptiDriveType.P2).ConfigureAwait(false);
             }
-            catch
+            catch (Exception ex)
             {
+                Log.LogError(ex, "Failed to read P drive from optistick");
+                await _messageService
+                    .ShowErrorAsync(ErrorMessageStrings.Caption_FailedToReadParameters, AppStrings.ErrorCaption)
+                    .ConfigureAwait(false);
             }
         }
         finally
@@ -431,8 +439,12 @@ public partial class OptistickLegacyDashboardViewModel : ObservableObject, ITabI
                 await PauseDriveCommsViaOptistick().ConfigureAwait(false);
                 await ReadDrive(_progress, OptiDriveType.Eco).ConfigureAwait(false);
             }
-            catch
+            catch (Exception ex)
             {
+                Log.LogError(ex, "Failed to read Eco drive from optistick");
+                await _messageService
+                    .ShowErrorAsync(ErrorMessageStrings.Caption_FailedToReadParameters, AppStrings.ErrorCaption)
+                    .ConfigureAwait(false);
             }
         }
         finally
