@@ -37,7 +37,8 @@ public partial class AutoFileSelectionViewModel : ObservableObject
         _services = services;
         _messageService = messageService;
         _dispatcher = dispatcher;
-        // One token source serves the whole lifetime of this view model, and Cancel signals it.
+        // The token source is replaced at the start of an update after a cancel, and Cancel
+        // signals it.
         _cts = new CancellationTokenSource();
         // Progress<T> posts reports to the context captured here, which is the constructing
         // thread.
@@ -87,6 +88,11 @@ public partial class AutoFileSelectionViewModel : ObservableObject
         }
 
         ResetProgressState();
+
+        if (_cts is null || _cts.IsCancellationRequested)
+        {
+            _cts = new CancellationTokenSource();
+        }
 
         string pathToFirmwares;
 
@@ -215,9 +221,9 @@ public partial class AutoFileSelectionViewModel : ObservableObject
     }
 
     /// <summary>
-    /// This returns null for an empty sequence. Otherwise it keeps the file with the smallest
-    /// VersionNumber, and on equal versions the earlier file stays. For versions 3, 1, 1, the first
-    /// file with version 1 is returned.
+    /// This returns null for an empty sequence. Otherwise it keeps the file with the largest
+    /// VersionNumber, and on equal versions the earlier file stays. For versions 1, 3, 3, the first
+    /// file with version 3 is returned.
     /// </summary>
     private FirmwareFileInformation? ChooseFirmwareFile(IEnumerable<FirmwareFileInformation> foundFirmwares)
     {
@@ -229,7 +235,7 @@ public partial class AutoFileSelectionViewModel : ObservableObject
             {
                 currentFirmware = foundFirmware;
             }
-            else if (currentFirmware.VersionNumber > foundFirmware.VersionNumber)
+            else if (currentFirmware.VersionNumber < foundFirmware.VersionNumber)
             {
                 currentFirmware = foundFirmware;
             }
@@ -275,7 +281,7 @@ public partial class AutoFileSelectionViewModel : ObservableObject
 
     private readonly IDispatcherService _dispatcher;
     private readonly IMessageService _messageService;
-    private readonly CancellationTokenSource? _cts;
+    private CancellationTokenSource? _cts;
     private readonly INavigationService _navigationService;
     private readonly IServiceProvider _services;
     private static readonly ILogger Log = LogFactoryManager.CreateLogger<AutoFileSelectionViewModel>();
