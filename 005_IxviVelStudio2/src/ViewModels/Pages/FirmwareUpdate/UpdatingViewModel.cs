@@ -324,7 +324,14 @@ namespace IxviVelStudio2.ViewModels.Pages.FirmwareUpdate
                 Log.LogError(ex, status);
                 // Drive must not be null here; the same null-forgiving access is also used in
                 // finally.
-                await Drive!.GoOffLine().ConfigureAwait(false);
+                try
+                {
+                    await Drive!.GoOffLine().ConfigureAwait(false);
+                }
+                catch (Exception offlineEx)
+                {
+                    Log.LogWarning(offlineEx, "Could not take drive offline after update error");
+                }
             }
             finally
             {
