@@ -692,9 +692,12 @@ public partial class DriveScanningViewModel : ObservableObject
                                 return;
                             }
 
-                            // driveList is a plain List filled from several pool threads; up to
-                            // four tasks can add at the same time.
-                            driveList.Add(discoveredVm.Launcher.Drive);
+                            // driveList is a plain List filled from several pool threads, so
+                            // additions are made under a lock.
+                            lock (driveList)
+                            {
+                                driveList.Add(discoveredVm.Launcher.Drive);
+                            }
                             var history = GetConnectionForHistory(discoveredVm.Launcher.Drive);
                             if (history != null)
                             {
