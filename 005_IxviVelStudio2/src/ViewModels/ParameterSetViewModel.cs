@@ -605,8 +605,7 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
             // Going online marks the set dirty, because values may then differ from the saved
             // file.
             IsDirty = true;
-            // Monitors are added with Dictionary.Add, so a second online transition without going
-            // offline first would throw on the duplicate drive key.
+            // Any monitors left from an earlier online transition are stopped and replaced.
             GetRealTimeData(); // show real time data
         }
         else // not online - stop monitoring
@@ -631,6 +630,9 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
     {
         _dispatcherService.Invoke(() =>
         {
+            foreach (var existing in _deviceWithMonitor.Values)
+                existing.Stop();
+            _deviceWithMonitor.Clear();
             var driveMonitor = Drive.GetParameterMonitor("Parameter set monitor");
             driveMonitor.Start();
             _deviceWithMonitor.Add(Drive, driveMonitor);
@@ -678,7 +680,8 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
                     Log.LogWarning("Could not find parameters for device {Device}", parameter.Device);
                     // A visible parameter whose device has no monitor breaks into an attached
                     // debugger. Without a debugger it only logs.
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                 }
         }
     }
@@ -1306,10 +1309,9 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
             case MessageResult.Yes:
             case MessageResult.OK:
             {
-                // If the user agrees to save but SaveToFile fails, the result is NothingToSave
-                // rather than Cancelled, so a closing caller goes on and closes without the
-                // changes.
-                result = SaveToFile() ? SaveResult.Saved : SaveResult.NothingToSave;
+                // If the user agrees to save but SaveToFile fails, the result is Cancelled, so a
+                // closing caller keeps the changes open.
+                result = SaveToFile() ? SaveResult.Saved : SaveResult.Cancelled;
             }
                 break;
             case MessageResult.Cancel:
@@ -1326,7 +1328,7 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
     }
 
     /// <summary>
-    /// A close that is cancelled or saved returns early. TidyUp runs only when the view really
+    /// A close that is cancelled returns early. TidyUp runs only when the view really
     /// closes.
     /// </summary>
     private async Task Close()
@@ -1334,12 +1336,11 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
         Log.LogInformation("PARAMETER EDITOR CLOSED");
         if (IsDirty)
         {
-            // Closing goes ahead only when the user declines to save or the save fails
-            // (NothingToSave). After a successful save or a cancel, the view stays open and TidyUp
-            // is not called.
+            // Closing goes ahead when the user declines to save or the save succeeds. After a
+            // cancel or a failed save, the view stays open and TidyUp is not called.
             var result = await SaveWorkAsync();
 
-            if(result is SaveResult.Saved or SaveResult.Cancelled)
+            if(result is SaveResult.Cancelled)
                 return;
         }
         
