@@ -428,6 +428,10 @@ public partial class ParameterTableCompareViewModel : ObservableObject, ITabItem
         RightFilePath = tempFile;
         LeftFilePath = tempFile2;
 
+        bool tempDirty = IsLeftDirty;
+        IsLeftDirty = IsRightDirty;
+        IsRightDirty = tempDirty;
+
         _isSwapping = false;
 
         // Rebuilds the comparison once, after both sides and paths are consistent again.
