@@ -262,8 +262,8 @@ namespace IxviVelStudio2.ViewModels {
                 _watchMonitor = null;
             }
 
-            // FirmwareUpdated stays subscribed after this, so a later firmware update can still
-            // call RefreshParameters on this instance.
+            // Drive events are unsubscribed so a closed instance no longer reacts to the drive.
+            Drive.FirmwareUpdated -= Drive_FirmwareUpdated;
             Drive.OnlineModeChanged -= Drive_OnlineModeChanged;
 
             WeakReferenceMessenger.Default.Unregister<AddParameterToWatch>(this);
