@@ -106,6 +106,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
     [ObservableProperty] private bool _showAllZeroLinesChecked;
     [ObservableProperty] private bool _showReadTriggerDataButton;
     private CancellationTokenSource _scopeStartCancellationTokenSource = new();
+    private DispatcherTimer? _dispatcherTimer;
     private bool _suspendChannelConfigUpdate;
     private string? _tempFilePath;
     [ObservableProperty] private ScopeViewSettings _viewSettings = default!;
@@ -688,6 +689,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
 
         dispatcherTimer.Tick += DispatcherTimer_Tick;
         dispatcherTimer.Start();
+        _dispatcherTimer = dispatcherTimer;
     }
 
     private void DispatcherTimer_Tick(object? sender, EventArgs e)
@@ -748,6 +750,11 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
         // The run is cancelled before the chart is released and handlers are removed. After this,
         // DriveView is null and Drive returns null.
         _scopeStartCancellationTokenSource?.Cancel();
+        if (_dispatcherTimer is not null)
+        {
+            _dispatcherTimer.Stop();
+            _dispatcherTimer.Tick -= DispatcherTimer_Tick;
+        }
         ChartManager?.Release();
         if (Drive is not null)
         {
@@ -755,6 +762,8 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
             Drive.ScopeService.MonitorInfoUpdated -= ScopeService_MonitorInfoUpdated;
             Drive.ScopeService.ScopeStopped -= Drive_ScopeStopped;
             ((IDevice)Drive).OnlineModeChanged -= Drive_OnlineModeChanged;
+            Drive.TripChanged -= Drive_TripChanged;
+            Drive.PowerSourceChanged -= Drive_PowerSourceChanged;
             // Channels is only cleared when a drive exists. Otherwise the traces remain as they
             // were.
             Channels.Clear();
@@ -1086,7 +1095,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
             case MessageResult.Ok:
             case MessageResult.Yes:
                 await SaveDataToFile();
-                return SaveResult.Saved;
+                return HasUnsavedWork ? SaveResult.SaveFailed : SaveResult.Saved;
             case MessageResult.Cancel:
                 return SaveResult.Cancelled;
             default:
