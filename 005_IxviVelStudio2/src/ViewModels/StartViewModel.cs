@@ -238,7 +238,10 @@ public partial class StartViewModel : ObservableObject, ITabItem
                 new ConnectionAddress(e.SerialPortInfo, 115200))!;
             // QuickConnections is bound to the view, so changes go through the dispatcher because
             // these events do not arrive on the UI thread.
-            _dispatcherService.Invoke(() => QuickConnections.Add(new DriveView(_services, drive!)));
+            if (drive is not null)
+            {
+                _dispatcherService.Invoke(() => QuickConnections.Add(new DriveView(_services, drive)));
+            }
         }
         catch
         {
@@ -367,9 +370,16 @@ public partial class StartViewModel : ObservableObject, ITabItem
                 }
             }
 
-            foundDrive =
-                await _deviceDiscoverer?.GetDriveAsync(_quickConnectionDiscoverCts.Token,
-                    device.GetConnectionAddress().Value, device.SlaveId)!;
+            try
+            {
+                foundDrive =
+                    await _deviceDiscoverer?.GetDriveAsync(_quickConnectionDiscoverCts.Token,
+                        device.GetConnectionAddress().Value, device.SlaveId)!;
+            }
+            catch
+            {
+                continue;
+            }
 
             _dispatcherService.Invoke(() =>
             {
@@ -407,7 +417,10 @@ public partial class StartViewModel : ObservableObject, ITabItem
                 IDrive? foundDrive =
                     await _deviceDiscoverer?.GetDriveUsbAsync(_quickConnectionDiscoverCts.Token,
                         connectionAddress)!;
-                _dispatcherService.Invoke(() => QuickConnections.Add(new DriveView(_services, foundDrive!)));
+                if (foundDrive is not null)
+                {
+                    _dispatcherService.Invoke(() => QuickConnections.Add(new DriveView(_services, foundDrive)));
+                }
             }
             catch
             {
