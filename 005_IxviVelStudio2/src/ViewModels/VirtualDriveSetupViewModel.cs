@@ -204,7 +204,7 @@ public partial class VirtualDriveSetupViewModel : ObservableObject
     private void CreateNewVirtualDrive()
     {
         // The command does nothing until a type, a version and a size-derived rating are all set.
-        if (string.IsNullOrEmpty(SelectedDriveType.TypeName))
+        if (string.IsNullOrEmpty(SelectedDriveType?.TypeName))
             return;
 
         if (SelectedVersion is null)
