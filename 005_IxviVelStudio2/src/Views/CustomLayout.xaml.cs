@@ -76,7 +76,7 @@ public partial class CustomLayout : UserControl, ICustomLayout
         this.LayoutCanvas.SizeChanged += this.LayoutCanvas_SizeChanged;
 
         // The timer is only started while a left-button drag is outside the scroll viewer, and
-        // stopped once the mouse comes back inside.
+        // stopped once the mouse comes back inside or the left button is released.
         _autoScrollTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(AutoScrollInterval) };
         _autoScrollTimer.Tick += OnAutoScrollTimerTick;
     }
@@ -241,6 +241,14 @@ public partial class CustomLayout : UserControl, ICustomLayout
 
     private void OnAutoScrollTimerTick(object sender, EventArgs eventArguments)
     {
+        // The button may be released outside the scroll viewer, where no move event arrives.
+        if (Mouse.LeftButton != MouseButtonState.Pressed)
+        {
+            _autoScrollDirection = ScrollDirection.None;
+            _autoScrollTimer.Stop();
+            return;
+        }
+
         switch (_autoScrollDirection)
         {
             case ScrollDirection.Left:
