@@ -116,8 +116,6 @@ public partial class ScopeView
     private async void ShareMenuItem_Click(object sender, RoutedEventArgs e)
     {
         var imageStream = this.sciChart.ExportToStream(ExportType.Bmp, false);
-        byte[] buffer = ((imageStream as MemoryStream)!).ToArray();
-        await File.WriteAllBytesAsync("test.bmp", buffer).ConfigureAwait(false);
         await this._shareService.ShareImageAsync(imageStream).ConfigureAwait(false);
     }
 }
