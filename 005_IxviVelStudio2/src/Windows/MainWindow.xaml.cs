@@ -26,6 +26,7 @@ public partial class MainWindow
     private double _preFullScreenTop;
     private double _preFullScreenWidth;
     private TitleBar? _windowTitleBar;
+    private bool _closeConfirmed;
 
     public MainWindow(MainWindowViewModel vm, IContentPresenter presenter, IKeyGestureService keyGestureService, IProgressService progressService)
     {
@@ -160,9 +161,8 @@ public partial class MainWindow
                 if (DataContext is MainWindowViewModel vm)
                 {
                     Log.LogInformation("Opening {file} via drop", file);
-                    // ConfigureAwait(false) means the code after the first await can run off the
-                    // UI thread.
-                    await vm.OpenFile(file).ConfigureAwait(false);
+                    // ConfigureAwait(true) keeps the code after each await on the UI thread.
+                    await vm.OpenFile(file).ConfigureAwait(true);
                 }
             }
         }
@@ -175,11 +175,26 @@ public partial class MainWindow
     private async void Window_Closing(object? sender, CancelEventArgs e)
     {
         // If the ViewModel is MainWindowViewModel, cast it and close the project views before closing the application.
+        if (_closeConfirmed) return;
         if (DataContext is MainWindowViewModel vm)
         {
-            // The cancel flag is set after an await, so WPF has already read e.Cancel once this
-            // handler returns at its first await.
-            e.Cancel = !await vm.CloseProjectViewsAsync().ConfigureAwait(true);
+            // The close is cancelled up front, because WPF reads e.Cancel once this handler
+            // returns at its first await; the window is closed again once the views agree.
+            e.Cancel = true;
+            var close = true;
+            try
+            {
+                close = await vm.CloseProjectViewsAsync().ConfigureAwait(true);
+            }
+            finally
+            {
+                // A failure while closing the views does not keep the application open.
+                if (close)
+                {
+                    _closeConfirmed = true;
+                    Close();
+                }
+            }
         }
     }
 
