@@ -266,14 +266,24 @@ namespace FieldBus.Modules
 
 
             // SUBNET-MASK
-            var subnetMask = IPAddress.Parse(newEthernetIpModule.SubnetMask);
+            if (!IPAddress.TryParse(newEthernetIpModule.SubnetMask, out var subnetMask))
+            {
+                return FieldBusStatus.InvalidSubnetMask;
+            }
 
             // GATEWAY
-            var gatewayIpAddress = IPAddress.Parse(newEthernetIpModule.Gateway);
+            if (!IPAddress.TryParse(newEthernetIpModule.Gateway, out var gatewayIpAddress))
+            {
+                return FieldBusStatus.InvalidIpAddress;
+            }
 
             //IP - four cases, for the new address; the TCP target below stays the current one
+            if (!IPAddress.TryParse(newEthernetIpModule.IpAddress, out var newIpAddress))
+            {
+                return FieldBusStatus.InvalidIpAddress;
+            }
             var eipIpAddress = IpAddressHelper.ValidateIpSettings(
-                newEthernetIpModule.NetworkCardAddress, IPAddress.Parse(newEthernetIpModule.IpAddress), gatewayIpAddress, subnetMask);
+                newEthernetIpModule.NetworkCardAddress, newIpAddress, gatewayIpAddress, subnetMask);
             if (eipIpAddress != IpAddressValidationEnum.Valid)
             {
                 switch (eipIpAddress)

@@ -50,6 +50,8 @@ namespace BelsaBex.Tests.FieldBus
 
             // A new address is checked against the card's subnet and written through the current one.
             Assert.Equal(FieldBusStatus.ModuleAndNetworkCardDifferentSubnet, await ModuleLan.ApplyAsync((EthernetIPModule)rescanned.Clone(), m => m.IpAddress = "192.0.2.9"));
+            // A mistyped mask is refused with a status, not an exception.
+            Assert.Equal(FieldBusStatus.InvalidSubnetMask, await ModuleLan.ApplyAsync((EthernetIPModule)rescanned.Clone(), m => m.SubnetMask = "255.255.256.0"));
             Assert.Equal(FieldBusStatus.Success, await ModuleLan.ApplyAsync(rescanned, m => m.IpAddress = lan.Host(20)));
             Assert.Equal(lan.Host(20), lan.StandIn.Settings.IpAddress.ToString());
         }
