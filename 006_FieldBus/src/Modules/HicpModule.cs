@@ -88,19 +88,25 @@ namespace FieldBus.Modules
                 return FieldBusStatus.IncorrectModuleTypeForProtocol;
             }
 
-            // A failed validation blocks the write only when DHCP is explicitly off. With DHCP on
-            // or unset, the message is sent even though the addresses failed validation.
+            // A failed validation blocks the write unless DHCP is explicitly on. With DHCP on,
+            // the message is sent even though the addresses failed validation.
             if (ValidateIpSettings(newHicpModule, out var ipAddress, out 
-                var subnet, out var gateway, out var status) && newHicpModule.IsDhcpEnabled == false)
+                var subnet, out var gateway, out var status) && newHicpModule.IsDhcpEnabled != true)
             {
                 return status;
+            }
+
+            if (!IPAddress.TryParse(newHicpModule.Dns1, out var dns1) ||
+                !IPAddress.TryParse(newHicpModule.Dns2, out var dns2))
+            {
+                return FieldBusStatus.InvalidIpAddress;
             }
 
             var configMsg = new ModuleConfiguration(
                 MacAddress,
                 ipAddress, subnet, gateway,
-                IPAddress.Parse(newHicpModule.Dns1),
-                IPAddress.Parse(newHicpModule.Dns2),
+                dns1,
+                dns2,
                 newHicpModule.IsDhcpEnabled != null && newHicpModule.IsDhcpEnabled.Value!,
                 newHicpModule.HostName,
                 newHicpModule.Password,
@@ -134,9 +140,19 @@ namespace FieldBus.Modules
             out FieldBusStatus status)
         {
 
-            // Parse throws on a malformed mask or gateway before any status can be returned.
-            subnet = IPAddress.Parse(hicpModule.SubnetMask);
-            gateway = IPAddress.Parse(hicpModule.Gateway);
+            // A malformed mask or gateway returns a status before the address is checked.
+            ipAddress = null;
+            gateway = null;
+            if (!IPAddress.TryParse(hicpModule.SubnetMask, out subnet))
+            {
+                status = FieldBusStatus.InvalidSubnetMask;
+                return true;
+            }
+            if (!IPAddress.TryParse(hicpModule.Gateway, out gateway))
+            {
+                status = FieldBusStatus.InvalidIpAddress;
+                return true;
+            }
 
             // ParseIpAddress yields only Valid or InvalidIpAddress, so the other cases here are
             // never reached from it.
@@ -157,7 +173,8 @@ namespace FieldBus.Modules
                     status = FieldBusStatus.ModuleAndNetworkCardSameIp;
                     return true;
                 default:
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                     status = FieldBusStatus.Unknown;
                     return true;
             }
@@ -181,7 +198,8 @@ namespace FieldBus.Modules
                     status = FieldBusStatus.ModuleAndNetworkCardSameIp;
                     return true;
                 default:
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                     status = FieldBusStatus.Unknown;
                     return true;
             }
