@@ -69,7 +69,13 @@ namespace BelsaBex.Nfc.OptistickSmart
                 offset += 2;
                 // Writes UTF-8 name bytes straight after the flags; unused bytes stay zero and are
                 // stripped again in Decode.
-                Encoding.UTF8.GetBytes(OptistickName).CopyTo(bytes, offset);
+                var name = OptistickName;
+                while (Encoding.UTF8.GetByteCount(name) > bytes.Length - offset ||
+                       (name.Length > 0 && char.IsHighSurrogate(name[name.Length - 1])))
+                {
+                    name = name.Substring(0, name.Length - 1);
+                }
+                Encoding.UTF8.GetBytes(name).CopyTo(bytes, offset);
 
                 return bytes;
             }
