@@ -50,7 +50,8 @@ public class ParameterMonitor : IParameterMonitor
 
 			if (_ownerContext == null)
 			{
-				System.Diagnostics.Debugger.Break();
+				if (System.Diagnostics.Debugger.IsAttached)
+					System.Diagnostics.Debugger.Break();
 				BelsaBexCommunicationsLogger.LogError("Owner context cannot be null. Please run in main thread");
 				throw new InvalidOperationException("Owner context cannot be null. Please run in main thread");
 			}
