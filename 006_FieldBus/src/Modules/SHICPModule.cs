@@ -72,14 +72,22 @@ public class SHICPModule : HICPModule
             case IpAddressValidationEnum.ModuleAndNetworkCardIpMatch:
                 return FieldBusStatus.ModuleAndNetworkCardSameIp;
             default:
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 return FieldBusStatus.Unknown;
         }
 
-        // Parse throws on malformed text, so the mask, gateway and DNS strings must already hold
-        // valid addresses.
-        var subnetMask = IPAddress.Parse(moduleWithNewSettings.SubnetMask);
-        var gateway = IPAddress.Parse(moduleWithNewSettings.Gateway);
+        // A malformed mask, gateway or DNS address returns a status before anything is sent.
+        if (!IPAddress.TryParse(moduleWithNewSettings.SubnetMask, out var subnetMask))
+        {
+            return FieldBusStatus.InvalidSubnetMask;
+        }
+        if (!IPAddress.TryParse(moduleWithNewSettings.Gateway, out var gateway) ||
+            !IPAddress.TryParse(moduleWithNewSettings.Dns1, out var dns1) ||
+            !IPAddress.TryParse(moduleWithNewSettings.Dns2, out var dns2))
+        {
+            return FieldBusStatus.InvalidIpAddress;
+        }
 
         var getNicIp = moduleWithNewSettings.NetworkCardAddress;
 
@@ -98,7 +106,8 @@ public class SHICPModule : HICPModule
             case IpAddressValidationEnum.ModuleAndNetworkCardIpMatch:
                 return FieldBusStatus.ModuleAndNetworkCardSameIp;
             default:
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 return FieldBusStatus.Unknown;
         }
 
@@ -116,8 +125,8 @@ public class SHICPModule : HICPModule
             parsedIpAddress,
             subnetMask,
             gateway,
-            IPAddress.Parse(moduleWithNewSettings.Dns1),
-            IPAddress.Parse(moduleWithNewSettings.Dns2),
+            dns1,
+            dns2,
             moduleWithNewSettings.IsDhcpEnabled ?? false,
             moduleWithNewSettings.HostName,
             pw,
