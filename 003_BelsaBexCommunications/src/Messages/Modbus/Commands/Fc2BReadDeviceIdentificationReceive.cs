@@ -29,9 +29,9 @@ namespace BelsaBex.Communications.Messages.Modbus.Commands
 
             Identity = new ModbusIdentity();
 
-            // Loops on peek rather than NumberOfObjects; a truncated object will throw from the
-            // read inside the loop.
-            while (Reader.PeekChar() > -1)
+            // Loops to the end of the data rather than NumberOfObjects; a truncated object will
+            // throw from the read inside the loop.
+            while (Reader.Position < Reader.BaseStream.Length)
             {
                 var objectId = Reader.ReadByte();
                 switch (objectId)
