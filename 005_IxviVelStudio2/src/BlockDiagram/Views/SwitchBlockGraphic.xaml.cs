@@ -351,7 +351,7 @@ public partial class SwitchBlockGraphic
     private void OnSimulationStateChanged(object sender, SimulationStateChangedEventArgs e)
     {
         sequenceCanvas.IsEnabled = !e.IsRunning;
-        sequenceCanvas.Visibility = e.IsRunning ? Visibility.Hidden : Visibility.Visible;
+        sequenceCanvas.Visibility = !e.IsRunning && _blockView.HasSequenceNumber && _isFunctional ? Visibility.Visible : Visibility.Hidden;
     }
 
     /// <summary>
