@@ -321,7 +321,7 @@ namespace BelsaBex.Communications.Drives.Generation2.UpgradeRules
                 return ProgrammingStatus.CannotDowngradeFirmware;            
 
             if (IsDowngradeAllowed)
-                tempMaxFileVersion += 0.99M;
+                tempMaxFileVersion = Math.Truncate(fileMaxVersion) + 0.99M;
 
             // Max version equal to zero allows programming of any version...
             if (fileMaxVersion != 0 && tempMaxFileVersion < ioFirmwareVersion)
