@@ -103,9 +103,8 @@ namespace IxviVelStudio2.CustomLayout.Controls
             if (_item.IsBackgroundLua)
             {
                 string backgroundString = this.LuaService.GetStringFromLuaCode(_item.Background);
-                // The Lua result must be a colour string ColorConverter understands; anything else
-                // throws during Update.
-                this.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(backgroundString));
+                // The Lua result is resolved through the helper's brush lookup, as at initialisation.
+                this.Background = (Brush)this.ViewHelper.GetBrush(backgroundString);
             }
 
             this.ViewHelper.UpdateGeneric(link, this);
