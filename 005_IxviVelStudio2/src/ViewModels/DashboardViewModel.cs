@@ -90,11 +90,10 @@ public partial class DashboardViewModel : ObservableObject, ITabItem
         GetParameters();
         LoadDashboardDetails();
         UpdateOnlineMode(Drive.OnlineMode);
-        // The status and trip handlers are lambdas and are never removed in TidyUp; only the
-        // online-mode and culture handlers are detached there.
+        // Every drive handler attached here is detached in TidyUp.
         Drive.OnlineModeChanged += Drive_OnlineModeChanged;
-        Drive.StatusChanged += (_, _) => UpdateCurrentStatus();
-        Drive.TripChanged += (_, _) => UpdateCurrentTripInfo();
+        Drive.StatusChanged += Drive_StatusChanged;
+        Drive.TripChanged += Drive_TripChanged;
         Drive.DriveControl.CultureChanged += Instance_CultureChanged;
     }
 
@@ -136,6 +135,8 @@ public partial class DashboardViewModel : ObservableObject, ITabItem
         StopUpdatingParameters();
         _driveWithScreenManager.StopMonitor();
         Drive.OnlineModeChanged -= Drive_OnlineModeChanged;
+        Drive.StatusChanged -= Drive_StatusChanged;
+        Drive.TripChanged -= Drive_TripChanged;
         Drive.DriveControl.CultureChanged -= Instance_CultureChanged;
     }
 
@@ -359,6 +360,10 @@ public partial class DashboardViewModel : ObservableObject, ITabItem
             });
         }
     }
+
+    private void Drive_StatusChanged(object? sender, EventArgs e) => UpdateCurrentStatus();
+
+    private void Drive_TripChanged(object? sender, EventArgs e) => UpdateCurrentTripInfo();
 
     private void Drive_OnlineModeChanged(
         object? sender,
