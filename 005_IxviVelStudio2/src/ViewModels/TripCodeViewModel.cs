@@ -61,7 +61,7 @@ public partial class TripCodeViewModel : ObservableObject, ITabItem
         UpdateTripList();
         SetCurrentTrip(_drive.CurrentTrip);
 
-        // The handlers are attached after the initial load and are never detached in TidyUp.
+        // The handlers are attached after the initial load and detached in TidyUp.
         _drive.TripChanged += Drive_TripChanged;
 
         OnlineMode = _drive.OnlineMode;
@@ -92,7 +92,8 @@ public partial class TripCodeViewModel : ObservableObject, ITabItem
 
     public void TidyUp()
     {
-            
+        _drive.TripChanged -= Drive_TripChanged;
+        _drive.OnlineModeChanged -= Drive_OnlineModeChanged;
     }
 
     private ICommand _closeCommand;
