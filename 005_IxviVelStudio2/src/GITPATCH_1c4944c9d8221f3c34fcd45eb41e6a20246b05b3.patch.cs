@@ -368,6 +368,7 @@ public partial class DriveViewLauncher : IDriveViewLauncher
         catch (Exception ex)
         {
             Log.LogError("Failed to load IO with: {error}", ex);
+            viewModel.TidyUp();
             _messageService.ShowErrorAsync(ErrorMessageStrings.FailedToLoadScreen, AppStrings.ErrorCaption);
         }
     }
