@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
-using IClipboardOriginal = BelsaBex.Ots.Services.IClipboardService;
+using BelsaBex.Ots.Services;
 
 namespace IxviVelStudio2.Services
 {
-    public class ClipboardService : IClipboardOriginal
+    public class ClipboardService : IClipboardService
     {
         public void SetText(string text)
         {

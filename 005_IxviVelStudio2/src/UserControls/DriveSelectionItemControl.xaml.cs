@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ButtonAppearance = Wpf.Ui.Controls.ControlAppearance;
+using ControlAppearance = Wpf.Ui.Controls.ControlAppearance;
 
 namespace IxviVelStudio2.UserControls {
     /// <summary>
@@ -133,7 +133,7 @@ namespace IxviVelStudio2.UserControls {
 
             if (onlineMode == OnlineMode.Online) {
                 OnlineOfflineButton.Content = AppStrings.GoOffline;
-                OnlineOfflineButton.Appearance = ButtonAppearance.Danger;
+                OnlineOfflineButton.Appearance = ControlAppearance.Danger;
                 OnlineOfflineButton.Background = Brushes.Red;
                 OnlineOfflineButton.Foreground = Brushes.White;
                 CommsLed.LedColor = new SolidColorBrush(Color.FromRgb(0, 255, 0));
@@ -142,7 +142,7 @@ namespace IxviVelStudio2.UserControls {
             } else if (onlineMode == OnlineMode.Offline) {
                 ReconnectButton.Visibility = Visibility.Collapsed;
                 OnlineOfflineButton.Content = AppStrings.GoOnline;
-                OnlineOfflineButton.Appearance = ButtonAppearance.Success;
+                OnlineOfflineButton.Appearance = ControlAppearance.Success;
                 OnlineOfflineButton.Background = Brushes.Green;
                 OnlineOfflineButton.Foreground = Brushes.White;
                 CommsLed.LedColor = new SolidColorBrush(Color.FromRgb(0, 255, 0));

@@ -6,12 +6,12 @@ using System.Windows.Data;
 using System.Windows.Input;
 using BelsaBex.Ots.Parameters;
 using IxviVelStudio2.Resources.Strings;
-using ComponentConnector = System.Windows.Markup.IComponentConnector;
+using System.Windows.Markup;
 using Parameter = BelsaBex.Ots.Parameters.Parameter;
 
 namespace IxviVelStudio2.UserControls;
 
-public partial class ParameterGrid : DataGrid, ComponentConnector
+public partial class ParameterGrid : DataGrid, IComponentConnector
 {
     /// <summary>
     /// Grid for editing drive parameters; typing a digit, minus or Enter on a row starts editing

@@ -3,11 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using IxviVelStudio2.Extensions;
 using IxviVelStudio2.Models;
-using ComponentConnector = System.Windows.Markup.IComponentConnector;
+using System.Windows.Markup;
 
 namespace IxviVelStudio2.UserControls;
 
-public partial class ScopeChannelSettings : UserControl, ComponentConnector
+public partial class ScopeChannelSettings : UserControl, IComponentConnector
 {
     /// <summary>
     /// Blocks reopening for one BindingDelay interval after the popup closes, so the click that

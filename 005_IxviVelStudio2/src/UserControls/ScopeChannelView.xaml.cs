@@ -1,9 +1,9 @@
 using System.Windows.Controls;
-using ComponentConnector = System.Windows.Markup.IComponentConnector;
+using System.Windows.Markup;
 
 namespace IxviVelStudio2.UserControls;
 
-public partial class ScopeChannelView : UserControl, ComponentConnector
+public partial class ScopeChannelView : UserControl, IComponentConnector
 {
     /// <summary>
     /// View for one scope channel; it only loads its XAML.

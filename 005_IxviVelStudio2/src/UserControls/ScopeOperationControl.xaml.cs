@@ -1,13 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using ComponentConnector = System.Windows.Markup.IComponentConnector;
+using System.Windows.Markup;
 
 namespace IxviVelStudio2.UserControls
 {
     /// <summary>
     /// Displays the operation (continuous or single shot) a scope measurement is using.
     /// </summary>
-    public partial class ScopeOperationControl : UserControl, ComponentConnector
+    public partial class ScopeOperationControl : UserControl, IComponentConnector
     {
         public ScopeOperationControl()
         {

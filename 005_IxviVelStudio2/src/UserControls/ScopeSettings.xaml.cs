@@ -1,9 +1,9 @@
 using System.Windows.Controls;
-using ComponentConnector = System.Windows.Markup.IComponentConnector;
+using System.Windows.Markup;
 
 namespace IxviVelStudio2.UserControls
 {
-    public partial class ScopeSettings : UserControl, ComponentConnector
+    public partial class ScopeSettings : UserControl, IComponentConnector
     {
         /// <summary>
         /// Scope settings view; it only loads its XAML.

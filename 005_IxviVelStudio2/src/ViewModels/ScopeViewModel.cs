@@ -42,7 +42,6 @@ using SciChart.Charting.Model.ChartSeries;
 using SciChart.Core.Extensions;
 using SciChart.Data.Model;
 using Wpf.Ui.Controls;
-using DataPacket = BelsaBex.Communications.Scope.ScopeDataPacket;
 #pragma warning disable CA1416 // Validate platform compatibility
 
 

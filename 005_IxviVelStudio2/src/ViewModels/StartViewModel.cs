@@ -28,8 +28,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Wpf.Ui.Appearance;
-using swf = System.Windows.Forms;
-using uiControls = Wpf.Ui.Controls;
 
 namespace IxviVelStudio2.ViewModels;
 

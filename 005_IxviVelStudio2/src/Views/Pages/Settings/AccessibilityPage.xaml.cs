@@ -2,7 +2,6 @@ using IxviVelStudio2.ViewModels.Pages.Settings;
 using System.Windows.Controls;
 using Wpf.Ui.Abstractions.Controls;
 using Wpf.Ui.Appearance;
-using Marks = Wpf.Ui.Controls;
 
 namespace IxviVelStudio2.Views.Pages.Settings
 {
