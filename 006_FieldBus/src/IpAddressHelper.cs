@@ -39,9 +39,9 @@ namespace FieldBus
             mask = IPAddress.NetworkToHostOrder(mask);
 
             var inverseMask = (uint)(mask ^ -1);
-            var uselessValue = inverseMask + 1;
-            var verifySubnetMask = uselessValue & inverseMask;
-            return (verifySubnetMask == 0 ? IpAddressValidationEnum.Valid : IpAddressValidationEnum.InvalidSubnetMask);
+            var inverseMaskPlusOne = inverseMask + 1;
+            var nonContiguousBits = inverseMaskPlusOne & inverseMask;
+            return (nonContiguousBits == 0 ? IpAddressValidationEnum.Valid : IpAddressValidationEnum.InvalidSubnetMask);
         }
 
         public static string ConvertSubnetMaskToBitMask(string subnetMask)

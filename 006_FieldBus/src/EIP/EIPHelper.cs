@@ -438,9 +438,9 @@ namespace FieldBus.EIP
                             byte[] Response = udpSocket.Receive(ref remoteEP);
 
                             ListIdentityResponse LIResponse = new ListIdentityResponse(Response);
-                            string name = string.Empty;
                             string hostName = string.Empty;
-                            EthernetIPModule module = new EthernetIPModule(LIResponse, name, null, hostName, null, null)
+                            string macAddress = string.Empty;
+                            EthernetIPModule module = new EthernetIPModule(LIResponse, hostName, null, macAddress, null, null)
                             {
                                 NetworkCardAddress = uip.Address,
                                 NetworkCardName = nicName,

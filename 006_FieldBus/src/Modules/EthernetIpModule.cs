@@ -282,11 +282,11 @@ namespace FieldBus.Modules
             {
                 return FieldBusStatus.InvalidIpAddress;
             }
-            var eipIpAddress = IpAddressHelper.ValidateIpSettings(
+            var ipValidation = IpAddressHelper.ValidateIpSettings(
                 newEthernetIpModule.NetworkCardAddress, newIpAddress, gatewayIpAddress, subnetMask);
-            if (eipIpAddress != IpAddressValidationEnum.Valid)
+            if (ipValidation != IpAddressValidationEnum.Valid)
             {
-                switch (eipIpAddress)
+                switch (ipValidation)
                 {
                     case IpAddressValidationEnum.Valid:
                         break;
@@ -338,15 +338,15 @@ namespace FieldBus.Modules
                 return;
             }
 
-            var eipResponse2 = _eipHelper.SendDataTcp(moduleIpAddress, new Reboot(0, 0));
-            if (eipResponse2.Length != 1)
+            var rebootReplies = _eipHelper.SendDataTcp(moduleIpAddress, new Reboot(0, 0));
+            if (rebootReplies.Length != 1)
             {
                 return;
             }
 
             try
             {
-                var reboot = new RebootResponse(eipResponse2[0]);
+                var reboot = new RebootResponse(rebootReplies[0]);
                 if (reboot.ActionStatus != ActionStatusEnum.Success)
                 {
                     return;

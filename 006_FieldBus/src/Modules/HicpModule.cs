@@ -90,7 +90,7 @@ namespace FieldBus.Modules
 
             // A failed validation blocks the write unless DHCP is explicitly on. With DHCP on,
             // the message is sent even though the addresses failed validation.
-            if (ValidateIpSettings(newHicpModule, out var ipAddress, out 
+            if (HasInvalidIpSettings(newHicpModule, out var ipAddress, out 
                 var subnet, out var gateway, out var status) && newHicpModule.IsDhcpEnabled != true)
             {
                 return status;
@@ -135,7 +135,7 @@ namespace FieldBus.Modules
         /// Returns true when validation failed, with status set. Returns false and Success when the
         /// settings pass.
         /// </summary>
-        private static bool ValidateIpSettings(HICPModule hicpModule, 
+        private static bool HasInvalidIpSettings(HICPModule hicpModule, 
             out IPAddress ipAddress, out IPAddress subnet, out IPAddress gateway,
             out FieldBusStatus status)
         {

@@ -166,9 +166,9 @@ namespace FieldBus.Modules
 
             try
             {
-                var wc = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(250) };
+                var httpClient = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(250) };
                 // Any HTTP status counts as available; only an exception means the page is not.
-                var response = wc.GetAsync(WebLink).Result;
+                var response = httpClient.GetAsync(WebLink).Result;
             }
             catch
             {

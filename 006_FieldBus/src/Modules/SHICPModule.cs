@@ -16,11 +16,11 @@ public class SHICPModule : HICPModule
     /// </summary>
     internal SHICPModule(ScanResponse scanData, IPAddress networkCardAddress) : base(scanData, networkCardAddress)
     {
-        if (scanData is ModuleScanResponse standardScanData)
+        if (scanData is ModuleScanResponse secureScanData)
         {
-            IsWinkable = standardScanData.IsWinkable;
-            MaxHostNameLength = standardScanData.HostNameMaxLength;
-            MaxPasswordLength = standardScanData.PasswordMaxLength;
+            IsWinkable = secureScanData.IsWinkable;
+            MaxHostNameLength = secureScanData.HostNameMaxLength;
+            MaxPasswordLength = secureScanData.PasswordMaxLength;
         }
         else
         {
@@ -115,7 +115,7 @@ public class SHICPModule : HICPModule
         var authChallengeRequest = new AuthChallengeRequest(PcMacAddress, ModuleMacAddress());
 
         //Send the config request
-        var pw = !moduleWithNewSettings.SetNewPassword ? null : moduleWithNewSettings.NewPassword ?? "";
+        var newPassword = !moduleWithNewSettings.SetNewPassword ? null : moduleWithNewSettings.NewPassword ?? "";
 
         // The four zero bytes are a placeholder challenge, replaced with the module's challenge
         // once the seed request has been answered.
@@ -129,7 +129,7 @@ public class SHICPModule : HICPModule
             dns2,
             moduleWithNewSettings.IsDhcpEnabled ?? false,
             moduleWithNewSettings.HostName,
-            pw,
+            newPassword,
             moduleWithNewSettings.Password);
 
         // The challenge response only reaches this switch when the seed step produced no valid
