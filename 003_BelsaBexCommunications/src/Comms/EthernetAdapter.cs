@@ -572,10 +572,10 @@ internal class EthernetAdapter
                     throw;
                 }
 
-                byte[] rpmr = GetSubArray(_receiveBuffer, numBytesReceived);
+                byte[] receivedBytes = GetSubArray(_receiveBuffer, numBytesReceived);
 
                 return _ethernetMessageBuilder
-                    .BuildEthernetMessage(rpmr,
+                    .BuildEthernetMessage(receivedBytes,
                         out EthernetBuilderStatus _,
                         out byte[] _);
             }

@@ -909,11 +909,11 @@ namespace BelsaBex.Communications.Comms
                 ushort hash = _crc16.GetHashAndReset();
                 // The CRC is compared high byte first, then low byte. A hash of 0x1234 must appear
                 // as 0x12 then 0x34 at the end of the frame.
-                var cbyte = (int)((hash >> 8) & 0xFF);
-                var cbit = hash & 0x00FF;
+                var crcHigh = (int)((hash >> 8) & 0xFF);
+                var crcLow = hash & 0x00FF;
 
-                var highOrderMatch = _bleResponse[bytesReceived - 2] == cbyte;
-                var lowOrderMatch = _bleResponse[bytesReceived - 1] == cbit;
+                var highOrderMatch = _bleResponse[bytesReceived - 2] == crcHigh;
+                var lowOrderMatch = _bleResponse[bytesReceived - 1] == crcLow;
 
                 if (highOrderMatch && lowOrderMatch)
                 {

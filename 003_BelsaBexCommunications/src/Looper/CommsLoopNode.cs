@@ -291,21 +291,21 @@ internal class CommsLoopNode
         {
             return;
         }
-        var removenotused = new List<ObjectIdentifier>();
+        var keysToRemove = new List<ObjectIdentifier>();
         foreach (var kvp in _parameters)
         {
             if (!kvp.Value.Clients.Remove(parameterMonitor)) continue;
             if (kvp.Value.Clients.Count == 0)
             {
-                removenotused.Add(kvp.Key);
+                keysToRemove.Add(kvp.Key);
             }
         }
 
         // Keys are removed after the loop because a dictionary cannot be changed while it is being
         // enumerated.
-        foreach (var kvp in removenotused)
+        foreach (var key in keysToRemove)
         {
-            _parameters.Remove(kvp);
+            _parameters.Remove(key);
         }
     }
 
@@ -767,8 +767,8 @@ internal class CommsLoopNode
             var currentValue = loopItemData.Value;
             int itemUid = check.Uid;
             // Uid % 8 is the slot inside the block; UID 19 reads bulkResult[3].
-            int intValue = itemUid % 8;
-            var newValue = bulkResult[intValue];
+            int slotIndex = itemUid % 8;
+            var newValue = bulkResult[slotIndex];
             if (!currentValue.ExactEquals(newValue))
             {
                 loopItemData.Value = newValue;

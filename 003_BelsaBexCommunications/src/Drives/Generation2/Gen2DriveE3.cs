@@ -118,7 +118,7 @@ namespace BelsaBex.Communications.Drives.Generation2
 
             var gen2Cmd1CGetParameterIndexReceive = await SendOptibusMessage<Gen2Cmd1CGetParameterIndexReceive>(ObusGen2Factory.Cmd1CGetParameterIndexESend(driveAddress, operation2, index1, index2, 0), token).ConfigureAwait(false);
             int returnGroup;
-            int returnParamVisibility;
+            int returnParameter;
             
                 // The reply's Index1 is 0 only for group 0, where Index2 holds the parameter. Any
                 // other Index1 is itself the parameter and is reported as group 1. The sub-index
@@ -126,15 +126,15 @@ namespace BelsaBex.Communications.Drives.Generation2
                 if (gen2Cmd1CGetParameterIndexReceive.Index1 == 0)
                 {
                     returnGroup = gen2Cmd1CGetParameterIndexReceive.Index1;
-                    returnParamVisibility = gen2Cmd1CGetParameterIndexReceive.Index2;
+                    returnParameter = gen2Cmd1CGetParameterIndexReceive.Index2;
                 }
                 else
                 {
                     returnGroup = 1;
-                    returnParamVisibility = gen2Cmd1CGetParameterIndexReceive.Index1;
+                    returnParameter = gen2Cmd1CGetParameterIndexReceive.Index1;
                 }
             
-            return new IdlParameterObject(returnGroup, returnParamVisibility, 0);
+            return new IdlParameterObject(returnGroup, returnParameter, 0);
         }
 
         /// <summary>

@@ -141,10 +141,10 @@ internal class BluetoothChipUpdater
 
         try
         {
-            var request = await CommsConnection.Request<BleChipReceive>(new BleChipSend(dataBytes, responseLength), token).ConfigureAwait(false);
-            if (request == null) throw new UnknownResponseException("Invalid response");
+            var response = await CommsConnection.Request<BleChipReceive>(new BleChipSend(dataBytes, responseLength), token).ConfigureAwait(false);
+            if (response == null) throw new UnknownResponseException("Invalid response");
 
-            byte[] bleMessageResponse = request.MessageBytes.ToArray();
+            byte[] bleMessageResponse = response.MessageBytes.ToArray();
             bool done;
             var responseMessageArray = new List<byte[]>();
 

@@ -45,15 +45,15 @@ public class EthernetOption : Option
         var searchResults = await discoverer.SearchForEthernetDevices(clientIpAddress, token, ipaddressOfModule).ConfigureAwait(false);
         // The search result is materialised once, so the count and the later index read the same
         // sequence.
-        var enumerator = searchResults as EthernetDeviceInfo[] ?? searchResults.ToArray();
+        var foundDevices = searchResults as EthernetDeviceInfo[] ?? searchResults.ToArray();
 
         // Both zero matches and several matches at the module address stop the update.
-        if (enumerator.Length != 1)
+        if (foundDevices.Length != 1)
         {
             throw new ProgrammingException(ProgrammingStatus.CannotFindDevice);
         }
 
-        var deviceToUpdate = enumerator[0];
+        var deviceToUpdate = foundDevices[0];
 
         // Does the device need username and password to update?
         if (deviceToUpdate.RequiresUserNameAndPasswordToUpdate)

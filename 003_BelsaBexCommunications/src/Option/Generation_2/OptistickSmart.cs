@@ -575,8 +575,8 @@ namespace BelsaBex.Communications.Option.Generation_2
 
 			Thread.Sleep(3000);
 
-			var cmd132 = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.BleChipStatus);
-			var result = await WriteToOptistick<Gen2CmdE9OptistickSpecialCommandReceive>(cmd132, token).ConfigureAwait(false);
+			var cmdE909 = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.BleChipStatus);
+			var result = await WriteToOptistick<Gen2CmdE9OptistickSpecialCommandReceive>(cmdE909, token).ConfigureAwait(false);
 			// The result is only checked when the chip reports Ok or Success; the reported chip id
 			// must contain the file's chip id and the version must equal the file's version.
 			if (result.Data is Gen2CmdE909BleChipStatus status &&

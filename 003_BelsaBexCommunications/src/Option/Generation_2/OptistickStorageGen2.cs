@@ -637,10 +637,10 @@ public abstract class OptistickStorageGen2 : Option
         {
             // Only E3 keeps the low id byte in word 9. For E2 that word is written as 0, so an E2
             // id's low byte is not preserved.
-            int dash = driveInfo.DriveInfo.DriveType == OptiDriveType.E3 ? driveInfo.DriveInfo.IdCode & 0x00FF : 0x0000;
-            int emp = (driveInfo.DriveInfo.IdCode >> 8) & 0xFF;
+            int idCodeLowByte = driveInfo.DriveInfo.DriveType == OptiDriveType.E3 ? driveInfo.DriveInfo.IdCode & 0x00FF : 0x0000;
+            int idCodeHighByte = (driveInfo.DriveInfo.IdCode >> 8) & 0xFF;
             
-            driveParameterData[0] = emp;
+            driveParameterData[0] = idCodeHighByte;
             driveParameterData[1] = driveInfo.DriveInfo.RatingCode;
             // The ×100 cast truncates, so 7.505 is stored as 750.
             driveParameterData[2] = (int)(driveInfo.DriveInfo.PowerRating * 100);
@@ -655,14 +655,14 @@ public abstract class OptistickStorageGen2 : Option
             {
                 driveParameterData[7] = ((driveInfo.DriveInfo.DefaultParameterIndex & 0xFF) << 8) + (driveInfo.DriveInfo.PowerUnit == PowerUnit.KW ? 1 : 0);
                 driveParameterData[8] = 0x0000;
-                driveParameterData[9] = dash;
+                driveParameterData[9] = idCodeLowByte;
             }
         }
         else
         {
-            int emp = (driveInfo.DriveInfo.IdCode >> 8) & 0xFF;
+            int idCodeHighByte = (driveInfo.DriveInfo.IdCode >> 8) & 0xFF;
             
-            driveParameterData[0] = emp;
+            driveParameterData[0] = idCodeHighByte;
             driveParameterData[1] = driveInfo.DriveInfo.RatingCode;
             driveParameterData[2] = driveInfo.DriveInfo.IdCode;
             driveParameterData[3] = (int)(driveInfo.DriveInfo.IoFirmwareVersion * 100);

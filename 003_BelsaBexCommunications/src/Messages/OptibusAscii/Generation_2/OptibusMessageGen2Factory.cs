@@ -60,8 +60,8 @@ namespace BelsaBex.Communications.Messages.OptibusAscii.Generation_2
             // The final byte is compared with 13, the ASCII carriage return. When it is present it
             // is removed before the record type is parsed, so the record classes receive the bytes
             // without the trailing terminator.
-            var lastIndex = messageBytes[messageBytes.Length - 1];
-            if (lastIndex == 13)
+            var lastByte = messageBytes[messageBytes.Length - 1];
+            if (lastByte == OptibusMessageAscii.CarriageReturn)
             {
                 // Array.Resize allocates a new, shorter array and rebinds only the local
                 // reference. The caller's array keeps its carriage return.
