@@ -29,15 +29,15 @@ namespace IxviVelStudio2.Converters
             {
                 progressBarValue = (Double)values[0];
 
-                var minMaxValueResult = values[1] as ProgressBar;
+                var progressBar = values[1] as ProgressBar;
 
-                if (minMaxValueResult != null)
+                if (progressBar != null)
                 {
                     // This is the range span, not the maximum. The value itself is not offset by
                     // Minimum, so the result is only correct when Minimum is 0. For example, value
                     // 50 with a range of 0 to 100 gives about 90.
-                    var maxValue = minMaxValueResult.Maximum -
-                                   minMaxValueResult.Minimum;
+                    var maxValue = progressBar.Maximum -
+                                   progressBar.Minimum;
 
                     //Can't devide by zero
                     if (maxValue != 0)

@@ -190,8 +190,8 @@ namespace IxviVelStudio2.Models
       {
         // With 2 decimal places the threshold is 0.01; smaller changes are dropped and raise no
         // ValueChanged.
-        var decimalhelper = Math.Pow(10, -DecimalPlaces);
-        if (Math.Abs(value - CurrentValue) >= decimalhelper)
+        var smallestStep = Math.Pow(10, -DecimalPlaces);
+        if (Math.Abs(value - CurrentValue) >= smallestStep)
         {
           CurrentValue = value;
         }
@@ -336,7 +336,7 @@ namespace IxviVelStudio2.Models
       {
         if (doubleValue <= MaxValue)
         {
-          CurrentValue = IsLimitedToClampedValues ? ClampedValues[FindNearestClampedValue(doubleValue)] : doubleValue;
+          CurrentValue = IsLimitedToClampedValues ? ClampedValues[FindNearestClampedValueIndex(doubleValue)] : doubleValue;
         }
         else
         {
@@ -357,7 +357,7 @@ namespace IxviVelStudio2.Models
       {
         if (CurrentValue <= MaxValue)
         {
-          var indexOfNearestClampedValue = FindNearestClampedValue(CurrentValue);
+          var indexOfNearestClampedValue = FindNearestClampedValueIndex(CurrentValue);
           // Moves down to the nearest entry when it lies below; otherwise goes one entry lower.
           if (ClampedValues[indexOfNearestClampedValue] < CurrentValue)
           {
@@ -408,7 +408,7 @@ namespace IxviVelStudio2.Models
       {
         if (CurrentValue < MaxValue)
         {
-          var indexOfNearestClampedValue = FindNearestClampedValue(CurrentValue);
+          var indexOfNearestClampedValue = FindNearestClampedValueIndex(CurrentValue);
           // Moves up to the nearest entry when it lies above; otherwise goes one entry higher.
           if (ClampedValues[indexOfNearestClampedValue] > CurrentValue)
           {
@@ -452,22 +452,22 @@ namespace IxviVelStudio2.Models
     /// Returns the index of the closest entry; on a tie the lower index wins, since only strictly
     /// smaller gaps replace it.
     /// </summary>
-    private int FindNearestClampedValue(double value)
+    private int FindNearestClampedValueIndex(double value)
     {
-      var minDisparity = 0;
+      var nearestIndex = 0;
       for (var i = 0; i < ClampedValues.Length; i++)
       {
         if (i == 0)
         {
-          minDisparity = 0;
+          nearestIndex = 0;
         }
-        else if (Math.Abs(value - ClampedValues[i]) < Math.Abs(value - ClampedValues[minDisparity]))
+        else if (Math.Abs(value - ClampedValues[i]) < Math.Abs(value - ClampedValues[nearestIndex]))
         {
-          minDisparity = i;
+          nearestIndex = i;
         }
       }
 
-      return minDisparity;
+      return nearestIndex;
     }
 
     #endregion

@@ -261,14 +261,14 @@ public partial class VirtualDriveSetupViewModel : ObservableObject
     {
         // Only the name, type, version and rating are stored. The voltage, power and size are
         // restored later from the rating.
-        var unser = new VirtualDriveSettingsStorage
+        var settings = new VirtualDriveSettingsStorage
         {
             Name = DriveName,
             Rating = _selectedRating,
             Type = SelectedDriveType.TypeName,
             Version = (IdlVersionXml)SelectedVersion
         };
-        var bytes = _xmlProcessor.SerializeXmlData(unser, false);
+        var bytes = _xmlProcessor.SerializeXmlData(settings, false);
         // Overwrites the file at a fixed name, so only the most recent choice is kept.
         File.WriteAllBytes(VirtualDriveSettingsStorage.FileName, bytes);
     }
