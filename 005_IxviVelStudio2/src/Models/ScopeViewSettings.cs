@@ -36,7 +36,7 @@ public partial class ScopeViewSettings : ObservableValidator
     [ObservableProperty]
     private int _scopePollDelay;
 
-    private int _fifoCapacity = 60_000;
+    private int _fifoCapacity = MaxFiFoCount;
 
     [ObservableProperty]
     private bool _isDarkTheme = true;
@@ -132,7 +132,7 @@ public partial class ScopeViewSettings : ObservableValidator
     /// Ten major ticks wide, matching MajorTickCount. A delta of 0.5 gives a 5-second window.
     /// </summary>
     [XmlIgnore]
-    public TimeSpan ScrollingTime => TimeSpan.FromSeconds(MajorTickDelta * 10);
+    public TimeSpan ScrollingTime => TimeSpan.FromSeconds(MajorTickDelta * MajorTickCount);
 
     private void ScopePollStepperModel_ValueChanged(object? sender, EventArgs e)
     {

@@ -139,7 +139,7 @@ namespace IxviVelStudio2.ViewModels
 
         #region ITabItem Implementation
 
-        public string Title => ((ITabItem)this).GetTabTitle();
+        public string Title => GetTabTitle();
         public string Description { get; }
         public string FilePath => string.Empty;
         public string ToolTip { get; }

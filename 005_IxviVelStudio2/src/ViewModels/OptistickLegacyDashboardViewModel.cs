@@ -113,7 +113,7 @@ public partial class OptistickLegacyDashboardViewModel : ObservableObject, ITabI
     }
 
     public string FilePath { get; } = string.Empty;
-    public string Title => ((ITabItem)this).GetTabTitle();
+    public string Title => GetTabTitle();
 
     public string Description { get; }
 

@@ -193,7 +193,7 @@ public partial class ParameterSetViewModel : ObservableObject, ITabItem
     public string GetTabTitle()
         => this.CreateTabTitle();
 
-    public string Title => ((ITabItem)this).GetTabTitle();
+    public string Title => GetTabTitle();
     public string? Description { get; set; }
     public string? Id { get; set; }
     public string? ToolTip => $"{Drive.Name} {Drive.DriveTypeName} {Drive.Rating.RatingString}".Trim();

@@ -155,7 +155,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
         Drive.ScopeService.ScopeStopped += Drive_ScopeStopped;
         Drive.ScopeService.MonitorInfoUpdated += ScopeService_MonitorInfoUpdated;
 
-        ((IDevice)Drive).OnlineModeChanged += Drive_OnlineModeChanged;
+        Drive.OnlineModeChanged += Drive_OnlineModeChanged;
         Drive.TripChanged += Drive_TripChanged;
 
         UpdatedScopeBasedOnPowerSource();
@@ -760,7 +760,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
             Drive.ScopeService.StopMonitoringInfo();
             Drive.ScopeService.MonitorInfoUpdated -= ScopeService_MonitorInfoUpdated;
             Drive.ScopeService.ScopeStopped -= Drive_ScopeStopped;
-            ((IDevice)Drive).OnlineModeChanged -= Drive_OnlineModeChanged;
+            Drive.OnlineModeChanged -= Drive_OnlineModeChanged;
             Drive.TripChanged -= Drive_TripChanged;
             Drive.PowerSourceChanged -= Drive_PowerSourceChanged;
             // Channels is only cleared when a drive exists. Otherwise the traces remain as they
@@ -1402,7 +1402,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
         // Replacing _scopeFile here also decides where later saves and exports read from.
         _scopeFile = newFile ?? throw new ArgumentNullException();
         // A FIFO capacity of 0 is used for file data. Live capture sets 60000 in StartScope.
-        ViewSettings.FifoCapacity = 0;
+        ViewSettings.FifoCapacity = ScopeViewSettings.UnLimitedFiFo;
 
         var data = _scopeFile.GetData();
 
@@ -1415,7 +1415,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
             _dispatcherService.Invoke(() => { DriveScopeOperationModel.SetOperation(currentOperation); });
         }
 
-        if (Drive is not null) DriveScopeOperationModel.ScopeGeneration = (int)Drive.ScopeService.ScopeGeneration;
+        if (Drive is not null) DriveScopeOperationModel.ScopeGeneration = Drive.ScopeService.ScopeGeneration;
 
         // While this flag is set, each selection change skips its own chart rebuild. The chart is
         // configured once, after all records have been applied. The finally block clears the flag
@@ -1456,7 +1456,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
 
     private void UpdateScopeFromFile(ScopeProgram legacyFile)
     {
-        ViewSettings.FifoCapacity = 0;
+        ViewSettings.FifoCapacity = ScopeViewSettings.UnLimitedFiFo;
 
         var data = legacyFile.GetData();
 
@@ -1586,7 +1586,7 @@ public sealed partial class ScopeViewModel : ObservableObject, IDisposable, ITab
         }
 
         // Live capture keeps at most 60000 points per series in the chart FIFO.
-        ViewSettings.FifoCapacity = 60000;
+        ViewSettings.FifoCapacity = ScopeViewSettings.MaxFiFoCount;
 
         // Trigger data stored in the drive can be read instead of starting a new capture. Choosing
         // a new trigger discards that data, and cancel leaves everything unchanged.

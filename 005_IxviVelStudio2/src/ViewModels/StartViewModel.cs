@@ -126,7 +126,7 @@ public partial class StartViewModel : ObservableObject, ITabItem
 
     public bool EnableGui => !IsConnecting;
 
-    public string Title => ((ITabItem)this).GetTabTitle();
+    public string Title => GetTabTitle();
 
     public string FilePath => string.Empty;
 

@@ -148,10 +148,10 @@ namespace IxviVelStudio2.BlockDiagram.Views
 
             // Adds 10 to each size and moves the rectangle 5 up and 5 left, so the found frame
             // sticks out FoundRectangleMargin on every side of the body.
-            foundRectangle.Width = blockView.Width + 10;
-            foundRectangle.Height = blockView.Height + 10;
+            foundRectangle.Width = blockView.Width + FoundRectangleMargin * 2;
+            foundRectangle.Height = blockView.Height + FoundRectangleMargin * 2;
             foundRectangle.SetValue(Canvas.LeftProperty, ConnectionLength - FoundRectangleMargin);
-            foundRectangle.SetValue(Canvas.TopProperty, -5.0);
+            foundRectangle.SetValue(Canvas.TopProperty, -FoundRectangleMargin);
             foundRectangle.Visibility = (blockView.ShowFound ? Visibility.Visible : Visibility.Hidden);
 
             // The badge is placed at the bottom-right corner of the body. Once hidden here it is

@@ -338,7 +338,7 @@ public partial class ParameterInputOutput : UserControl
         mainCanvas.Height = blockView.Height + TopBorderHeight + BottomBorderHeight;
         // The negative margin matches ConnectionLength and TopBorderHeight, so Canvas.Left/Top of
         // this control is the block body's corner, not the outer canvas corner.
-        mainCanvas.Margin = new Thickness(-16, -10, 0, 0);
+        mainCanvas.Margin = new Thickness(-ConnectionLength, -TopBorderHeight, 0, 0);
       
         selectionRectangle.Width = mainCanvas.Width ;
         selectionRectangle.Height = mainCanvas.Height;
