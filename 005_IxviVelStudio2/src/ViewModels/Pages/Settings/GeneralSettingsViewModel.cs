@@ -180,9 +180,8 @@ public partial class GeneralSettingsViewModel : ObservableObject
         IsCheckingForUpdates = true;
         try
         {
-            AvailableVersionOnServer? val = await _updater.GetCurrentServerVersionAsync(_cts.Token)
+            _availableVersion = await _updater.GetCurrentServerVersionAsync(_cts.Token)
                 .ConfigureAwait(false);
-            _availableVersion = val;
             if (_availableVersion != null)
             {
                 SetupGuiWithUpdateInfo();
@@ -198,14 +197,12 @@ public partial class GeneralSettingsViewModel : ObservableObject
         }
         catch (HttpRequestException ex)
         {
-            HttpRequestException? ex2 = ex;
-            Log.LogError(ex2, "Could not contact server to check for updates");
+            Log.LogError(ex, "Could not contact server to check for updates");
             AppDownloadStatus = ErrorMessageStrings.FailedToCheckForUpdates;
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            Exception? ex4 = ex3;
-            Log.LogError(ex4, "Could not check for updates");
+            Log.LogError(ex, "Could not check for updates");
             AppDownloadStatus = ErrorMessageStrings.FailedToCheckForUpdates;
         }
         finally
@@ -235,14 +232,12 @@ public partial class GeneralSettingsViewModel : ObservableObject
         }
         catch (HttpRequestException ex)
         {
-            HttpRequestException? ex2 = ex;
-            Log.LogError(ex2, "Could not contact server to Sync");
+            Log.LogError(ex, "Could not contact server to Sync");
             AppDownloadStatus = ErrorMessageStrings.FailedToCheckForUpdates;
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            Exception? ex4 = ex3;
-            Log.LogError(ex4, "Could not check Sync");
+            Log.LogError(ex, "Could not check Sync");
             AppDownloadStatus = ErrorMessageStrings.FailedToCheckForUpdates;
         }
         finally
@@ -290,20 +285,20 @@ public partial class GeneralSettingsViewModel : ObservableObject
                 return;
             }
 
-            var val = new Process();
+            var installer = new Process();
             try
             {
-                var arg = Path.Combine(OptiToolDirectories.LogFolderPath, Path.GetFileName(downloadFileName) + ".log");
-                val.StartInfo.FileName = downloadFileName;
-                val.StartInfo.Arguments = $"/LOG=\"{arg}\"";
-                if (val.Start())
+                var logPath = Path.Combine(OptiToolDirectories.LogFolderPath, Path.GetFileName(downloadFileName) + ".log");
+                installer.StartInfo.FileName = downloadFileName;
+                installer.StartInfo.Arguments = $"/LOG=\"{logPath}\"";
+                if (installer.Start())
                 {
                     await _dispatcher.InvokeAsync(Application.Current.Shutdown).ConfigureAwait(continueOnCapturedContext: true);
                 }
             }
             finally
             {
-                val?.Dispose();
+                installer?.Dispose();
             }
         }
         catch (TaskCanceledException)
@@ -316,8 +311,7 @@ public partial class GeneralSettingsViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            Exception? ex2 = ex;
-            Log.LogError(ex2, "Failed to download installer");
+            Log.LogError(ex, "Failed to download installer");
             await _dispatcher.InvokeAsync(() =>
             {
                 _messenger.ShowErrorAsync(ErrorMessageStrings.FailedToDownloadInstaller, AppStrings.ErrorCaption);
@@ -403,8 +397,7 @@ public partial class GeneralSettingsViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            Exception? ex2 = ex;
-            Log.LogError(ex2, "An unknown error occured");
+            Log.LogError(ex, "An unknown error occured");
         }
     }
 
@@ -423,9 +416,9 @@ public partial class GeneralSettingsViewModel : ObservableObject
             return;
         }
 
-        LogEventLevel val = newValue == AppStrings.Logging_Verbose ? LogEventLevel.Verbose : LogEventLevel.Information;
-        _settings.SetLogLevel(val);
-        _loggingLevelSwitch.MinimumLevel = val;
+        LogEventLevel logLevel = newValue == AppStrings.Logging_Verbose ? LogEventLevel.Verbose : LogEventLevel.Information;
+        _settings.SetLogLevel(logLevel);
+        _loggingLevelSwitch.MinimumLevel = logLevel;
     }
 
     partial void OnSelectedThemeChanged(string oldValue, string newValue)
@@ -435,8 +428,8 @@ public partial class GeneralSettingsViewModel : ObservableObject
             return;
         }
 
-        ApplicationTheme val = ((!(newValue == AppStrings.Theme_Light)) ? ApplicationTheme.Dark : ApplicationTheme.Light);
-        _settings.SetTheme(val);
-        ApplicationThemeManager.Apply(val, WindowBackdropType.Mica, false);
+        ApplicationTheme theme = newValue == AppStrings.Theme_Light ? ApplicationTheme.Light : ApplicationTheme.Dark;
+        _settings.SetTheme(theme);
+        ApplicationThemeManager.Apply(theme, WindowBackdropType.Mica, false);
     }
 }
