@@ -58,7 +58,7 @@ namespace BelsaBex.Antlr
 
             // Blank text or a plain integer is returned directly without running the parser, and
             // blank gives 0.
-            if (GetValueFromAntlr(text, out int value))
+            if (TryGetLiteralValue(text, out int value))
             {
                 // The cast keeps only the low 16 bits, so 70000 becomes 4464.
                 return (short)value;
@@ -83,7 +83,7 @@ namespace BelsaBex.Antlr
         {
             CleanText(ref text);
 
-            if (GetValueFromAntlr(text, out int value))
+            if (TryGetLiteralValue(text, out int value))
             {
                 return value;
             }
@@ -106,7 +106,7 @@ namespace BelsaBex.Antlr
         /// Returns true when no parsing is needed: blank text yields 0 and integer text such as
         /// "-12" yields -12.
         /// </summary>
-        private bool GetValueFromAntlr(string antlr, out int value)
+        private bool TryGetLiteralValue(string antlr, out int value)
         {
             CleanText(ref antlr);
 

@@ -151,11 +151,11 @@ namespace BelsaBex.FileUtilities.BinaryFile
 
         private static byte[] GetMemberData(BinaryReader reader)
         {
-            const byte MemberReference = 15;
+            const byte ArraySinglePrimitive = 15;
             const int BytePrimative = 2;
 
             // Array Single Primitive
-            if (reader.ReadByte() != MemberReference)
+            if (reader.ReadByte() != ArraySinglePrimitive)
             {
                 throw new DecodeException("Class members and types not found");
             }

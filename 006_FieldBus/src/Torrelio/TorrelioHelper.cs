@@ -103,8 +103,8 @@ internal class TorrelioHelper : FieldbusProtocol
                 EnableBroadcast = true,
                 Client =
                 {
-                    ReceiveTimeout = (int)TimeOut,
-                    SendTimeout = (int)TimeOut,
+                    ReceiveTimeout = TimeOut,
+                    SendTimeout = TimeOut,
                 },
             };
 
@@ -213,7 +213,7 @@ internal class TorrelioHelper : FieldbusProtocol
             return response;
 
 
-        using var stopWatchTimeOut = new CancellationTokenSource((int)TimeOut);
+        using var stopWatchTimeOut = new CancellationTokenSource(TimeOut);
         var messageBuilder = new TorrelioMessageBuilder();
 
         try
@@ -328,8 +328,8 @@ internal class TorrelioHelper : FieldbusProtocol
                 EnableBroadcast = true,
                 Client =
                 {
-                    ReceiveTimeout = (int)TimeOut,
-                    SendTimeout = (int)TimeOut,
+                    ReceiveTimeout = TimeOut,
+                    SendTimeout = TimeOut,
                 },
             };
 
@@ -353,7 +353,7 @@ internal class TorrelioHelper : FieldbusProtocol
 
             var remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
-            using var stopWatchTimeOut = new CancellationTokenSource((int)TimeOut);
+            using var stopWatchTimeOut = new CancellationTokenSource(TimeOut);
 
             var messageBuilder = new TorrelioMessageBuilder();
 

@@ -174,9 +174,8 @@ namespace BelsaBex.Communications.Drives.Generation3
 
             var val = await ReadOptibusPayload<Cmd32StatusReceive>(msg, CancellationToken.None).ConfigureAwait(false);
 
-            // The key 8 is cast straight to StatusRequest. A missing reply or a missing entry
-            // throws instead of returning a partial status.
-            return val?.AttributeData[(StatusRequest)(byte)8] as FirmwareUpdateStatus ?? throw new InvalidOperationException();
+            // A missing reply or a missing entry throws instead of returning a partial status.
+            return val?.AttributeData[StatusRequest.FirmwareUpdateStatus] as FirmwareUpdateStatus ?? throw new InvalidOperationException();
         }
 
         public async Task<FirmwareFileInformation[]> CheckFolderForCompatibleFirmwareFilesAsync(DeviceAddress address, string folderPath, IProgress<ProgressModel>? progress, CancellationToken token)

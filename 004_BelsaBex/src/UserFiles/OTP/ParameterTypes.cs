@@ -101,7 +101,7 @@ namespace BelsaBex.UserFiles.OTP
         /// <summary>
         /// Int32.MaxValue marks no PUID, and that value is omitted when written.
         /// </summary>
-        [DefaultValue(2147483647)]
+        [DefaultValue(int.MaxValue)]
         [XmlAttribute]
         public int PUID { get; set; } = Int32.MaxValue;
         /// <summary>
