@@ -33,17 +33,18 @@ namespace BelsaBex.Communications.Looper
                 throw new ArgumentException("Invalid connection settings");
             }
 
-            // The loop starts lazily on the first node request and clears this flag itself when it
-            // finds no nodes, so a later request restarts it.
-            if (!_isCommunicationsInitialised)
-            {
-                StartCommunications();
-            }
-
             // The loop task reads _nodes and the enumerator under this same lock, so both must
             // only change while it is held.
             lock (_nodes)
             {
+                // The loop starts lazily on the first node request and clears this flag itself when it
+                // finds no nodes, so a later request restarts it. Under the lock, so a loop started
+                // here finds the node added below instead of ending at once.
+                if (!_isCommunicationsInitialised)
+                {
+                    StartCommunications();
+                }
+
                 if (!_nodes.TryGetValue(settings.Address, out var node))
                 {
                     node = new CommsLoopNode(settings, generation);
