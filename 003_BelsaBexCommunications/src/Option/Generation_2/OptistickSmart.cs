@@ -355,7 +355,7 @@ namespace BelsaBex.Communications.Option.Generation_2
 				BluetoothLed2 = bluetoothLed2,
 				BluetoothLed3 = bluetoothLed3
 			};
-			var message = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.SpecialFeatures, content);
+			var message = OptibusMessageFactory.CmdE9OptistickSpecialCommandSend(CmdE9SubCommands.LedAndButtonControl, content);
 			// This call ignores cancellation and always uses CancellationToken.None.
 			return SendOptibusMessage<Gen2CmdE9OptistickSpecialCommandReceive>(message, CancellationToken.None);
 		}
