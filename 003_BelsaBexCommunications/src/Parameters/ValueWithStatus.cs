@@ -300,6 +300,15 @@ namespace BelsaBex.Communications.Parameters
                 return;
             }
 
+            if (DataType == DataType.ByteArray)
+            {
+                w.WriteEnum(DataType.ByteArray);
+                w.WriteByte(0);
+                w.Write((ushort)ByteArrayValue.Length);
+                w.Write(ByteArrayValue);
+                return;
+            }
+
             switch (Value)
             {
                 case var _ when Value > int.MaxValue && Value <= uint.MaxValue:
