@@ -370,7 +370,8 @@ namespace BelsaBex.Communications.Comms
                 // Any leftover scan or connection is stopped first; failures here are ignored
                 // because the state cannot be known.
                 EndDiscovery();
-                Disconnect();
+                // Only the link is dropped: Disconnect would also close the port the scan needs.
+                _bluegigaApi.ble_cmd_connection_disconnect(ConnectionHandle);
             }
             catch
             {

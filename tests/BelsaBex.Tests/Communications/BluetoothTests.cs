@@ -18,6 +18,8 @@ public class BluetoothTests
     {
         var stick = new DriveSimulator.OptistickSmart();
         using var dongle = new BluegigaDongle(stick);
+        // A scan that an earlier program left running (BGAPI gap discover) is ended, and the new scan still runs.
+        using (var port = new System.IO.Ports.SerialPort(dongle.PortName)) { port.Open(); port.Write(new byte[] { 0, 1, 6, 2, 1 }, 0, 5); }
         var found = Assert.Single(new CommsDeviceDiscoverer().SearchForBleDevicesAsync(300, dongle.PortName).Result);
         Assert.Equal((BluetoothLowEnergyDeviceType.OptistickSmart, "Optistick Smart"), (found.DeviceType, found.DisplayDeviceName));
 
