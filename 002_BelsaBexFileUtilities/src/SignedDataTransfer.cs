@@ -145,8 +145,8 @@ namespace BelsaBex.FileUtilities
                     {
                         zipStream.Write(dataBytes, 0, dataBytes.Length);
                         zipStream.Flush();
-                        DdfData = ms.ToArray();
                     }
+                    DdfData = ms.ToArray();
                 }
             }
             catch (Exception e)

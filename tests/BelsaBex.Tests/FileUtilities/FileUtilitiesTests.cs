@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -44,6 +45,8 @@ namespace BelsaBex.Tests.FileUtilities
             var data = Encoding.UTF8.GetBytes("firmware list");
             var writer = new SignedDataTransfer(PrivateKey);
             writer.SetData(data);
+            // The compressed data is whole: its gzip footer ends with the data's length.
+            Assert.Equal(data.Length, BitConverter.ToInt32(writer.DdfData, writer.DdfData.Length - 4));
             writer.Serialize(path);
 
             var reader = SignedDataTransfer.Deserialize(path);
