@@ -53,11 +53,9 @@ namespace BelsaBex.Nfc.OptistickSmart
                 var data = new byte[8];
                 var offset = 0;
 
-                data[offset] = 0;
+                data[offset] = VersionSupported;
                 ++offset;
-                // Header written here is 0 then 2, not VersionSupported twice as in the other
-                // records.
-                data[offset] = 2;
+                data[offset] = VersionSupported;
                 ++offset;
 
                 Encoding.UTF8.GetBytes(PairingPin)?.CopyTo(data, offset);

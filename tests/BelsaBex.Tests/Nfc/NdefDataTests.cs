@@ -60,6 +60,9 @@ namespace BelsaBex.Tests.Nfc
 
             pairing.Decode(new byte[] { 1, 1, (byte)'1', (byte)'2', (byte)'3', (byte)'4', (byte)'5', (byte)'6' });
             Assert.Equal("123456", pairing.PairingPin);
+            var copy = new NdefDataPairing();
+            copy.Decode(pairing.Encode());
+            Assert.Equal("123456", copy.PairingPin);
 
             pairing.Decode(new byte[] { 1, 1, 0 });
             Assert.Equal("000000", pairing.PairingPin);
