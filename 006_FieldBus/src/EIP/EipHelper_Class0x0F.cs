@@ -219,7 +219,7 @@ namespace FieldBus.EIP
             {
                 case string s: tmpData = System.Text.Encoding.UTF8.GetBytes(s); break;
             }
-            messages.Add(new SetAssemblyAttribute(0, param, Attribute, tmpData));
+            messages.Add(new SetParamAttribute(0, param, Attribute, tmpData));
             byte[][] responsesData = this.SendDataTcp(IPAddress.Parse(eipModule.IpAddress), messages.ToArray());
             if (responsesData.Length == messages.Count)
             {

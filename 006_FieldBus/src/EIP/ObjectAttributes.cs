@@ -35,6 +35,16 @@ namespace FieldBus.EIP
     }
 
     /// <summary>
+    /// Writes one attribute of a parameter object instance.
+    /// </summary>
+    internal class SetParamAttribute : SetSingleAttribute
+    {
+        public SetParamAttribute(uint sessionHandle, ushort instance, ushort attribute, byte[] data) : base(sessionHandle, 0x0F, instance, attribute, data)
+        {
+        }
+    }
+
+    /// <summary>
     /// Writes one attribute of an assembly object instance.
     /// </summary>
     internal class SetAssemblyAttribute : SetSingleAttribute
