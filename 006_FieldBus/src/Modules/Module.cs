@@ -95,9 +95,14 @@ namespace FieldBus.Modules
                 taskList.Add(EthernetIPModule.ScanAsync(nicId,nicIP));
             }
 
-            await Task.WhenAll(taskList);
-
-            FieldbusProtocol.DiscoveredModule -= FieldbusProtocol_DiscoveredModule;
+            try
+            {
+                await Task.WhenAll(taskList);
+            }
+            finally
+            {
+                FieldbusProtocol.DiscoveredModule -= FieldbusProtocol_DiscoveredModule;
+            }
         }
 
         /// <summary>
@@ -131,7 +136,7 @@ namespace FieldBus.Modules
                 {
                     continue;
                 }
-                var nicIndex = nic.GetIPProperties().GetIPv4Properties().Index;
+                var nicIndex = nic.GetIPProperties().GetIPv4Properties()?.Index;
                 if (NetworkInterface.LoopbackInterfaceIndex == nicIndex)
                 {
                     continue;
