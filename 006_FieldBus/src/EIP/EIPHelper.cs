@@ -234,16 +234,15 @@ namespace FieldBus.EIP
         }
         /// <summary>
         /// The handle is cleared first so that a failed registration leaves no stale handle behind.
-        /// The Write is outside the try, so a send failure goes up to the caller.
         /// </summary>
         private StatusEnum RegisterSession()
         {
             this.CurrentSessionHandle = 0;
             byte[] Data = new RegisterSession().GetMessageBytes();
 
-            this.TcpNetworkStream.Write(Data, 0, Data.Length);
             try
             {
+                this.TcpNetworkStream.Write(Data, 0, Data.Length);
                 byte[] Rx_Buffer = new byte[1024];
 
                 int Count = this.TcpNetworkStream.Read(Rx_Buffer, 0, Rx_Buffer.Length);
