@@ -227,7 +227,7 @@ public partial class ScopeOperationModel : ObservableObject
                 var millisecondsInAMinute = TimeSpan.FromMinutes(1).TotalMilliseconds;
                 // The minute factors cancel, so this is SampleTime milliseconds. For example, 10
                 // gives 10 ms.
-                timeSpan = TimeSpan.FromMinutes(millisecondsInAMinute * SampleTime / millisecondsInAMinute);
+                timeSpan = TimeSpan.FromMilliseconds(millisecondsInAMinute * SampleTime / millisecondsInAMinute);
                 description = AppStrings.SampleTimeDescription;
             }
             else
@@ -282,7 +282,7 @@ public partial class ScopeOperationModel : ObservableObject
 
     private void TriggerLevelStepperModel_ValueChanged(object? sender, EventArgs e)
     {
-        TriggerLevel = (int)TriggerLevelStepperModel.Value;
+        TriggerLevel = TriggerLevelStepperModel.Value;
     }
 
     private void PreTriggerStepperModel_ValueChanged(object? sender, EventArgs e)
@@ -546,10 +546,8 @@ public partial class ScopeOperationModel : ObservableObject
         // the trigger level limits from those values. It also resets PreTrigger to that option's
         // default, which is why PreTrigger is restored afterwards.
         SelectedTriggerOption = operation.SelectedTriggerOption;
-        // Throws InvalidOperationException when AvailableTrips is empty, because First() is
-        // evaluated as the fallback even when a matching trip exists. Callers must supply at least
-        // one trip.
-        SelectedTrip = AvailableTrips.FirstOrDefault(t => t.Code == operation.SelectedTrip, AvailableTrips.First());
+        // Falls back to the first trip, or to none when the drive offers no trips.
+        SelectedTrip = AvailableTrips.FirstOrDefault(t => t.Code == operation.SelectedTrip, AvailableTrips.FirstOrDefault());
         // Reverses the scaling in GetOperation, so a stored 1234 becomes a level of 123.4.
         TriggerLevel = operation.TriggerLevel / 10.0;
         // Must come after SelectedTriggerOption, or the option's default pre-trigger would
