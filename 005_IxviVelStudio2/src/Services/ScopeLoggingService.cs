@@ -26,6 +26,11 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
     private readonly Timer _logIntervalTimer = new();
     private readonly Timer _bufferFlushTimer = new();
     private readonly IThreadSafeCircularBuffer<ScopeDataRecord> _records;
+    /// <summary>
+    /// Held while the writers or the counters are used, since the timers and the buffer's event
+    /// come on other threads than Stop.
+    /// </summary>
+    private readonly object _writeLock = new();
     private CsvWriter? _csvWriteStream;
     private string _filePath = string.Empty;
     private double _interval;
@@ -58,7 +63,8 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
 
     private void BufferFlushTimer_Elapsed(object? sender, ElapsedEventArgs e)
     {
-        _writer?.Flush();
+        lock (_writeLock)
+            _writer?.Flush();
     }
 
     /// <summary>
@@ -93,17 +99,20 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
         // In streaming mode, 1000 only satisfies validation. The interval timer is never started,
         // so rows come from DataAdded and carry the record's own time.
         InitialiseLogging(filePath, channels, 1000, numberOfSamples);
-        State = LoggingState.Streaming;
-
-        // Opened in append mode so rows follow the header that InitialiseLogging wrote. That is
-        // also why HasHeaderRecord is false here.
-        _writer = new StreamWriter(filePath, true);
-        var csvConfig = new CsvConfiguration(CultureInfo.InvariantCulture)
+        lock (_writeLock)
         {
-            NewLine = Environment.NewLine,
-            HasHeaderRecord = false
-        };
-        _csvWriteStream = new CsvWriter(_writer, csvConfig, false);
+            State = LoggingState.Streaming;
+
+            // Opened in append mode so rows follow the header that InitialiseLogging wrote. That is
+            // also why HasHeaderRecord is false here.
+            _writer = new StreamWriter(filePath, true);
+            var csvConfig = new CsvConfiguration(CultureInfo.InvariantCulture)
+            {
+                NewLine = Environment.NewLine,
+                HasHeaderRecord = false
+            };
+            _csvWriteStream = new CsvWriter(_writer, csvConfig, false);
+        }
     }
 
     /// <summary>
@@ -113,16 +122,19 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
     {
         // Stopping the timer first means no new tick starts while the writers are being closed.
         _logIntervalTimer.Stop();
-        State = LoggingState.Idle;
+        lock (_writeLock)
+        {
+            State = LoggingState.Idle;
 
-        // The CsvWriter is disposed before the StreamWriter so its pending fields are written into
-        // the stream first.
-        _csvWriteStream?.Dispose();
-        _csvWriteStream = null;
+            // The CsvWriter is disposed before the StreamWriter so its pending fields are written into
+            // the stream first.
+            _csvWriteStream?.Dispose();
+            _csvWriteStream = null;
 
-        _writer?.Close();
-        _writer?.Dispose();
-        _writer = null;
+            _writer?.Close();
+            _writer?.Dispose();
+            _writer = null;
+        }
     }
 
     /// <summary>
@@ -144,23 +156,30 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
         _logIntervalTimer.Stop();
         _logIntervalTimer.Dispose();
 
-        _csvWriteStream?.Dispose();
-        _csvWriteStream = null;
+        lock (_writeLock)
+        {
+            _csvWriteStream?.Dispose();
+            _csvWriteStream = null;
+        }
 
         _bufferFlushTimer.Elapsed -= BufferFlushTimer_Elapsed;
         _bufferFlushTimer.Stop();
         _bufferFlushTimer.Dispose();
 
-        _writer?.Close();
-        _writer?.Dispose();
-        _writer = null;
+        lock (_writeLock)
+        {
+            _writer?.Close();
+            _writer?.Dispose();
+            _writer = null;
+        }
     }
 
     private void Records_DataAdded(object? sender, ScopeDataRecord e)
     {
         // An interval log takes its rows from the timer, and nothing is written once stopped.
-        if (State == LoggingState.Streaming)
-            AppendDataToLog(_filePath, e);
+        lock (_writeLock)
+            if (State == LoggingState.Streaming)
+                AppendDataToLog(_filePath, e);
     }
 
     private void LogIntervalTimer_Elapsed(object? sender, ElapsedEventArgs e)
@@ -168,7 +187,10 @@ public class ScopeLoggingService : IScopeLoggingService, IDisposable
         // In interval mode, the time column is interval times the rows written so far, not the
         // record time. With 100 ms the rows read 0, 100, 200. Each row holds the newest record in
         // the buffer.
-        AppendDataToLog(_filePath, _interval * _logIntervalMultiplier, _records.Last().Values);
+        // A tick already under way when Stop runs writes nothing.
+        lock (_writeLock)
+            if (State == LoggingState.Logging)
+                AppendDataToLog(_filePath, _interval * _logIntervalMultiplier, _records.Last().Values);
     }
 
     private void InitialiseLogging(string filePath, IEnumerable<IScopeChannel> channels, double interval, double numberOfSamples)
