@@ -51,6 +51,11 @@ public partial class ScichartsManager : ObservableObject
     private bool _isCursorBoxBeingDragged;
     private readonly object _lockObject = new();
 
+    /// <summary>
+    /// Each channel's zero line; on one shared Y axis all the lines have the same axis id.
+    /// </summary>
+    private readonly Dictionary<ScopeTraceModel, HorizontalLineAnnotationViewModel> _zeroLines = new();
+
     public readonly Brush[] PresetBrushes =
     {
         System.Windows.Media.Brushes.Red,
@@ -434,6 +439,7 @@ public partial class ScichartsManager : ObservableObject
             ZoomerYAxisViewModels.Clear();
             ViewportManager.ClearYAxisDictionaries();
             Annotations.Clear();
+            _zeroLines.Clear();
             // The cursor box is added back after clearing, so it outlives every reset. Its event
             // handlers stay attached.
             Annotations.Add(_cursorbox);
@@ -567,6 +573,7 @@ public partial class ScichartsManager : ObservableObject
         // Every channel will have a corresponding zero line which can be dragged around to change the offset.
         var zeroLine = CreateZeroLineFor(channel);
         Annotations.Add(zeroLine);
+        _zeroLines[channel] = zeroLine;
 
         UpdateAutoScaleY(channel.YId, channel.AutoScaling);
         UpdateYRange(channel.YId, channel.RangeToShow);
@@ -692,14 +699,14 @@ public partial class ScichartsManager : ObservableObject
             case "Hide":
             case "ShowZeroLine":
                 series.IsVisible = !info.Hide;
-                ShowZeroLines(series.YAxisId, info.ShowZeroLine & !info.Hide);
+                ShowZeroLines(info, info.ShowZeroLine & !info.Hide);
                 ForceYAutoScale(series.YAxisId);
                 break;
             case "Colour":
                 series.Stroke = info.Colour;
                 if (info.ColourBrush is SolidColorBrush solidBrush)
                 {
-                    UpdateColour(series.YAxisId, solidBrush);
+                    UpdateColour(series.YAxisId, solidBrush, info);
                 }
 
                 break;
@@ -905,11 +912,9 @@ public partial class ScichartsManager : ObservableObject
         ViewportManager.ZoomExtentsY();
     }
 
-    private void ShowZeroLines(string yId, bool showZeroLine)
+    private void ShowZeroLines(ScopeTraceModel channel, bool showZeroLine)
     {
-        // This takes the first annotation on this axis id. The trace's zero line is expected to be
-        // that annotation, because it is added as soon as the channel's axis exists.
-        var line = Annotations.FirstOrDefault(y => y.YAxisId == yId);
+        var line = _zeroLines.GetValueOrDefault(channel);
         if (line != null)
         {
             line.IsHidden = !showZeroLine;
@@ -917,7 +922,7 @@ public partial class ScichartsManager : ObservableObject
         }
     }
 
-    private void UpdateColour(string yId, SolidColorBrush newColour)
+    private void UpdateColour(string yId, SolidColorBrush newColour, ScopeTraceModel channel)
     {
         // Update axis colour
         var yAxis = YAxisViewModels.FirstOrDefault(y => y.Id == yId);
@@ -927,15 +932,9 @@ public partial class ScichartsManager : ObservableObject
         }
 
         // Update line colour
-        foreach (var line in Annotations
-                             .Where(line => line.YAxisId == yId))
+        if (_zeroLines.GetValueOrDefault(channel) is { } line)
         {
-            if (line is HorizontalLineAnnotationViewModel horizontal)
-            {
-                horizontal.Stroke = newColour.Color;
-                // Only the first horizontal line on this axis is recoloured.
-                return;
-            }
+            line.Stroke = newColour.Color;
         }
     }
 
