@@ -51,6 +51,8 @@ public sealed class EthernetModule : IDisposable
     public string SerialNumber { get; } = "SIM-ETH-0001";
     /// <summary>Whether a program holds a session; the module takes one session at a time.</summary>
     public bool SessionOpen => _session != 0;
+    /// <summary>Writes each session reply in two pieces, as a reply split over TCP segments arrives.</summary>
+    public bool SplitReplies { get; set; }
 
     #region framing
     static byte[] Message(uint session, byte type, ushort id, IEnumerable<byte> afterHeader) =>
@@ -133,7 +135,12 @@ public sealed class EthernetModule : IDisposable
             var m = buffer[..n];
             if (!IsMessage(m)) continue;
             var reply = Session(m);
-            if (reply != null) await stream.WriteAsync(reply, _stop.Token);
+            if (reply == null) continue;
+            var first = SplitReplies ? reply.Length / 2 : reply.Length;
+            await stream.WriteAsync(reply.AsMemory(0, first), _stop.Token);
+            if (first == reply.Length) continue;
+            await Task.Delay(50);
+            await stream.WriteAsync(reply.AsMemory(first), _stop.Token);
         }
     }
 

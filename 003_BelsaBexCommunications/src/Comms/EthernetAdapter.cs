@@ -551,11 +551,20 @@ internal class EthernetAdapter
 
                 try
                 {
-                    // One read per message: a reply split over several TCP segments, or two
-                    // replies in one read, is handed to the builder as it arrived.
+                    // A reply split over several TCP segments is read on until its header and the
+                    // length it declares have arrived, then handed to the builder whole.
                     numBytesReceived = await _tcpStream
                         .ReadAsync(_receiveBuffer, 0, _receiveBuffer.Length, readCancelSource.Token)
                         .ConfigureAwait(false);
+                    int numBytesRead = numBytesReceived;
+                    while (numBytesRead > 0 && numBytesReceived < _receiveBuffer.Length
+                           && numBytesReceived < GetDeclaredMessageLength(_receiveBuffer, numBytesReceived))
+                    {
+                        numBytesRead = await _tcpStream
+                            .ReadAsync(_receiveBuffer, numBytesReceived, _receiveBuffer.Length - numBytesReceived, readCancelSource.Token)
+                            .ConfigureAwait(false);
+                        numBytesReceived += numBytesRead;
+                    }
                 }
                 catch (IOException)
                 {
@@ -714,6 +723,23 @@ internal class EthernetAdapter
     private void OnUploadProgress(FluentFTP.FtpProgress obj)
     {
         TransferProgress?.Invoke(this, obj.Progress);
+    }
+
+    /// <summary>
+    /// The length a reply declares: the 15-byte header, then its payload length (one byte, or 0x80
+    /// plus the number of length bytes that follow) and the payload. Until the length bytes have
+    /// arrived, the length known so far.
+    /// </summary>
+    private static int GetDeclaredMessageLength(byte[] buffer, int count)
+    {
+        if (count < 16) return 16;
+        int size = buffer[15];
+        if ((size & 0x80) == 0) return 16 + size;
+        int numLengthBytes = size & 0x7F;
+        if (count < 16 + numLengthBytes) return 16 + numLengthBytes;
+        size = 0;
+        for (int i = 0; i < numLengthBytes; i++) size = size * 0x100 + buffer[16 + i];
+        return 16 + numLengthBytes + size;
     }
 
     private static byte[] GetSubArray(byte[] array, int count)

@@ -26,6 +26,17 @@ public class EthernetTests(DriveStandInFixture fixture)
         Assert.Equal(99, (int)new OptidriveManager(connection).ReadSingleParameter(DeviceAddress.AddressDrive(2), 1, 9));
         fixture.StandIn.Gen2.Set[8] = 98;
         Assert.Equal(98, new LegacyOptidriveManager(connection).ReadSingleParameter(DeviceAddress.AddressDrive(1), 1, 9).CurrentValue);
+        // A reply split over two TCP segments is read whole, and the next reply is its own.
+        fixture.StandIn.Ethernet.SplitReplies = true;
+        try
+        {
+            Assert.Equal(99, (int)new OptidriveManager(connection).ReadSingleParameter(DeviceAddress.AddressDrive(2), 1, 9));
+            Assert.Equal(98, new LegacyOptidriveManager(connection).ReadSingleParameter(DeviceAddress.AddressDrive(1), 1, 9).CurrentValue);
+        }
+        finally
+        {
+            fixture.StandIn.Ethernet.SplitReplies = false;
+        }
 
         connection.Stop(false).Wait();
         Assert.False(fixture.StandIn.Ethernet.SessionOpen);
