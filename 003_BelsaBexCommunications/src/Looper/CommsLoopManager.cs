@@ -64,10 +64,12 @@ internal static class CommsLoopManager
     /// <param name="par">The parameter identifier.</param>
     internal static void InvalidateParameterValue(DriveConnectionSettings settings, ObjectIdentifier par)
     {
-        // Skips lookup when no loop runs, since GetLoopNodeForAddress would otherwise start one
-        // and create a node.
+        // Only a lookup: settings without a node, such as a removed connection, get none, and
+        // no loop is started for them.
         if (!_isLoopTaskInitialised) return;
-        GetLoopNodeForAddress(settings)?.InvalidateParameterValue(par);
+        CommsLoopNode? node;
+        lock (Nodes) Nodes.TryGetValue(settings, out node);
+        node?.InvalidateParameterValue(par);
     }
 
     private static void InitialiseLoop()
